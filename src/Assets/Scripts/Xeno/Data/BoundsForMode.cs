@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct BoundsForMode {
+    public CameraMode mode;
+    public CameraBounds bounds;
+}

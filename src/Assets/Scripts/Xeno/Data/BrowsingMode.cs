@@ -1,0 +1,6 @@
+public enum BrowsingMode
+{
+    NONE,
+    HORIZONTAL,
+    VERTICAL
+}

@@ -1,0 +1,7 @@
+[System.Serializable]
+public enum CameraMode
+{
+	TOP,
+	ISO,
+	LANE
+}

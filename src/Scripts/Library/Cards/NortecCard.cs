@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+public class NortecCard : Card {
+
+    public List<ItemTrait> traits = new List<ItemTrait>();
+
+    public override bool CanPlay {
+        get {
+            if (!base.CanPlay) {
+                return false;
+            }
+            // can only be played during acquire from headquarters
+            if (Game.currentPhase == GamePhase.ACQUIRE) {
+                return (container.type == ContainerType.HQ &&
+                    (Division.activeDivision.Xenosathem >= cost || GameController.instance.DEBUG_MODE));
+            }
+            // can't be played during deploy
+            if (Game.currentPhase == GamePhase.DEPLOY) {
+                if (container.type == ContainerType.HQ) {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}
