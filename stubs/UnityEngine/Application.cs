@@ -1,0 +1,147 @@
+// Stand-in for UnityEngine.Time, Debug, Application and PlayerPrefs. Time moves by EngineHost.TimeStep a frame;
+// Debug writes to EngineHost.Log; PlayerPrefs and persistentDataPath live in folders the host sets.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledDeltaTime { get { return deltaTime; } }
+        public static float unscaledTime { get { return time; } }
+        public static float fixedDeltaTime { get { return EngineHost.TimeStep; } set {} }
+        public static float timeScale = 1f;
+        public static int frameCount { get; private set; }
+        public static float realtimeSinceStartup { get { return time; } }
+        public static float timeSinceLevelLoad { get { return time; } }
+
+        internal static void Advance(float step)
+        {
+            deltaTime = step * timeScale;
+            time += deltaTime;
+            frameCount++;
+        }
+        internal static void Reset() { time = 0f; deltaTime = 0f; frameCount = 0; timeScale = 1f; }
+    }
+
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+
+    public static class Debug
+    {
+        // Where the game's log goes; the host may replace it.
+        public static Action<LogType, string> Output = (type, text) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+        public static bool isDebugBuild { get { return true; } }
+
+        public static void Log(object message) { Output(LogType.Log, Str(message)); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogWarning(object message) { Output(LogType.Warning, Str(message)); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+        public static void LogError(object message) { Output(LogType.Error, Str(message)); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+        public static void LogException(Exception exception) { Output(LogType.Exception, exception.ToString()); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) {}
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) {}
+        public static void Assert(bool condition, object message = null) { if (!condition) Output(LogType.Assert, Str(message)); }
+        public static void Break() {}
+
+        static string Str(object o) { return o == null ? "Null" : Convert.ToString(o, CultureInfo.InvariantCulture); }
+    }
+
+    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WebGLPlayer }
+    public enum SystemLanguage { English }
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+    public static class Application
+    {
+        // The folder for the save file; the host sets it.
+        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "XenoShyft");
+        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+        public static string version = "1.0";
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
+        public static int targetFrameRate = -1;
+        public static bool runInBackground;
+        public static string dataPath { get { return EngineHost.DataPath; } }
+        public static string streamingAssetsPath { get { return Path.Combine(EngineHost.DataPath, "StreamingAssets"); } }
+        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+        public static readonly List<string> OpenedURLs = new List<string>();
+
+        // Ends the run: the host stops calling frames.
+        public static void Quit()
+        {
+            Debug.Log("Application.Quit");
+            PlayerPrefs.Save();
+            EngineHost.QuitRequested = true;
+        }
+        public static void OpenURL(string url)
+        {
+            OpenedURLs.Add(url);
+            Debug.Log("OpenURL " + url);
+        }
+    }
+
+    public static class PlayerPrefs
+    {
+        // The folder holding the prefs file; the host sets it (each test its own).
+        public static string Folder = Path.Combine(Path.GetTempPath(), "XenoShyftPrefs");
+        static Dictionary<string, JsonElement> values;
+        static string loadedFrom;
+
+        static string FilePath { get { return Path.Combine(Folder, "playerprefs.json"); } }
+
+        static Dictionary<string, JsonElement> Values
+        {
+            get
+            {
+                if (values == null || loadedFrom != Folder)
+                {
+                    loadedFrom = Folder;
+                    values = File.Exists(FilePath)
+                        ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath))
+                        : new Dictionary<string, JsonElement>();
+                }
+                return values;
+            }
+        }
+
+        // Forgets what was read, so the next access reads the file again (as a restarted app does).
+        public static void Reload() { values = null; }
+
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static void DeleteKey(string key) { Values.Remove(key); }
+        public static void DeleteAll() { Values.Clear(); }
+
+        public static int GetInt(string key, int defaultValue = 0)
+        {
+            return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
+        }
+        public static float GetFloat(string key, float defaultValue = 0f)
+        {
+            return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
+        }
+        public static string GetString(string key, string defaultValue = "")
+        {
+            return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
+        }
+        public static void SetInt(string key, int value) { Values[key] = JsonSerializer.SerializeToElement(value); }
+        public static void SetFloat(string key, float value) { Values[key] = JsonSerializer.SerializeToElement(value); }
+        public static void SetString(string key, string value) { Values[key] = JsonSerializer.SerializeToElement(value); }
+
+        public static void Save()
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
+        }
+    }
+}

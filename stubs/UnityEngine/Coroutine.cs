@@ -1,0 +1,130 @@
+// Stand-in for Unity's coroutines: a started routine runs to its first yield at once, then once a frame;
+// it waits on null (next frame), WaitForSeconds (game time), another Coroutine, a nested IEnumerator,
+// an AsyncOperation or a CustomYieldInstruction. It ends with its owner's object deactivated or destroyed.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction {}
+
+    public class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+    public class WaitForSecondsRealtime : WaitForSeconds { public WaitForSecondsRealtime(float time) : base(time) {} }
+    public sealed class WaitForEndOfFrame : YieldInstruction {}
+    public sealed class WaitForFixedUpdate : YieldInstruction {}
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current { get { return null; } }
+        public bool MoveNext() { return keepWaiting; }
+        public void Reset() {}
+    }
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting { get { return !predicate(); } }
+    }
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting { get { return predicate(); } }
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; internal set; }
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public bool allowSceneActivation = true;
+        public int priority;
+        internal Action onRun;
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour owner;
+        internal readonly string methodName;
+        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator Root { get; private set; }
+        internal bool done;
+        object waitingOn;
+        float resumeAt;
+
+        Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        {
+            this.owner = owner;
+            this.methodName = methodName;
+            Root = routine;
+            stack.Push(routine);
+        }
+
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        {
+            var c = new Coroutine(owner, routine, methodName);
+            EngineHost.Coroutines.Add(c);
+            c.Step();
+            return c;
+        }
+
+        internal void Stop() { done = true; }
+
+        internal bool Ready(bool endOfFrame)
+        {
+            if (done) return false;
+            if (!owner || !owner.gameObject.activeInHierarchy) { done = true; return false; }
+            switch (waitingOn)
+            {
+                case null: return !endOfFrame;
+                case WaitForEndOfFrame _: return endOfFrame;
+                case WaitForSeconds _: return !endOfFrame && Time.time >= resumeAt;
+                case Coroutine c: return !endOfFrame && c.done;
+                case AsyncOperation op: return !endOfFrame && op.isDone;
+                case IEnumerator e: return !endOfFrame && !e.MoveNext();
+                default: return !endOfFrame;
+            }
+        }
+
+        internal void Step()
+        {
+            waitingOn = null;
+            while (!done)
+            {
+                IEnumerator top = stack.Peek();
+                bool more;
+                try
+                {
+                    more = top.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    done = true;
+                    Debug.LogException(e);
+                    return;
+                }
+                if (done) return;
+                if (!more)
+                {
+                    stack.Pop();
+                    if (stack.Count == 0) { done = true; return; }
+                    continue;
+                }
+                object y = top.Current;
+                if (y is IEnumerator nested && !(y is CustomYieldInstruction))
+                {
+                    stack.Push(nested);
+                    continue;
+                }
+                waitingOn = y;
+                if (y is WaitForSeconds w) resumeAt = Time.time + w.seconds;
+                return;
+            }
+        }
+    }
+}

@@ -1,0 +1,181 @@
+// Stand-in for the Unity player loop. The host (the example player or a test) sets the data and
+// PlayerPrefs folders, loads the first scene and calls Frame(); each frame moves time by a fixed step
+// and runs Start, FixedUpdate, the pointer, Update, coroutines, Invoke timers, LateUpdate and the
+// end-of-frame destroys.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        // Folder holding Resources/ and Scenes/ (the game's Assets folder as copied to the build output).
+        public static string DataPath = Path.Combine(AppContext.BaseDirectory, "Assets");
+        public static float TimeStep = 0.05f;
+        // Set by Application.Quit.
+        public static bool QuitRequested { get; internal set; }
+        // Runs before the Update calls of each frame (the pointer's events).
+        internal static event Action PreUpdate;
+        public static event Action OnReset;
+
+        static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly List<Behaviour> behaviours = new List<Behaviour>();
+        static readonly List<Behaviour> pendingStarts = new List<Behaviour>();
+        static readonly List<Object> destroyQueue = new List<Object>();
+        internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
+        static readonly List<Timer> timers = new List<Timer>();
+        internal static readonly List<AsyncOperation> Operations = new List<AsyncOperation>();
+        static int deadCount;
+
+        class Timer
+        {
+            public float at;
+            public Action action;
+            public object owner;
+            public string name;
+        }
+
+        internal static void Register(GameObject go) { objects.Add(go); }
+        internal static void Register(Behaviour b) { behaviours.Add(b); }
+        internal static void QueueStart(Behaviour b) { pendingStarts.Add(b); }
+        internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
+
+        internal static IEnumerable<GameObject> AllObjects()
+        {
+            for (int i = 0; i < objects.Count; i++)
+            {
+                if (!objects[i].destroyed) yield return objects[i];
+            }
+        }
+
+        internal static void Delay(float seconds, Action action, object owner = null, string name = null)
+        {
+            timers.Add(new Timer { at = Time.time + seconds, action = action, owner = owner, name = name });
+        }
+        internal static void CancelDelays(object owner, string name)
+        {
+            timers.RemoveAll(t => t.owner == owner && (name == null || t.name == name));
+        }
+        internal static bool HasDelay(object owner, string name) { return timers.Any(t => t.owner == owner && t.name == name); }
+
+        // Clears every object, scene, timer and cached resource, and sets time back to zero.
+        public static void Reset()
+        {
+            foreach (GameObject go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null) Object.DestroyImmediate(go);
+            objects.Clear(); behaviours.Clear(); pendingStarts.Clear(); destroyQueue.Clear();
+            Coroutines.Clear(); timers.Clear(); Operations.Clear();
+            Time.Reset();
+            QuitRequested = false;
+            Resources.ClearCache();
+            SceneManagement.SceneManager.Reset();
+            OnReset?.Invoke();
+        }
+
+        public static void Frame()
+        {
+            Time.Advance(TimeStep);
+            RunStarts();
+            foreach (Behaviour b in behaviours.ToArray()) if (b.Runs) Call(b, "FixedUpdate");
+            PreUpdate?.Invoke();
+            RunStarts();
+            foreach (Behaviour b in behaviours.ToArray()) if (b.Runs) Call(b, "Update");
+            RunCoroutines(false);
+            RunTimers();
+            RunOperations();
+            foreach (Behaviour b in behaviours.ToArray()) if (b.Runs) Call(b, "LateUpdate");
+            RunCoroutines(true);
+            Input.EndFrame();
+            FlushDestroys();
+            Compact();
+        }
+
+        // Runs frames for the given game time, or until the app quits.
+        public static void Run(float seconds)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end - TimeStep * 0.5f && !QuitRequested) Frame();
+        }
+
+        // Runs frames until the condition holds; false when maxSeconds of game time pass first.
+        public static bool RunUntil(Func<bool> condition, float maxSeconds = 60f)
+        {
+            float end = Time.time + maxSeconds;
+            while (!condition())
+            {
+                if (Time.time >= end || QuitRequested) return false;
+                Frame();
+            }
+            return true;
+        }
+
+        static void Call(Behaviour b, string message)
+        {
+            if (b is MonoBehaviour mb) Messages.Invoke(mb, message);
+        }
+
+        static void RunStarts()
+        {
+            while (pendingStarts.Count > 0)
+            {
+                Behaviour[] batch = pendingStarts.ToArray();
+                pendingStarts.Clear();
+                foreach (Behaviour b in batch)
+                {
+                    if (!b.destroyed && b.gameObject.activeInHierarchy && b.enabled) b.RunStart();
+                }
+            }
+        }
+
+        static void RunCoroutines(bool endOfFrame)
+        {
+            foreach (Coroutine c in Coroutines.ToArray())
+            {
+                if (c.Ready(endOfFrame)) c.Step();
+            }
+            Coroutines.RemoveAll(c => c.done);
+        }
+
+        static void RunTimers()
+        {
+            foreach (Timer t in timers.Where(t => t.at <= Time.time).ToArray())
+            {
+                timers.Remove(t);
+                try { t.action(); } catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        static void RunOperations()
+        {
+            foreach (AsyncOperation op in Operations.ToArray())
+            {
+                Operations.Remove(op);
+                try { op.onRun?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
+                op.isDone = true;
+            }
+        }
+
+        internal static void FlushDestroys()
+        {
+            while (destroyQueue.Count > 0)
+            {
+                Object[] batch = destroyQueue.ToArray();
+                destroyQueue.Clear();
+                foreach (Object o in batch)
+                {
+                    try { if (!o.destroyed) o.DestroyNow(); } catch (Exception e) { Debug.LogException(e); }
+                    deadCount++;
+                }
+            }
+        }
+
+        static void Compact()
+        {
+            if (deadCount < 500) return;
+            deadCount = 0;
+            objects.RemoveAll(g => g.destroyed);
+            behaviours.RemoveAll(b => b.destroyed);
+        }
+    }
+}
