@@ -67,6 +67,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); pendingStarts.Clear(); destroyQueue.Clear();
             Coroutines.Clear(); timers.Clear(); Operations.Clear();
             Time.Reset();
+            Random.InitState(0);
             QuitRequested = false;
             Resources.ClearCache();
             SceneManagement.SceneManager.Reset();

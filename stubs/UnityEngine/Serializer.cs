@@ -25,7 +25,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(CompilerGeneratedAttribute))) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(CompilerGeneratedAttribute))) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
                     if (!Serializable(f.FieldType)) continue;
                     list.Add(f);
@@ -124,7 +124,7 @@ namespace UnityEngine
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
                 bool rect = owner.transform is RectTransform || typeof(RectTransform).IsAssignableFrom(t) || t.Namespace == "UnityEngine.UI";
-                var go = new GameObject(name, null, rect ? typeof(RectTransform) : typeof(Transform));
+                var go = new GameObject(name, (SceneManagement.Scene)null, rect ? typeof(RectTransform) : typeof(Transform));
                 go.layer = owner.gameObject.layer;
                 go.transform.AttachTo(owner.transform);
                 if (t == typeof(GameObject)) return go;

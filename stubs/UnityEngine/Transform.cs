@@ -140,6 +140,7 @@ namespace UnityEngine
         public enum Edge { Left, Right, Top, Bottom }
 
         public Vector2 anchoredPosition;
+        public Vector3 anchoredPosition3D { get { return anchoredPosition; } set { anchoredPosition = value; } }
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
@@ -150,6 +151,14 @@ namespace UnityEngine
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             if (axis == Axis.Horizontal) sizeDelta.x = size; else sizeDelta.y = size;
+        }
+
+        // Bottom-left, top-left, top-right, bottom-right of the rect, in local space.
+        public void GetLocalCorners(Vector3[] corners)
+        {
+            Rect r = rect;
+            corners[0] = new Vector3(r.x, r.y); corners[1] = new Vector3(r.x, r.y + r.height);
+            corners[2] = new Vector3(r.x + r.width, r.y + r.height); corners[3] = new Vector3(r.x + r.width, r.y);
         }
 
         internal override void CopyLocal(Transform other)

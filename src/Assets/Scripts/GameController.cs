@@ -161,7 +161,7 @@ public class GameController : MonoBehaviour, IEventListener
                 for ( int d = 0; d < state.troopDecks.Count; d++ )
                     cardDashboard.decks[d].LoadStateDeck(state.troopDecks[d]);
 
-                Game.heroicTroopsDeck.LoadState(state.heroicDeck, forceShowTop: true);
+                Game.heroicTroopsDeck.LoadState(state.heroicDeck, instantiateCards: true);
             }
 
             yield return instance.StartCoroutine(cardDashboard.Initialize());
@@ -636,7 +636,7 @@ public class GameController : MonoBehaviour, IEventListener
         NortecCard card = c as NortecCard;
         var pos = activeDivision.hand.view;
         
-        if ( card.container.type != ContainerType.HAND )
+        if ( card.container.type != ContainerType.MARKET )
             pos = null;
         else if ( !DEBUG_MODE && activeDivision.Xenosathem < card.cost )
             pos = null;

@@ -321,7 +321,7 @@ public class CardView : MonoBehaviour {
         MoveToContainer();
     }
 
-    public IEnumerator AnimateAttack(CardView target) {
+    public IEnumerator AnimateAttack(CardView target = null) {
         bool fromTheLeft = true;
         if (target) fromTheLeft = (transform.position - target.transform.position).x <= 0f;
         var animHash = fromTheLeft ? attackRightHash : attackLeftHash;

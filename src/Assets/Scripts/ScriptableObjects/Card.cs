@@ -717,10 +717,10 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
 
         if(shouldProc && OnBeforeTakeDamage != null)
         {
-            var ctx = new ProcCtx(attacker, this, ProcType.ON_BEFORE_TAKE_DAMAGE, dmg, isCombatDmg);
-            OnBeforeTakeDamage(ctx);
-            unProccedDmg -= dmg - ctx.damage;
-            dmg = ctx.damage;
+            var beforeCtx = new ProcCtx(attacker, this, ProcType.ON_BEFORE_TAKE_DAMAGE, dmg, isCombatDmg);
+            OnBeforeTakeDamage(beforeCtx);
+            unProccedDmg -= dmg - beforeCtx.damage;
+            dmg = beforeCtx.damage;
         }
 
         if(dmg>0)

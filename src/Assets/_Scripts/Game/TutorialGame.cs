@@ -17,7 +17,7 @@ public class TutorialGame : Game
 		// Load in the game prefab
 		PhotonNetwork.InstantiateSceneObject("Game/TutorialGame", Vector3.zero, Quaternion.identity, 0, null);
 		Chat.Initialize();
-		instance.CreateLocalPlayer(CardType.NONE);
+		instance.CreateLocalPlayer((int)CardType.NONE);
 	}
 
 	protected override IEnumerator LoadGameLevel()
@@ -49,7 +49,7 @@ public class TutorialGame : Game
 		}
 		
 		mk3Deck.card_id = CardID.MKIII_PLASMA_ARC_SHOTGUN;
-		mk3Deck.cardCount = Game.divisions.Count*2+1;
+		mk3Deck.cardCount = instance.divisions.Count*2+1;
 		yield return StartCoroutine( mk3Deck.Initialize() );
 		
 		// This has to be done seprerately because of Validation, you have to REMOVE the cards you're using
@@ -64,7 +64,7 @@ public class TutorialGame : Game
 		}
 		
 		mk2Deck.card_id = CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE;
-		mk2Deck.cardCount = Game.divisions.Count*2+1;
+		mk2Deck.cardCount = instance.divisions.Count*2+1;
 		yield return StartCoroutine( mk2Deck.Initialize() );
 
 		itemsBag.Remove( CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE );
@@ -78,7 +78,7 @@ public class TutorialGame : Game
 		}
 		
 		tspDeck.card_id = CardID.TSP_LIFEGUARD_ARMOR;
-		tspDeck.cardCount = Game.divisions.Count*2+1;
+		tspDeck.cardCount = instance.divisions.Count*2+1;
 		yield return StartCoroutine( tspDeck.Initialize() );
 		
 		itemsBag.Remove( CardID.TSP_LIFEGUARD_ARMOR );

@@ -285,7 +285,7 @@ public class CardContainer : Photon.MonoBehaviour
 	/******************** Enumerable Interface ***********************/
 	
 	/* Allows us to iterate over this deck's cards */
-	public IEnumerator GetEnumerator()
+	public IEnumerator<Card> GetEnumerator()
 	{
 		int index = 0;
 		while(index < cards.Count)

@@ -117,7 +117,7 @@ public class SoundManager : MonoBehaviour
 		else
 		{
 			AudioClip nextTrack;
-			if(!Game.instance || Game.currentPhase == Game.Phase.MAIN)
+			if(!Game.instance || Game.currentPhase == GamePhase.PRE_GAME)
 				nextTrack = soundtracks[0];
 			else
 				nextTrack = RandomTrack();

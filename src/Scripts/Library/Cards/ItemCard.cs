@@ -59,7 +59,7 @@ public class ItemCard : NortecCard {
         }
     }
 
-    public override void Trash(CardContainer target, bool force = false) {
+    public override void Trash(CardContainer target = null, bool force = false) {
         if (equipee)
         {
             Debug.Log(this + " unequipping from " + equipee);

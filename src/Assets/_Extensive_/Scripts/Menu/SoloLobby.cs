@@ -126,7 +126,7 @@ public class SoloLobby : Menu
 
         foreach (Expansion xp in expansions)
         {
-            if (xp.id == Expansion.Id.OLD_WORLD) {
+            if (xp.id == ExpansionID.CORE_GAME) {
                 continue;
             }
             

@@ -39,7 +39,7 @@ public class XenostoreMenu : Menu
 
         foreach (Expansion xp in ExpansionManager.AllExpansions())
         {
-            if (xp.id == Expansion.Id.OLD_WORLD)
+            if (xp.id == ExpansionID.CORE_GAME)
             {
                 continue;
             }

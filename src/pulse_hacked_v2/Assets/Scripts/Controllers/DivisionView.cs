@@ -35,7 +35,7 @@ public class DivisionView : CardView
     // Every frame
     protected override void FixedUpdate()
     {
-        if(Game.currentPhase == TurnPhase.DEPLOY)
+        if(Game.currentPhase == GamePhase.DEPLOY)
             return;
         
         CheckGlowStatus();

@@ -1,0 +1,15 @@
+public enum ProcType
+{
+    ON_TOOK_DAMAGE,
+    ON_ATTACK,
+    ON_DEATH,
+    ON_REVEAL,
+    ON_BEFORE_REVEAL,
+    ON_KILL,
+    ON_BASE_DAMAGE,
+    ON_ATTACK_DAMAGE,
+    ON_BEFORE_ATTACK,
+    ON_AFTER_DEATH,
+    ON_BEFORE_TAKE_DAMAGE,
+    ON_WILL_KILL
+}

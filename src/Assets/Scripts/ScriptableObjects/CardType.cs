@@ -1,0 +1,13 @@
+public enum CardType
+{
+	NONE,
+	TROOP,
+	HIVE,
+	ITEM,
+	DIVISION,
+	RESOURCE,
+	NORTEC_TROOP = TROOP,
+	NORTEC = TROOP,
+	UNIT = TROOP,
+	ANIMAL = TROOP
+}

@@ -1,0 +1,5 @@
+public enum DashboardType
+{
+    WAVE,
+    ITEM
+}

@@ -1,0 +1,8 @@
+public enum ContainerOperation
+{
+	ADDED,
+	REMOVED,
+	TRASHED,
+	ADD = ADDED,
+	Add = ADDED
+}

@@ -1,0 +1,15 @@
+public enum ContainerType
+{
+	DECK,
+	HAND,
+	LANE,
+	MARKET,
+	WAVE,
+	HEROIC,
+	DIVISION,
+	LIMBO,
+	DRAWER,
+	HQ = MARKET,
+	PLAYER_CARDS = MARKET,
+	ACQUISITION = MARKET
+}

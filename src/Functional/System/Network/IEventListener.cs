@@ -1,0 +1,4 @@
+public interface IEventListener
+{
+	void Notify(Notification n, object data);
+}

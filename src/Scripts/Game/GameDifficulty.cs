@@ -1,0 +1,6 @@
+public enum GameDifficulty
+{
+	EASY = 20,
+	NORMAL = 15,
+	HARD = 10
+}

@@ -1,0 +1,13 @@
+public enum GamePhase
+{
+	PRE_GAME,
+	GAME_START,
+	DRAW,
+	ACQUIRE,
+	DEPLOY,
+	COMBAT,
+	WRAP_UP,
+	GAME_OVER,
+	OFF,
+	WAITING = PRE_GAME
+}

@@ -1,0 +1,6 @@
+public enum GameStartMode
+{
+	NORMAL,
+	LOAD,
+	TUTORIAL
+}

@@ -1,0 +1,12 @@
+public enum ItemTrait
+{
+    NONE,
+    ARMOR,
+    WEAPON,
+    GRAFT,
+    PSYCHOGENIC,
+    MEDICAL,
+    TECHNOLOGY,
+    EQUIPMENT,
+    INSTANT
+}

@@ -1,0 +1,474 @@
+// Stand-in for Photon PUN classic's PhotonNetwork: offline mode, an in-process lobby (no network), RPCs run locally, network instantiation.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using ExitGames.Client.Photon;
+using UnityEngine;
+
+public enum ConnectionState { Disconnected, Connecting, Connected }
+public enum DisconnectCause { ExceptionOnConnect, TimeoutDisconnect, DisconnectByServer }
+
+public class NetworkingPeer
+{
+    public int DisconnectTimeout;
+}
+
+public static class PhotonNetwork
+{
+    static bool offline, inLobby;
+    static ConnectionState state;
+    static int lastViewId, epoch;
+    static readonly List<Room> listed = new List<Room>();
+    static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
+    static readonly List<GameObject> instantiated = new List<GameObject>();
+    static readonly List<Action> pending = new List<Action>();
+    static readonly Dictionary<(Type, string), List<MethodInfo>> rpcMethods = new Dictionary<(Type, string), List<MethodInfo>>();
+
+    static PhotonNetwork()
+    {
+        EngineHost.OnReset += Reset;
+        EngineHost.PreUpdate += Deliver;
+        Reset();
+    }
+
+    static void Reset()
+    {
+        offline = inLobby = false;
+        state = ConnectionState.Disconnected;
+        autoJoinLobby = true;
+        room = null;
+        player = new PhotonPlayer("");
+        networkingPeer = new NetworkingPeer();
+        lastViewId = 1000;
+        listed.Clear(); views.Clear(); instantiated.Clear();
+        Cancel();
+    }
+
+    public static bool autoJoinLobby { get; set; }
+    public static PhotonPlayer player { get; private set; }
+    public static Room room { get; private set; }
+    public static NetworkingPeer networkingPeer { get; private set; }
+    public static TypedLobby lobby { get; } = new TypedLobby();
+    public static string playerName { get { return player.name; } set { player.name = value; } }
+
+    public static ConnectionState connectionState { get { return offline ? ConnectionState.Connected : state; } }
+    public static bool connected { get { return connectionState == ConnectionState.Connected; } }
+    public static bool connectedAndReady { get { return connected; } }
+    public static bool insideLobby { get { return !offline && inLobby; } }
+
+    internal static PhotonPlayer MasterPlayer { get { return room != null ? room.master : offline ? player : null; } }
+    public static bool isMasterClient { get { return MasterPlayer == player; } }
+    public static bool isNonMasterClientInRoom { get { return room != null && !isMasterClient; } }
+
+    public static bool offlineMode
+    {
+        get { return offline; }
+        set
+        {
+            if (value == offline) return;
+            if (value && connected)
+            {
+                Debug.LogError("Can't start OFFLINE mode while connected!");
+                return;
+            }
+            Cancel();
+            DropRoom();
+            inLobby = false;
+            state = ConnectionState.Disconnected;
+            offline = value;
+            if (value) SendToAll("OnConnectedToMaster");
+        }
+    }
+
+    // [] Connection and lobby: answers come on a following frame, as from a server
+    public static bool ConnectUsingSettings(string gameVersion)
+    {
+        offlineMode = false;
+        if (state != ConnectionState.Disconnected)
+        {
+            Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'. Current state: " + state);
+            return false;
+        }
+        state = ConnectionState.Connecting;
+        Later(() => { state = ConnectionState.Connected; AtMaster(); });
+        return true;
+    }
+
+    public static bool JoinLobby()
+    {
+        if (offline || state != ConnectionState.Connected) return false;
+        Later(() =>
+        {
+            if (room != null || inLobby) return;
+            inLobby = true;
+            SendToAll("OnJoinedLobby");
+        });
+        return true;
+    }
+
+    public static void Disconnect()
+    {
+        if (!offline && state == ConnectionState.Disconnected) return;
+        Cancel();
+        DropRoom();
+        offline = inLobby = false;
+        state = ConnectionState.Disconnected;
+        SendToAll("OnDisconnectedFromPhoton");
+    }
+
+    public static RoomInfo[] GetRoomList()
+    {
+        return insideLobby ? listed.Where(r => r.visible).Select(r => r.Listing()).ToArray() : new RoomInfo[0];
+    }
+
+    // [] Rooms: offline mode answers at once, as PUN does
+    public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+    {
+        if (!CanEnterRoom("CreateRoom")) return false;
+        if (offline) Enter(new Room(roomName, roomOptions), true);
+        else Later(() =>
+        {
+            if (listed.Any(r => r.name == roomName))
+            {
+                SendToAll("OnPhotonCreateRoomFailed", new object[] { (short)32766, "A game with the specified id already exist." });
+                return;
+            }
+            var created = new Room(roomName, roomOptions);
+            listed.Add(created);
+            Enter(created, true);
+        });
+        return true;
+    }
+
+    public static bool JoinRoom(string roomName)
+    {
+        if (!CanEnterRoom("JoinRoom")) return false;
+        if (offline) Enter(new Room(roomName, null), false);
+        else Later(() =>
+        {
+            Room r = listed.FirstOrDefault(x => x.name == roomName);
+            if (r == null) SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" });
+            else if (!r.open) SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32764, "Game closed" });
+            else if (r.IsFull) SendToAll("OnPhotonJoinRoomFailed", new object[] { (short)32765, "Game full" });
+            else Enter(r, false);
+        });
+        return true;
+    }
+
+    public static bool JoinRandomRoom()
+    {
+        if (!CanEnterRoom("JoinRandomRoom")) return false;
+        if (offline) Enter(new Room("offline room", null), true);
+        else Later(() =>
+        {
+            Room r = listed.FirstOrDefault(x => x.open && x.visible && !x.IsFull);
+            if (r == null) SendToAll("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
+            else Enter(r, false);
+        });
+        return true;
+    }
+
+    public static bool LeaveRoom()
+    {
+        if (offline)
+        {
+            DropRoom();
+            SendToAll("OnLeftRoom");
+            return true;
+        }
+        if (room == null)
+        {
+            Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one. State: " + connectionState);
+            return false;
+        }
+        Later(() =>
+        {
+            if (room == null) return;
+            DropRoom();
+            SendToAll("OnLeftRoom");
+            AtMaster();
+        });
+        return true;
+    }
+
+    // The kicked player's client leaves the room; the others then hear that it left.
+    public static bool CloseConnection(PhotonPlayer kickPlayer)
+    {
+        if (!isMasterClient || room == null)
+        {
+            Debug.LogError("CloseConnection: Only the masterclient can kick another player.");
+            return false;
+        }
+        if (kickPlayer == null || kickPlayer == player || !room.players.Contains(kickPlayer))
+        {
+            Debug.LogError("CloseConnection: No such player connected!");
+            return false;
+        }
+        Later(() => { if (room != null && room.players.Contains(kickPlayer)) RemoteLeft(kickPlayer); });
+        return true;
+    }
+
+    static void RemoteLeft(PhotonPlayer remote)
+    {
+        PhotonPlayer master = room.master;
+        room.Remove(remote);
+        SendToAll("OnPhotonPlayerDisconnected", remote);
+        if (room != null && room.master != master) SendToAll("OnMasterClientSwitched", room.master);
+    }
+
+    static bool CanEnterRoom(string call)
+    {
+        if (room != null) Debug.LogError(call + " failed. You still have to leave a room to enter another.");
+        else if (!connected) Debug.LogError(call + " failed. Client is not on Master Server or not yet ready to call operations.");
+        else return true;
+        return false;
+    }
+
+    static void Enter(Room r, bool created)
+    {
+        inLobby = false;
+        room = r;
+        r.Add(player);
+        if (created) SendToAll("OnCreatedRoom");
+        SendToAll("OnJoinedRoom");
+    }
+
+    static void AtMaster()
+    {
+        if (!autoJoinLobby)
+        {
+            SendToAll("OnConnectedToMaster");
+            return;
+        }
+        inLobby = true;
+        SendToAll("OnJoinedLobby");
+    }
+
+    // Leaving a room removes what was instantiated in it, as PUN's cleanup does.
+    static void DropRoom()
+    {
+        if (room == null) return;
+        room.Remove(player);
+        if (room.playerCount == 0) listed.Remove(room);
+        room = null;
+        player.ID = -1;
+        foreach (GameObject go in instantiated.ToArray()) Destroy(go);
+        instantiated.Clear();
+    }
+
+    // [] Instantiation and views
+    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data = null)
+    {
+        return Spawn(prefabName, position, rotation, data, player);
+    }
+
+    public static GameObject InstantiateSceneObject(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
+    {
+        if (!isMasterClient)
+        {
+            Debug.LogError("Failed to InstantiateSceneObject prefab: " + prefabName + ". Client is not MasterClient.");
+            return null;
+        }
+        return Spawn(prefabName, position, rotation, data, null);
+    }
+
+    static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, object[] data, PhotonPlayer owner)
+    {
+        if (room == null)
+        {
+            Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room.");
+            return null;
+        }
+        GameObject prefab = Resources.Load<GameObject>(prefabName);
+        if (prefab == null)
+        {
+            Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder (and not in a subfolder)");
+            return null;
+        }
+        var packed = (object[])Pack(data);
+        var go = (GameObject)UnityEngine.Object.Clone(prefab, null, position, rotation, copy =>
+        {
+            foreach (PhotonView v in copy.GetComponentsInChildren<PhotonView>(true))
+            {
+                while (views.ContainsKey(++lastViewId)) {}
+                v.viewID = lastViewId;
+                v.owner = owner;
+                v.instantiationData = packed;
+                Register(v);
+            }
+        });
+        instantiated.Add(go);
+        go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(player), SendMessageOptions.DontRequireReceiver);
+        return go;
+    }
+
+    public static void Destroy(PhotonView targetView) { Destroy(targetView.gameObject); }
+
+    public static void Destroy(GameObject targetGo)
+    {
+        if (!targetGo) return;
+        foreach (PhotonView v in targetGo.GetComponentsInChildren<PhotonView>(true)) Unregister(v);
+        instantiated.Remove(targetGo);
+        UnityEngine.Object.Destroy(targetGo);
+    }
+
+    internal static void Register(PhotonView v)
+    {
+        if (views.TryGetValue(v.viewID, out PhotonView old) && old && !ReferenceEquals(old, v))
+            Debug.LogError("PhotonView ID duplicate found: " + v.viewID + ". New: " + v + " old: " + old + ". The new one replaces the old.");
+        views[v.viewID] = v;
+    }
+
+    internal static void Unregister(PhotonView v)
+    {
+        if (views.TryGetValue(v.viewID, out PhotonView known) && ReferenceEquals(known, v)) views.Remove(v.viewID);
+    }
+
+    internal static PhotonView FindView(int viewID)
+    {
+        return views.TryGetValue(viewID, out PhotonView v) && v ? v : null;
+    }
+
+    // [] RPCs: run at once on this client's object, or on nobody (no other client exists)
+    internal static void Rpc(PhotonView view, string methodName, bool local, object[] args)
+    {
+        if (room == null)
+        {
+            Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all.");
+            return;
+        }
+        if (!local) return;
+        if (!ReferenceEquals(FindView(view.viewID), view))
+        {
+            Debug.LogError("Received RPC \"" + methodName + "\" for viewID " + view.viewID + " but this PhotonView does not exist!");
+            return;
+        }
+        object[] packed = (args ?? new object[0]).Select(Pack).ToArray();
+        int calls = 0;
+        foreach (UnityEngine.MonoBehaviour mb in view.GetComponents<UnityEngine.MonoBehaviour>())
+        {
+            foreach (MethodInfo m in RpcMethods(mb.GetType(), methodName))
+            {
+                object[] call = Bind(m.GetParameters(), packed);
+                if (call == null) continue;
+                calls++;
+                try { m.Invoke(mb, call); }
+                catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            }
+        }
+        if (calls == 0)
+            Debug.LogError("PhotonView with ID " + view.viewID + " has no method \"" + methodName + "\" marked with [PunRPC] that takes "
+                + packed.Length + " argument(s): " + string.Join(", ", packed.Select(a => a?.GetType().Name ?? "null")));
+    }
+
+    static List<MethodInfo> RpcMethods(Type type, string name)
+    {
+        if (rpcMethods.TryGetValue((type, name), out List<MethodInfo> found)) return found;
+        found = new List<MethodInfo>();
+        var overridden = new HashSet<MethodInfo>();
+        for (Type t = type; t != null && t != typeof(UnityEngine.MonoBehaviour); t = t.BaseType)
+        {
+            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (m.Name == name && m.IsDefined(typeof(PunRPC), true) && overridden.Add(m.GetBaseDefinition())) found.Add(m);
+            }
+        }
+        return rpcMethods[(type, name)] = found;
+    }
+
+    // The call's arguments when they fit the method, with the PhotonMessageInfo last where it is declared.
+    static object[] Bind(ParameterInfo[] ps, object[] args)
+    {
+        bool withInfo = ps.Length == args.Length + 1 && ps[args.Length].ParameterType == typeof(PhotonMessageInfo);
+        if (ps.Length != args.Length && !withInfo) return null;
+        var call = new object[ps.Length];
+        for (int i = 0; i < args.Length; i++)
+        {
+            Type t = ps[i].ParameterType;
+            object a = args[i];
+            if (a == null ? t.IsValueType : !t.IsInstanceOfType(a) && !(t.IsEnum && a.GetType() == Enum.GetUnderlyingType(t))) return null;
+            call[i] = a != null && t.IsEnum ? Enum.ToObject(t, a) : a;
+        }
+        if (withInfo) call[args.Length] = new PhotonMessageInfo(player);
+        return call;
+    }
+
+    // A value as PUN's serialization hands it over: enums as their numbers, arrays and tables copied.
+    internal static object Pack(object value)
+    {
+        if (value is Enum) return Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType()));
+        if (value is Array arr)
+        {
+            Type et = arr.GetType().GetElementType();
+            Array copy = Array.CreateInstance(et.IsEnum ? Enum.GetUnderlyingType(et) : et, arr.Length);
+            for (int i = 0; i < arr.Length; i++) copy.SetValue(Pack(arr.GetValue(i)), i);
+            return copy;
+        }
+        if (value is Hashtable table)
+        {
+            var copy = new Hashtable();
+            foreach (var p in table) copy[Pack(p.Key)] = Pack(p.Value);
+            return copy;
+        }
+        return value;
+    }
+
+    // [] Callbacks: sent by name to every active object, as PUN's SendMonoMessage
+    static void SendToAll(string message, object arg = null)
+    {
+        foreach (GameObject go in GameObject.AllInScenes().Where(g => g.activeInHierarchy).ToArray())
+        {
+            if (go) go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+
+    static void Later(Action action)
+    {
+        int at = epoch;
+        pending.Add(() => { if (at == epoch) action(); });
+    }
+
+    static void Cancel()
+    {
+        epoch++;
+        pending.Clear();
+    }
+
+    static void Deliver()
+    {
+        Action[] batch = pending.ToArray();
+        pending.Clear();
+        foreach (Action a in batch) a();
+    }
+
+    // [] For tests and the example: the other side of the network, which no client here can reach
+    public static class StandIn
+    {
+        public static Room AddListedRoom(string name, int maxPlayers, Hashtable props)
+        {
+            var r = new Room(name, new RoomOptions { maxPlayers = maxPlayers });
+            r.Add(new PhotonPlayer("Host"));
+            r.SetCustomProperties(props);
+            r.lobbyProps = r.customProperties.Keys.OfType<string>().ToArray();
+            listed.Add(r);
+            return r;
+        }
+
+        public static PhotonPlayer AddRemotePlayer(string name)
+        {
+            if (room == null) throw new InvalidOperationException("AddRemotePlayer: the local client is not in a room.");
+            var p = new PhotonPlayer(name);
+            room.Add(p);
+            SendToAll("OnPhotonPlayerConnected", p);
+            return p;
+        }
+
+        public static void RemoveRemotePlayer(PhotonPlayer remote)
+        {
+            if (room == null || remote == player || !room.players.Contains(remote)) throw new InvalidOperationException("RemoveRemotePlayer: not a remote player of this room.");
+            RemoteLeft(remote);
+        }
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for Unity's animation: the legacy Animation with its clips and curves, and the Animator.
+// Nothing moves: an animation played ends at once (an Animator's state played lasts to the end of that frame).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AnimationCurve
+    {
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) { return new AnimationCurve(); }
+    }
+
+    public class AnimationClip : Object
+    {
+        public bool legacy;
+
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {}
+    }
+
+    public class Animation : Behaviour
+    {
+        public AnimationClip clip;
+        public List<AnimationClip> clips = new List<AnimationClip>();
+
+        public bool isPlaying { get { return false; } }
+
+        public void AddClip(AnimationClip clip, string newName) { clips.Add(clip); }
+        public void Play() {}
+        public void Play(string animation) {}
+        public void Rewind() {}
+    }
+
+    public struct AnimatorStateInfo
+    {
+        public int shortNameHash;
+    }
+
+    public class Animator : Behaviour
+    {
+        int stateHash, playedFrame = -1;
+
+        public static int StringToHash(string name)
+        {
+            int hash = 17;
+            foreach (char c in name) hash = hash * 31 + c;
+            return hash;
+        }
+
+        public void Play(int stateNameHash)
+        {
+            stateHash = stateNameHash;
+            playedFrame = Time.frameCount;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { shortNameHash = playedFrame == Time.frameCount ? stateHash : 0 };
+        }
+    }
+}
