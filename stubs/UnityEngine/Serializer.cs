@@ -99,7 +99,8 @@ namespace UnityEngine
                 if (v is Object obj && obj) continue;
                 if (v != null && !(v is Object))
                 {
-                    if (!t.IsValueType && !(v is string) && !(v is IList)) FillDefaults(v, owner, placeholders);
+                    if (v is IList list) { foreach (object e in list) if (e != null && !(e is Object) && !(e is string) && !e.GetType().IsValueType) FillDefaults(e, owner, placeholders); }
+                    else if (!t.IsValueType && !(v is string)) FillDefaults(v, owner, placeholders);
                     continue;
                 }
                 if (t == typeof(string)) f.SetValue(target, "");

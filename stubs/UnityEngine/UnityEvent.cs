@@ -46,7 +46,7 @@ namespace UnityEngine.Events
                     if (m == null) continue;
                     ParameterInfo[] ps = m.GetParameters();
                     object[] args = ps.Length == 0 ? null
-                        : new[] { call.argument != null ? Messages.Convert(call.argument, ps[0].ParameterType)
+                        : new[] { !string.IsNullOrEmpty(call.argument) ? Messages.Convert(call.argument, ps[0].ParameterType)
                                   : dynamicArgs.Length > 0 ? dynamicArgs[0] : Messages.Convert(null, ps[0].ParameterType) };
                     try { m.Invoke(c, args); }
                     catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }

@@ -148,7 +148,7 @@ namespace UnityEngine.UI
         internal void ProcessKeys()
         {
             if (!editing || !isActiveAndEnabled) return;
-            text += Input.Typed;
+            foreach (char ch in Input.Typed) text = ch != '\b' ? text + ch : text.Length > 0 ? text.Substring(0, text.Length - 1) : text;
             if (Input.GetKeyDown(KeyCode.Escape))
             {
                 canceled = true;

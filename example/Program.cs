@@ -1,0 +1,148 @@
+// The host: the Unity player as a console program. It loads the first scene, runs frames and passes on the
+// user's actions read from standard input, one a line:
+//   tap <name or label>        taps the button (or object) of that name, or whose text says it
+//   key <KeyCode>              presses a key (e.g. Escape)
+//   type <field> <text>        taps an input field, erases it, types the text and presses Return
+//   drag <from> <to>           drags one object onto another through the pointer
+//   wait <seconds>             lets the game run
+//   show                       prints what the screen holds
+// Options: --data <folder> (PlayerPrefs and the save file; default ./xenoshyft-data), --scene <first scene>.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using Object = UnityEngine.Object;
+
+static class Program
+{
+    const float settle = 2f;
+
+    static int Main(string[] args)
+    {
+        string data = "xenoshyft-data", scene = "OBBDownloader";
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--data") data = args[i + 1];
+            else if (args[i] == "--scene") scene = args[i + 1];
+        }
+        Directory.CreateDirectory(data);
+        PlayerPrefs.Folder = Path.GetFullPath(data);
+        Application.persistentDataPath = Path.GetFullPath(data);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        EngineHost.Run(settle);
+
+        string line;
+        while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            string[] parts = line.Split(' ', 2);
+            string rest = parts.Length > 1 ? parts[1] : "";
+            switch (parts[0])
+            {
+                case "tap": Tap(rest); break;
+                case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); EngineHost.Run(settle); break;
+                case "type": TypeInto(rest); break;
+                case "drag": Drag(rest); break;
+                case "wait": EngineHost.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
+                case "show": Show(); break;
+                default: Console.WriteLine("? unknown action: " + parts[0]); break;
+            }
+        }
+        return 0;
+    }
+
+    static IEnumerable<GameObject> Active()
+    {
+        return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy);
+    }
+
+    static string Label(GameObject go)
+    {
+        Text t = go.GetComponentInChildren<Text>();
+        return t ? t.text : "";
+    }
+
+    // The newest active object that can be pressed, named so or labelled so; else any active object of that name.
+    static GameObject Find(string name)
+    {
+        var all = Active().OrderByDescending(g => g.GetInstanceID()).ToList();
+        Func<GameObject, bool> pressable = g => g.GetComponent<IPointerClickHandler>() != null || g.GetComponent<IPointerDownHandler>() != null;
+        return all.FirstOrDefault(g => pressable(g) && string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase))
+            ?? all.FirstOrDefault(g => pressable(g) && string.Equals(Label(g), name, StringComparison.OrdinalIgnoreCase))
+            ?? all.FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase));
+    }
+
+    static bool Tap(string name, bool settleAfter = true)
+    {
+        GameObject go = Find(name);
+        if (!go) { Console.WriteLine("? nothing to tap named " + name); return false; }
+        Input.SetPointer(go);
+        Input.PointerDown();
+        EngineHost.Frame();
+        Input.PointerUp();
+        EngineHost.Frame();
+        Input.SetPointer(null);
+        if (settleAfter) EngineHost.Run(settle);
+        return true;
+    }
+
+    static void TypeInto(string rest)
+    {
+        string[] parts = rest.Split(' ', 2);
+        if (!Tap(parts[0], false)) return;
+        InputField field = Find(parts[0]).GetComponent<InputField>();
+        Input.TypeText(new string('\b', field ? field.text.Length : 0) + (parts.Length > 1 ? parts[1] : ""));
+        EngineHost.Frame();
+        Input.PressKey(KeyCode.Return);
+        EngineHost.Run(settle);
+    }
+
+    static void Drag(string rest)
+    {
+        string[] parts = rest.Split(' ');
+        GameObject from = Find(parts[0]), to = parts.Length > 1 ? Find(parts[1]) : null;
+        if (!from || !to) { Console.WriteLine("? nothing to drag: " + rest); return; }
+        Input.SetPointer(from);
+        Input.PointerDown();
+        EngineHost.Frame();
+        Input.SetPointer(to);
+        EngineHost.Run(0.5f);
+        Input.PointerUp();
+        EngineHost.Frame();
+        Input.SetPointer(null);
+        EngineHost.Run(settle);
+    }
+
+    // The active canvases and what they show: texts, buttons, toggles, sliders and input fields, indented by depth.
+    static void Show()
+    {
+        foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.transform.parent == null || !c.transform.parent.GetComponentInParent<Canvas>()))
+        {
+            Console.WriteLine("[" + canvas.name + "]");
+            Print(canvas.transform, 1);
+        }
+    }
+
+    static void Print(Transform t, int depth)
+    {
+        foreach (Transform child in t)
+        {
+            GameObject go = child.gameObject;
+            if (!go.activeInHierarchy) continue;
+            string pad = new string(' ', depth * 2), what = null;
+            if (go.GetComponent<Button>() is Button b) what = "(" + go.name + ")" + (b.interactable ? "" : " disabled");
+            else if (go.GetComponent<Toggle>() is Toggle tg) what = "[" + (tg.isOn ? "x" : " ") + "] " + go.name;
+            else if (go.GetComponent<Slider>() is Slider s) what = go.name + " = " + s.value.ToString("0.##");
+            else if (go.GetComponent<InputField>() is InputField f) what = go.name + ": \"" + f.text + "\"";
+            else if (go.GetComponent<Text>() is Text x && x.text.Length > 0 && !go.transform.parent.GetComponent<Selectable>()) what = "\"" + x.text + "\"";
+            else if (child.childCount > 0 && go.transform is RectTransform && (depth == 1 || depth == 2 && !go.GetComponent<UIBehaviour>())) what = go.name + ":";
+            if (what != null) Console.WriteLine(pad + what + (go.GetComponent<Button>() && Label(go).Length > 0 ? " \"" + Label(go) + "\"" : ""));
+            Print(child, what != null ? depth + 1 : depth);
+        }
+    }
+}
