@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -67,14 +68,23 @@ static class Program
         return t ? t.text : "";
     }
 
-    // The newest active object that can be pressed, named so or labelled so; else any active object of that name.
+    // The newest active object that can be pressed, named so or labelled so; else any active object of that name,
+    // one that the pointer can hit first. "Parent/Child" names an object by its parent too; '*' matches any text.
     static GameObject Find(string name)
     {
         var all = Active().OrderByDescending(g => g.GetInstanceID()).ToList();
+        int slash = name.LastIndexOf('/');
+        string parent = slash > 0 ? name.Substring(0, slash) : null, leaf = name.Substring(slash + 1);
+        Func<GameObject, bool> named = g => Glob(g.name, leaf) && (parent == null || g.transform.parent && Glob(g.transform.parent.name, parent));
         Func<GameObject, bool> pressable = g => g.GetComponent<IPointerClickHandler>() != null || g.GetComponent<IPointerDownHandler>() != null;
-        return all.FirstOrDefault(g => pressable(g) && string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase))
-            ?? all.FirstOrDefault(g => pressable(g) && string.Equals(Label(g), name, StringComparison.OrdinalIgnoreCase))
-            ?? all.FirstOrDefault(g => string.Equals(g.name, name, StringComparison.OrdinalIgnoreCase));
+        return all.FirstOrDefault(g => pressable(g) && named(g))
+            ?? all.FirstOrDefault(g => pressable(g) && parent == null && Glob(Label(g), leaf))
+            ?? all.Where(named).OrderByDescending(g => g.GetComponent<Collider>() is Collider c && c.enabled).FirstOrDefault();
+    }
+
+    static bool Glob(string s, string pattern)
+    {
+        return Regex.IsMatch(s, "^" + Regex.Escape(pattern).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase);
     }
 
     static bool Tap(string name, bool settleAfter = true)
@@ -118,17 +128,36 @@ static class Program
         EngineHost.Run(settle);
     }
 
-    // The active canvases and what they show: texts, buttons, toggles, sliders and input fields, indented by depth.
+    // The active canvases and what they show: texts, buttons, toggles, sliders and input fields, indented by depth;
+    // in a game, the board: phase, base, each division's xenosathem, hand, deck, lanes, and the market's top cards.
     static void Show()
     {
+        if (Game.instance && Game.instance.divisions.Count > 0 && Game.instance.divisions[0].lane)
+        {
+            Console.WriteLine("[Board] " + Game.currentPhase + (Game.currentPhase == GamePhase.COMBAT ? "/" + Game.combatPhase : "")
+                + " round " + Game.round + " wave " + Game.wave + " base HP " + Game.baseHP + (Player.Ready ? " ready" : ""));
+            foreach (Division d in Game.instance.divisions)
+            {
+                Console.WriteLine("  " + d.id + " xenosathem " + d.Xenosathem + " hand [" + string.Join(", ", d.hand.cards.Select(Card)) + "] deck " + d.deck.Count + " trash " + d.deck.trash.Count);
+                Console.WriteLine("    lane " + string.Join(" | ", d.lane.nortecSlots.Select(l => string.Join(", ", l.cards.Select(Card)))) + " || hive " + string.Join(", ", d.lane.hiveLane.cards.Select(Card)));
+            }
+            Console.WriteLine("  market " + string.Join(" ", Game.troopDecks.Concat(Game.itemDecks).Select(x => (x.TopCard ? x.TopCard.id.ToString() : "-") + " x" + x.Count)));
+        }
         foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.transform.parent == null || !c.transform.parent.GetComponentInParent<Canvas>()))
         {
-            Console.WriteLine("[" + canvas.name + "]");
-            Print(canvas.transform, 1);
+            var shown = new StringWriter();
+            Print(canvas.transform, 1, shown);
+            if (shown.ToString().Length > 0) Console.Write("[" + canvas.name + "]\n" + shown);
         }
     }
 
-    static void Print(Transform t, int depth)
+    static string Card(Card c)
+    {
+        return !c ? "-" : !c.revealed ? "?" : c.id + (c.type == CardType.TROOP || c.type == CardType.HIVE ? " " + c.power + "/" + (c.hp - c.damage) : "")
+            + string.Concat(c.equipment.Select(e => " +" + e.id));
+    }
+
+    static void Print(Transform t, int depth, TextWriter output)
     {
         foreach (Transform child in t)
         {
@@ -141,8 +170,8 @@ static class Program
             else if (go.GetComponent<InputField>() is InputField f) what = go.name + ": \"" + f.text + "\"";
             else if (go.GetComponent<Text>() is Text x && x.text.Length > 0 && !go.transform.parent.GetComponent<Selectable>()) what = "\"" + x.text + "\"";
             else if (child.childCount > 0 && go.transform is RectTransform && (depth == 1 || depth == 2 && !go.GetComponent<UIBehaviour>())) what = go.name + ":";
-            if (what != null) Console.WriteLine(pad + what + (go.GetComponent<Button>() && Label(go).Length > 0 ? " \"" + Label(go) + "\"" : ""));
-            Print(child, what != null ? depth + 1 : depth);
+            if (what != null) output.WriteLine(pad + what + (go.GetComponent<Button>() && Label(go).Length > 0 ? " \"" + Label(go) + "\"" : ""));
+            Print(child, what != null ? depth + 1 : depth, output);
         }
     }
 }

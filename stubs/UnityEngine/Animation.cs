@@ -1,5 +1,5 @@
 // Stand-in for Unity's animation: the legacy Animation with its clips and curves, and the Animator.
-// Nothing moves: an animation played ends at once (an Animator's state played lasts to the end of that frame).
+// Nothing moves: an animation played ends at once, lasting to the end of that frame (as an Animator's state played).
 using System;
 using System.Collections.Generic;
 
@@ -21,12 +21,13 @@ namespace UnityEngine
     {
         public AnimationClip clip;
         public List<AnimationClip> clips = new List<AnimationClip>();
+        int playedFrame = -1;
 
-        public bool isPlaying { get { return false; } }
+        public bool isPlaying { get { return playedFrame == Time.frameCount; } }
 
         public void AddClip(AnimationClip clip, string newName) { clips.Add(clip); }
-        public void Play() {}
-        public void Play(string animation) {}
+        public void Play() { playedFrame = Time.frameCount; }
+        public void Play(string animation) { playedFrame = Time.frameCount; }
         public void Rewind() {}
     }
 

@@ -91,6 +91,15 @@ namespace UnityEngine
             }
         }
 
+        // A routine waiting on this one goes on in the same frame, as soon as this one ends.
+        void ResumeWaiters()
+        {
+            foreach (Coroutine c in EngineHost.Coroutines.ToArray())
+            {
+                if (c.waitingOn == this && c.Ready(false)) c.Step();
+            }
+        }
+
         internal void Step()
         {
             waitingOn = null;
@@ -112,7 +121,7 @@ namespace UnityEngine
                 if (!more)
                 {
                     stack.Pop();
-                    if (stack.Count == 0) { done = true; return; }
+                    if (stack.Count == 0) { done = true; ResumeWaiters(); return; }
                     continue;
                 }
                 object y = top.Current;

@@ -21,7 +21,11 @@ namespace UnityEngine
         public static event Action OnReset;
 
         static readonly List<GameObject> objects = new List<GameObject>();
-        static readonly List<Behaviour> behaviours = new List<Behaviour>();
+        // The behaviours that have each per-frame message.
+        static readonly Dictionary<string, List<Behaviour>> updaters = new Dictionary<string, List<Behaviour>>
+        {
+            { "FixedUpdate", new List<Behaviour>() }, { "Update", new List<Behaviour>() }, { "LateUpdate", new List<Behaviour>() }
+        };
         static readonly List<Behaviour> pendingStarts = new List<Behaviour>();
         static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
@@ -38,7 +42,10 @@ namespace UnityEngine
         }
 
         internal static void Register(GameObject go) { objects.Add(go); }
-        internal static void Register(Behaviour b) { behaviours.Add(b); }
+        internal static void Register(Behaviour b)
+        {
+            foreach (var pair in updaters) if (b is MonoBehaviour && Messages.Find(b.GetType(), pair.Key) != null) pair.Value.Add(b);
+        }
         internal static void QueueStart(Behaviour b) { pendingStarts.Add(b); }
         internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }
 
@@ -64,7 +71,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null) Object.DestroyImmediate(go);
-            objects.Clear(); behaviours.Clear(); pendingStarts.Clear(); destroyQueue.Clear();
+            objects.Clear(); foreach (var list in updaters.Values) list.Clear(); pendingStarts.Clear(); destroyQueue.Clear();
             Coroutines.Clear(); timers.Clear(); Operations.Clear();
             Time.Reset();
             Random.InitState(0);
@@ -78,14 +85,14 @@ namespace UnityEngine
         {
             Time.Advance(TimeStep);
             RunStarts();
-            foreach (Behaviour b in behaviours.ToArray()) if (b.Runs) Call(b, "FixedUpdate");
+            Call("FixedUpdate");
             PreUpdate?.Invoke();
             RunStarts();
-            foreach (Behaviour b in behaviours.ToArray()) if (b.Runs) Call(b, "Update");
+            Call("Update");
             RunCoroutines(false);
             RunTimers();
             RunOperations();
-            foreach (Behaviour b in behaviours.ToArray()) if (b.Runs) Call(b, "LateUpdate");
+            Call("LateUpdate");
             RunCoroutines(true);
             Input.EndFrame();
             FlushDestroys();
@@ -111,9 +118,9 @@ namespace UnityEngine
             return true;
         }
 
-        static void Call(Behaviour b, string message)
+        static void Call(string message)
         {
-            if (b is MonoBehaviour mb) Messages.Invoke(mb, message);
+            foreach (Behaviour b in updaters[message].ToArray()) if (b.Runs) Messages.Invoke((MonoBehaviour)b, message);
         }
 
         static void RunStarts()
@@ -176,7 +183,7 @@ namespace UnityEngine
             if (deadCount < 500) return;
             deadCount = 0;
             objects.RemoveAll(g => g.destroyed);
-            behaviours.RemoveAll(b => b.destroyed);
+            foreach (var list in updaters.Values) list.RemoveAll(b => b.destroyed);
         }
     }
 }

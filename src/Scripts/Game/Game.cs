@@ -454,7 +454,7 @@ public class Game : Photon.MonoBehaviour, IEventListener {
 					if (d.startingCards[0] == CardID.RANGER) {
 						// initialize decks individually
 						for (int i = 0; i < d.startingCards.Length; i++) {
-							var card = PhotonNetwork.InstantiateSceneObject (Card.PathForID (d.startingCards [0]), Vector3.zero, Quaternion.identity, 0, null);
+							var card = PhotonNetwork.InstantiateSceneObject (Card.PathForID (d.startingCards [i]), Vector3.zero, Quaternion.identity, 0, null);
 							d.deck.AddCard (card.GetComponent<Card> ());
 							yield return null;
 						}

@@ -125,7 +125,6 @@ public class NotificationCenter : Photon.MonoBehaviour {
 
 	void OnLeftRoom()
 	{
-		Destroy(gameObject);
 	}
 
 	void OnDestroy()

@@ -256,7 +256,7 @@ public class Division : Card {
         }
         else// call toe division ability version
         {
-            NotificationCenter.NetAnnounce(Notification.ABILITY_PLAYED, this);
+            NotificationCenter.NetAnnounce(Notification.ABILITY_PLAYED, this, -1);
             photonView.RPC("RPC_PlayDivisionAbility",
                 PhotonTargets.All,
                 new object[] 
