@@ -1,9 +1,12 @@
 // The host: the Unity player as a console program. It loads the first scene, runs frames and passes on the
 // user's actions read from standard input, one a line:
-//   tap <name or label>        taps the button (or object) of that name, or whose text says it
+//   tap <name or label>        taps the button (or object) of that name, or whose text says it; else the OnGUI
+//                              button of that text ("<row's first text>/<button>" for one in a row)
+//   dtap <name>                taps it twice at once: a double tap (a card's full zoom)
 //   key <KeyCode>              presses a key (e.g. Escape)
 //   type <field> <text>        taps an input field, erases it, types the text and presses Return
 //   drag <from> <to>           drags one object onto another through the pointer
+//   slide <slider> <value>     moves a slider (or the OnGUI slider of a row, named by its first text) to the value
 //   wait <seconds>             lets the game run
 //   show                       prints what the screen holds
 // Options: --data <folder> (PlayerPrefs and the save file; default ./xenoshyft-data), --scene <first scene>.
@@ -46,9 +49,11 @@ static class Program
             switch (parts[0])
             {
                 case "tap": Tap(rest); break;
+                case "dtap": if (Tap(rest, false)) Tap(rest); break;
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); EngineHost.Run(settle); break;
                 case "type": TypeInto(rest); break;
                 case "drag": Drag(rest); break;
+                case "slide": Slide(rest); break;
                 case "wait": EngineHost.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
                 case "show": Show(); break;
                 default: Console.WriteLine("? unknown action: " + parts[0]); break;
@@ -69,17 +74,30 @@ static class Program
     }
 
     // The newest active object that can be pressed, named so or labelled so; else any active object of that name,
-    // one that the pointer can hit first. "Parent/Child" names an object by its parent too; '*' matches any text.
+    // one that the pointer can hit first. "Parent/Child" names an object by its parent too ("Ancestor/Parent/Child" by one
+    // further up as well); '*' matches any text.
     static GameObject Find(string name)
     {
         var all = Active().OrderByDescending(g => g.GetInstanceID()).ToList();
         int slash = name.LastIndexOf('/');
         string parent = slash > 0 ? name.Substring(0, slash) : null, leaf = name.Substring(slash + 1);
-        Func<GameObject, bool> named = g => Glob(g.name, leaf) && (parent == null || g.transform.parent && Glob(g.transform.parent.name, parent));
+        Func<GameObject, bool> named = g => Glob(g.name, leaf) && (parent == null || Under(g.transform.parent, parent.Split('/')));
         Func<GameObject, bool> pressable = g => g.GetComponent<IPointerClickHandler>() != null || g.GetComponent<IPointerDownHandler>() != null;
         return all.FirstOrDefault(g => pressable(g) && named(g))
             ?? all.FirstOrDefault(g => pressable(g) && parent == null && Glob(Label(g), leaf))
             ?? all.Where(named).OrderByDescending(g => g.GetComponent<Collider>() is Collider c && c.enabled).FirstOrDefault();
+    }
+
+    // The parent is named by the path's last part; parts before it name ancestors further up, in order.
+    static bool Under(Transform t, string[] path)
+    {
+        if (!t || !Glob(t.name, path[path.Length - 1])) return false;
+        for (int i = path.Length - 2; i >= 0; i--)
+        {
+            do t = t.parent; while (t && !Glob(t.name, path[i]));
+            if (!t) return false;
+        }
+        return true;
     }
 
     static bool Glob(string s, string pattern)
@@ -90,6 +108,13 @@ static class Program
     static bool Tap(string name, bool settleAfter = true)
     {
         GameObject go = Find(name);
+        int slash = name.LastIndexOf('/');
+        if (!go && GUI.Press(slash > 0 ? name.Substring(0, slash) : null, name.Substring(slash + 1)))
+        {
+            EngineHost.Frame();
+            if (settleAfter) EngineHost.Run(settle);
+            return true;
+        }
         if (!go) { Console.WriteLine("? nothing to tap named " + name); return false; }
         Input.SetPointer(go);
         Input.PointerDown();
@@ -109,6 +134,17 @@ static class Program
         Input.TypeText(new string('\b', field ? field.text.Length : 0) + (parts.Length > 1 ? parts[1] : ""));
         EngineHost.Frame();
         Input.PressKey(KeyCode.Return);
+        EngineHost.Run(settle);
+    }
+
+    static void Slide(string rest)
+    {
+        int space = rest.LastIndexOf(' ');
+        string name = space > 0 ? rest.Substring(0, space) : rest;
+        float value = space > 0 ? float.Parse(rest.Substring(space + 1), System.Globalization.CultureInfo.InvariantCulture) : 0f;
+        if (Find(name) is GameObject go && go.GetComponent<Slider>() is Slider slider) slider.value = value;
+        else if (GUI.Slide(name, value)) EngineHost.Frame();
+        else { Console.WriteLine("? no slider named " + name); return; }
         EngineHost.Run(settle);
     }
 
@@ -149,6 +185,16 @@ static class Program
             Print(canvas.transform, 1, shown);
             if (shown.ToString().Length > 0) Console.Write("[" + canvas.name + "]\n" + shown);
         }
+        foreach (Camera cam in Object.FindObjectsOfType<Camera>())
+        {
+            foreach (Transform child in cam.transform)
+            {
+                if (child.gameObject.activeInHierarchy && child.GetComponent<CardView>() is CardView v && v.Card) Console.WriteLine("[" + cam.name + "] card " + v.Card.id);
+            }
+        }
+        if (GUI.Rows.Count > 0) Console.Write("[OnGUI]\n" + string.Concat(GUI.Rows.Select(r => "  " + string.Join(" ", r) + "\n")));
+        var sounds = Object.FindObjectsOfType<AudioSource>().Where(a => a.clip).Select(a => a.name + ": " + a.clip.name + " at " + a.volume.ToString("0.##")).ToList();
+        if (sounds.Count > 0) Console.WriteLine("[Sound] " + string.Join(", ", sounds));
     }
 
     static string Card(Card c)
@@ -168,6 +214,7 @@ static class Program
             else if (go.GetComponent<Toggle>() is Toggle tg) what = "[" + (tg.isOn ? "x" : " ") + "] " + go.name;
             else if (go.GetComponent<Slider>() is Slider s) what = go.name + " = " + s.value.ToString("0.##");
             else if (go.GetComponent<InputField>() is InputField f) what = go.name + ": \"" + f.text + "\"";
+            else if (go.GetComponent<CardView>() is CardView v && v.Card) what = "card " + v.Card.id;
             else if (go.GetComponent<Text>() is Text x && x.text.Length > 0 && !go.transform.parent.GetComponent<Selectable>()) what = "\"" + x.text + "\"";
             else if (child.childCount > 0 && go.transform is RectTransform && (depth == 1 || depth == 2 && !go.GetComponent<UIBehaviour>())) what = go.name + ":";
             if (what != null) output.WriteLine(pad + what + (go.GetComponent<Button>() && Label(go).Length > 0 ? " \"" + Label(go) + "\"" : ""));

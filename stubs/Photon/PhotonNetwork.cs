@@ -23,7 +23,9 @@ public static class PhotonNetwork
     static readonly List<Room> listed = new List<Room>();
     static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
     static readonly List<GameObject> instantiated = new List<GameObject>();
-    static readonly List<Action> pending = new List<Action>();
+    // Online answers come this much game time later, as from a server (a key pressed is released meanwhile).
+    const float Latency = 0.2f;
+    static readonly List<(float at, int epoch, Action action)> pending = new List<(float, int, Action)>();
     static readonly Dictionary<(Type, string), List<MethodInfo>> rpcMethods = new Dictionary<(Type, string), List<MethodInfo>>();
 
     static PhotonNetwork()
@@ -82,7 +84,7 @@ public static class PhotonNetwork
         }
     }
 
-    // [] Connection and lobby: answers come on a following frame, as from a server
+    // [] Connection and lobby: answers come a little later, as from a server
     public static bool ConnectUsingSettings(string gameVersion)
     {
         offlineMode = false;
@@ -210,12 +212,18 @@ public static class PhotonNetwork
         return true;
     }
 
+    // As PUN: a new master first, then the leaver's objects go (PUN's auto clean-up), then the others hear of it.
     static void RemoteLeft(PhotonPlayer remote)
     {
         PhotonPlayer master = room.master;
         room.Remove(remote);
+        if (room.master != master) SendToAll("OnMasterClientSwitched", room.master);
+        room.cache.RemoveAll(e => e.owner == remote);
+        foreach (GameObject go in instantiated.ToArray())
+        {
+            if (go && go.GetComponents<PhotonView>().Any(v => v.owner == remote)) Destroy(go);
+        }
         SendToAll("OnPhotonPlayerDisconnected", remote);
-        if (room != null && room.master != master) SendToAll("OnMasterClientSwitched", room.master);
     }
 
     static bool CanEnterRoom(string call)
@@ -231,6 +239,7 @@ public static class PhotonNetwork
         inLobby = false;
         room = r;
         r.Add(player);
+        foreach (var e in r.cache) Spawn(e.prefab, Vector3.zero, Quaternion.identity, e.data, e.owner);
         if (created) SendToAll("OnCreatedRoom");
         SendToAll("OnJoinedRoom");
     }
@@ -300,7 +309,7 @@ public static class PhotonNetwork
             }
         });
         instantiated.Add(go);
-        go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(player), SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(owner ?? MasterPlayer), SendMessageOptions.DontRequireReceiver);
         return go;
     }
 
@@ -332,7 +341,7 @@ public static class PhotonNetwork
     }
 
     // [] RPCs: run at once on this client's object, or on nobody (no other client exists)
-    internal static void Rpc(PhotonView view, string methodName, bool local, object[] args)
+    internal static void Rpc(PhotonView view, string methodName, bool local, object[] args, PhotonPlayer sender = null)
     {
         if (room == null)
         {
@@ -351,7 +360,7 @@ public static class PhotonNetwork
         {
             foreach (MethodInfo m in RpcMethods(mb.GetType(), methodName))
             {
-                object[] call = Bind(m.GetParameters(), packed);
+                object[] call = Bind(m.GetParameters(), packed, sender ?? player);
                 if (call == null) continue;
                 calls++;
                 try { m.Invoke(mb, call); }
@@ -379,7 +388,7 @@ public static class PhotonNetwork
     }
 
     // The call's arguments when they fit the method, with the PhotonMessageInfo last where it is declared.
-    static object[] Bind(ParameterInfo[] ps, object[] args)
+    static object[] Bind(ParameterInfo[] ps, object[] args, PhotonPlayer sender)
     {
         bool withInfo = ps.Length == args.Length + 1 && ps[args.Length].ParameterType == typeof(PhotonMessageInfo);
         if (ps.Length != args.Length && !withInfo) return null;
@@ -391,7 +400,7 @@ public static class PhotonNetwork
             if (a == null ? t.IsValueType : !t.IsInstanceOfType(a) && !(t.IsEnum && a.GetType() == Enum.GetUnderlyingType(t))) return null;
             call[i] = a != null && t.IsEnum ? Enum.ToObject(t, a) : a;
         }
-        if (withInfo) call[args.Length] = new PhotonMessageInfo(player);
+        if (withInfo) call[args.Length] = new PhotonMessageInfo(sender);
         return call;
     }
 
@@ -426,8 +435,7 @@ public static class PhotonNetwork
 
     static void Later(Action action)
     {
-        int at = epoch;
-        pending.Add(() => { if (at == epoch) action(); });
+        pending.Add((Time.realtimeSinceStartup + Latency, epoch, action));
     }
 
     static void Cancel()
@@ -438,9 +446,12 @@ public static class PhotonNetwork
 
     static void Deliver()
     {
-        Action[] batch = pending.ToArray();
-        pending.Clear();
-        foreach (Action a in batch) a();
+        while (pending.Count > 0 && pending[0].at <= Time.realtimeSinceStartup + 0.001f)
+        {
+            var (_, at, action) = pending[0];
+            pending.RemoveAt(0);
+            if (at == epoch) action();
+        }
     }
 
     // [] For tests and the example: the other side of the network, which no client here can reach
@@ -456,9 +467,14 @@ public static class PhotonNetwork
             return r;
         }
 
+        // The room's master: the remote host of a listed room.
+        public static PhotonPlayer MasterOf(Room r) { return r.master; }
+
+        // A remote client joins this client's room; null when the server refuses it (the room closed or full).
         public static PhotonPlayer AddRemotePlayer(string name)
         {
             if (room == null) throw new InvalidOperationException("AddRemotePlayer: the local client is not in a room.");
+            if (!room.open || room.IsFull) return null;
             var p = new PhotonPlayer(name);
             room.Add(p);
             SendToAll("OnPhotonPlayerConnected", p);
@@ -469,6 +485,42 @@ public static class PhotonNetwork
         {
             if (room == null || remote == player || !room.players.Contains(remote)) throw new InvalidOperationException("RemoveRemotePlayer: not a remote player of this room.");
             RemoteLeft(remote);
+        }
+
+        // A remote client's PhotonNetwork.Instantiate (owner null: a scene object of the room's master): kept in the
+        // room's cache, as the server does, so this client gets it at once if it is in the room, else when it joins.
+        public static GameObject Instantiate(Room r, PhotonPlayer owner, string prefabName, params object[] data)
+        {
+            r.cache.Add((prefabName, owner, data));
+            return room == r ? Spawn(prefabName, Vector3.zero, Quaternion.identity, data, owner) : null;
+        }
+
+        // A remote client's RPC reaching this client's object.
+        public static void Rpc(PhotonPlayer sender, PhotonView view, string methodName, params object[] args)
+        {
+            if (room == null || sender == player || !room.players.Contains(sender)) throw new InvalidOperationException("Rpc: not a remote player of this room.");
+            PhotonNetwork.Rpc(view, methodName, true, args, sender);
+        }
+
+        // The connection drops (as on a timeout): the room is gone, OnConnectionFail then OnDisconnectedFromPhoton.
+        public static void LoseConnection()
+        {
+            if (offline || state == ConnectionState.Disconnected) return;
+            Cancel();
+            DropRoom();
+            inLobby = false;
+            state = ConnectionState.Disconnected;
+            SendToAll("OnConnectionFail", DisconnectCause.TimeoutDisconnect);
+            SendToAll("OnDisconnectedFromPhoton");
+        }
+
+        // What a remote client does with an RPC sent to it alone: only what the lobby needs of it, creating its
+        // player object for the slot the master gives it (the game's CreateLocalPlayer, answered as Player.Initialize).
+        internal static void ToRemote(PhotonPlayer remote, string methodName, object[] args)
+        {
+            if (room == null || !room.players.Contains(remote) || methodName != "CreateLocalPlayer" || args.Length != 1 || !(args[0] is int slot)) return;
+            Room r = room;
+            Later(() => { if (room == r && r.players.Contains(remote)) Instantiate(r, remote, "Game/Player", slot); });
         }
     }
 }

@@ -45,6 +45,7 @@ public class PhotonView : Photon.MonoBehaviour
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         PhotonNetwork.Rpc(this, methodName, targetPlayer == PhotonNetwork.player, parameters);
+        if (targetPlayer != PhotonNetwork.player) PhotonNetwork.StandIn.ToRemote(targetPlayer, methodName, parameters ?? new object[0]);
     }
 
     void Awake() { if (viewID != 0) PhotonNetwork.Register(this); }

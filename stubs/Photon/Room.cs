@@ -48,6 +48,8 @@ public class Room : RoomInfo
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
     internal PhotonPlayer master;
     internal string[] lobbyProps;
+    // The instantiations the server keeps for players who join later (remote clients' only: see PhotonNetwork.StandIn).
+    internal readonly List<(string prefab, PhotonPlayer owner, object[] data)> cache = new List<(string, PhotonPlayer, object[])>();
     int lastActor;
 
     internal Room(string name, RoomOptions options)

@@ -13,6 +13,8 @@ namespace UnityEngine
         {
             Debug.Log("Java " + className + "." + methodName + "(" + string.Join(", ", args) + ")");
         }
+
+        public override string ToString() { return className; }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

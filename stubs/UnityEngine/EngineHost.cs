@@ -1,6 +1,6 @@
 // Stand-in for the Unity player loop. The host (the example player or a test) sets the data and
 // PlayerPrefs folders, loads the first scene and calls Frame(); each frame moves time by a fixed step
-// and runs Start, FixedUpdate, the pointer, Update, coroutines, Invoke timers, LateUpdate and the
+// and runs Start, FixedUpdate, the pointer, Update, coroutines, Invoke timers, LateUpdate, OnGUI and the
 // end-of-frame destroys.
 using System;
 using System.Collections.Generic;
@@ -24,7 +24,8 @@ namespace UnityEngine
         // The behaviours that have each per-frame message.
         static readonly Dictionary<string, List<Behaviour>> updaters = new Dictionary<string, List<Behaviour>>
         {
-            { "FixedUpdate", new List<Behaviour>() }, { "Update", new List<Behaviour>() }, { "LateUpdate", new List<Behaviour>() }
+            { "FixedUpdate", new List<Behaviour>() }, { "Update", new List<Behaviour>() }, { "LateUpdate", new List<Behaviour>() },
+            { "OnGUI", new List<Behaviour>() }
         };
         static readonly List<Behaviour> pendingStarts = new List<Behaviour>();
         static readonly List<Object> destroyQueue = new List<Object>();
@@ -93,6 +94,9 @@ namespace UnityEngine
             RunTimers();
             RunOperations();
             Call("LateUpdate");
+            GUI.BeginPass();
+            Call("OnGUI");
+            GUI.EndPass();
             RunCoroutines(true);
             Input.EndFrame();
             FlushDestroys();
@@ -131,9 +135,17 @@ namespace UnityEngine
                 pendingStarts.Clear();
                 foreach (Behaviour b in batch)
                 {
-                    if (!b.destroyed && b.gameObject.activeInHierarchy && b.enabled) b.RunStart();
+                    if (!b.destroyed && !DestroyQueued(b) && b.gameObject.activeInHierarchy && b.enabled) b.RunStart();
                 }
             }
+        }
+
+        // Destroy()ed (it, its object or an object above): no Start, as in Unity.
+        static bool DestroyQueued(Behaviour b)
+        {
+            if (destroyQueue.Contains(b)) return true;
+            for (Transform t = b.transform; t != null; t = t.parent) if (destroyQueue.Contains(t.gameObject)) return true;
+            return false;
         }
 
         static void RunCoroutines(bool endOfFrame)

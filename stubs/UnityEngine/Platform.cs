@@ -1,5 +1,11 @@
 // Stand-in for the small engine statics: Screen, SystemInfo, QualitySettings, Handheld (movies end at once)
-// and the immediate-mode GUI of OnGUI methods (GUI, GUILayout, GUISkin, GUIStyle: nothing is drawn or clicked).
+// and the immediate-mode GUI of OnGUI methods (GUI, GUILayout, GUISkin, GUIStyle): nothing is drawn; OnGUI runs once a
+// frame and each pass keeps its rows of controls (GUI.Rows: a horizontal group's labels, slider values and buttons); the host
+// presses a button with GUI.Press(row, button), which that button answers true in the next pass, and moves a row's
+// slider with GUI.Slide(row, value).
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
     public static class Screen
@@ -59,6 +65,64 @@ namespace UnityEngine
     public static class GUI
     {
         public static GUISkin skin = new GUISkin();
+
+        // What the last OnGUI pass drew: one list per row (a horizontal group, or a control outside any), each control
+        // written as the example shows it: "label", = value (a slider), (button).
+        public static IReadOnlyList<IReadOnlyList<string>> Rows { get { return drawn; } }
+        static List<List<string>> drawn = new List<List<string>>(), drawing = new List<List<string>>();
+        static List<string> row;
+        static (string row, string button)? press;
+        static (string row, float value)? slide;
+
+        static GUI() { EngineHost.OnReset += () => { drawn = new List<List<string>>(); drawing = new List<List<string>>(); row = null; press = null; slide = null; }; }
+
+        // Presses the button of that text in the row that starts with rowStart (any row when null) on the next pass;
+        // false when the last pass drew no such button.
+        public static bool Press(string rowStart, string button)
+        {
+            if (!drawn.Any(r => Starts(r, rowStart) && r.Contains("(" + button + ")"))) return false;
+            press = (rowStart, button);
+            return true;
+        }
+
+        // Moves the slider of the row that starts with rowStart to this value on the next pass; false when there is none.
+        public static bool Slide(string rowStart, float value)
+        {
+            if (!drawn.Any(r => Starts(r, rowStart) && r.Any(c => c.StartsWith("= ")))) return false;
+            slide = (rowStart, value);
+            return true;
+        }
+
+        internal static void BeginPass() { drawing = new List<List<string>>(); row = null; }
+        internal static void EndPass() { drawn = drawing; press = null; slide = null; }
+        internal static void BeginRow() { drawing.Add(row = new List<string>()); }
+        internal static void EndRow() { row = null; }
+
+        internal static void Add(string control)
+        {
+            if (row == null) drawing.Add(new List<string> { control });
+            else row.Add(control);
+        }
+
+        internal static bool Pressed(string button)
+        {
+            if (press == null || press.Value.button != button || !Starts(row ?? drawing.Last(), press.Value.row)) return false;
+            press = null;
+            return true;
+        }
+
+        internal static float Slid(float value, float left, float right)
+        {
+            if (slide == null || !Starts(row ?? drawing.Last(), slide.Value.row)) return value;
+            value = Mathf.Clamp(slide.Value.value, left, right);
+            slide = null;
+            return value;
+        }
+
+        static bool Starts(List<string> r, string start)
+        {
+            return start == null || r.Count > 0 && (r[0] == "\"" + start + "\"" || r[0] == "(" + start + ")");
+        }
     }
 
     public sealed class GUILayoutOption {}
@@ -72,14 +136,22 @@ namespace UnityEngine
 
         public static void BeginVertical(params GUILayoutOption[] options) {}
         public static void EndVertical() {}
-        public static void BeginHorizontal(params GUILayoutOption[] options) {}
-        public static void EndHorizontal() {}
+        public static void BeginHorizontal(params GUILayoutOption[] options) { GUI.BeginRow(); }
+        public static void EndHorizontal() { GUI.EndRow(); }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
         public static void EndScrollView() {}
         public static void Space(float pixels) {}
         public static void FlexibleSpace() {}
-        public static void Label(string text, params GUILayoutOption[] options) {}
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
+        public static void Label(string text, params GUILayoutOption[] options) { GUI.Add("\"" + text + "\""); }
+        public static bool Button(string text, params GUILayoutOption[] options)
+        {
+            GUI.Add("(" + text + ")");
+            return GUI.Pressed(text);
+        }
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
+        {
+            GUI.Add("= " + value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
+            return GUI.Slid(value, leftValue, rightValue);
+        }
     }
 }

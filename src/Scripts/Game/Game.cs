@@ -1480,7 +1480,7 @@ public class Game : Photon.MonoBehaviour, IEventListener {
     int playerSlot = 0;
     for (playerSlot = 0; playerSlot < MAX_PLAYERS; playerSlot++)
     {
-      if (instance.players[playerSlot].photonPlayer == p)
+      if (instance.players[playerSlot] && instance.players[playerSlot].photonPlayer == p)
         break;
     }
 

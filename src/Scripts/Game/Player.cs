@@ -26,6 +26,8 @@ public class Player : Photon.MonoBehaviour {
 		photonPlayer = photonView.owner;
 		slot = (int)photonView.instantiationData[0];
 		name = string.IsNullOrEmpty(photonPlayer.name) ? "Player " + (slot + 1) : photonPlayer.name;
+		// the room's owner is ready from the start: the lobby waits for the others
+		ready = photonPlayer.isMasterClient;
 
 		if (photonView.isMine)
 			localPlayer = this;

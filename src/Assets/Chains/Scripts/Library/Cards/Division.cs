@@ -256,7 +256,7 @@ public class Division : Card {
         }
         else// call toe division ability version
         {
-            NotificationCenter.NetAnnounce(Notification.ABILITY_PLAYED, this, -1);
+            NotificationCenter.NetAnnounce(Notification.ABILITY_PLAYED, this, triggeredAbilities.IndexOf(a));
             photonView.RPC("RPC_PlayDivisionAbility",
                 PhotonTargets.All,
                 new object[] 

@@ -1,0 +1,395 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class SoloGameTests : SoloGameTest
+{
+    protected object NewWatch() { return new Watch(); }
+    protected IEnumerable<object> Fights(object w) { return ((Watch)w).fights; }
+
+    // A start: the menus, the first ACQUIRE (hand drawn, the free resource dealt), DONE to the first DEPLOY.
+    [Fact]
+    public void ASoloGameStartsFromTheMenusAndReachesItsFirstDeploy()
+    {
+        StartSoloGame(GameDifficulty.NORMAL, CardID.WEAPONS_RESEARCH);
+        Division d = Assert.Single(Divisions);
+        Assert.True(Game.soloPlay);
+        Assert.Equal(CardID.WEAPONS_RESEARCH, d.id);
+        Assert.Equal((GamePhase.ACQUIRE, 1, 1, 15), (Game.currentPhase, Game.round, Game.wave, Game.baseHP));
+        Assert.Contains(d.hand.cards, c => c.type == CardType.RESOURCE);
+        Assert.True(d.hand.Count >= 7, "six drawn, a Militia spawned and a Xenosathem dealt");
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        Assert.Equal(GamePhase.DEPLOY, Game.currentPhase);
+        Assert.Equal(1, Game.round);
+        Assert.True(File.Exists(XenoShyftApp.instance.SaveFilePath));
+        NoErrors();
+    }
+
+    [Fact]
+    public void TheBaseHasTheDifficultysHpForEachDivision()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH, CardID.MED_BAY, CardID.PSYCHOGENICS_LAB);
+        Assert.Equal(new[] { CardID.WEAPONS_RESEARCH, CardID.MED_BAY, CardID.PSYCHOGENICS_LAB }, Divisions.Select(d => d.id).OrderBy(id => id == CardID.WEAPONS_RESEARCH ? 0 : id == CardID.MED_BAY ? 1 : 2));
+        Assert.Equal(3 * 20, Game.baseHP);
+        Assert.All(Divisions, d => Assert.True(d.lane && d.hand.Count > 0));
+        NoErrors();
+    }
+
+    // Phases: DRAW, ACQUIRE, DEPLOY, COMBAT, WRAP_UP each round; a new wave every third round; combat per hive card:
+    // REVEAL, REACTION, FIGHT (again while both stand), ADVANCEMENT.
+    [Fact]
+    public void PhasesAndCombatPhasesRunInOrderAsRoundsAndWavesGoOn()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
+        var watch = new Watch();
+        int from = log.Count;
+        for (int round = 1; round <= 7; round++) PlayRound();
+        Assert.Equal(8, Game.round);
+        var expected = new List<(GamePhase, int, int)> { (GamePhase.DEPLOY, 1, 1), (GamePhase.COMBAT, 1, 1), (GamePhase.WRAP_UP, 1, 1) };
+        for (int round = 2; round <= 8; round++)
+            foreach (var phase in new[] { GamePhase.DRAW, GamePhase.ACQUIRE, GamePhase.DEPLOY, GamePhase.COMBAT, GamePhase.WRAP_UP })
+                if (round < 8 || phase <= GamePhase.ACQUIRE) expected.Add((phase, round, (round - 1) / 3 + 1));
+        Assert.Equal(expected, watch.phases);
+        var next = new Dictionary<string, string[]>
+        {
+            { "COMBAT_START", new[] { "REVEAL" } }, { "REVEAL", new[] { "REACTION" } }, { "REACTION", new[] { "FIGHT" } },
+            { "FIGHT", new[] { "REACTION", "ADVANCEMENT" } }, { "ADVANCEMENT", new[] { "WRAP_UP" } }, { "WRAP_UP", new[] { "REVEAL", "COMBAT_START" } },
+        };
+        var combat = log.Skip(from).Select(l => Regex.Match(l, "^COMBAT_PHASE from .* to (.*)$")).Where(m => m.Success && m.Groups[1].Value != "6").Select(m => m.Groups[1].Value).ToList();
+        for (int i = 1; i < combat.Count; i++)
+            Assert.True(next[combat[i - 1]].Contains(combat[i]), combat[i - 1] + " then " + combat[i]);
+        Assert.Equal(7, combat.Count(p => p == "COMBAT_START"));
+        Assert.True(combat.Count(p => p == "REVEAL") >= 7 * 4, "each hive card revealed");
+        NoErrors();
+    }
+
+    // Buying: a market card within the Xenosathem held comes to the hand and costs its price; one beyond it stays.
+    [Fact]
+    public void BuyingTakesTheCostFromTheXenosathemHeldAndNothingBeyondIt()
+    {
+        StartSoloGame(GameDifficulty.NORMAL, CardID.WEAPONS_RESEARCH);
+        Division d = Divisions[0];
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        DashboardDeck rangers = Game.troopDecks.First(x => x.TopCard && x.TopCard.id == CardID.RANGER);
+        int cost = rangers.TopCard.cost, left = rangers.Count;
+        Assert.True(d.Xenosathem >= cost);
+        while (d.Xenosathem >= cost)
+        {
+            int held = d.Xenosathem;
+            Card bought = rangers.TopCard;
+            Drag(bought, d.hand);
+            Assert.Same(d.hand, bought.container);
+            Assert.Equal(held - cost, d.Xenosathem);
+            Assert.Equal(--left, rangers.Count);
+        }
+        Card tooDear = rangers.TopCard;
+        int rest = d.Xenosathem;
+        Drag(tooDear, d.hand);
+        Assert.Same(rangers, tooDear.container);
+        Assert.Equal(rest, d.Xenosathem);
+        NoErrors();
+    }
+
+    // UNDO gives back the last buy (its Xenosathem with it) in ACQUIRE, and the last deploy in DEPLOY.
+    [Fact]
+    public void UndoTakesBackABuyAndADeploy()
+    {
+        StartSoloGame(GameDifficulty.NORMAL, CardID.WEAPONS_RESEARCH);
+        Division d = Divisions[0];
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        int held = d.Xenosathem;
+        DashboardDeck deck = Game.troopDecks.Skip(3).First(x => x.TopCard && x.TopCard.cost <= held);
+        Card bought = deck.TopCard;
+        Drag(bought, d.hand);
+        Press("Undo");
+        Assert.Same(deck, bought.container);
+        Assert.Equal(held, d.Xenosathem);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        Card troop = Hand(d, CardType.TROOP).First();
+        Drag(troop, d.lane.nortecSlots[0]);
+        Assert.Same(d.lane.nortecSlots[0], troop.container);
+        Press("Undo");
+        Assert.Same(d.hand, troop.container);
+        Assert.Empty(d.lane.nortecSlots[0].cards);
+        NoErrors();
+    }
+
+    // DONE warns while Xenosathem is left (in the hand or the pool) in ACQUIRE, and while deployable cards are in the hand
+    // in DEPLOY: CANCEL stays, CONFIRM goes on. With none left it goes on at once.
+    [Fact]
+    public void DoneWarnsOfXenosathemAndDeployableCardsLeft()
+    {
+        StartSoloGame(GameDifficulty.NORMAL, CardID.WEAPONS_RESEARCH);
+        Division d = Divisions[0];
+        Press("Done");
+        Assert.Equal("You still have Xenosathem in your pool.\n(Weapons Research)\nAre you sure you want to continue?", Dialog<DialogBox>().text.text);
+        Press("CANCEL");
+        Assert.Equal((GamePhase.ACQUIRE, false), (Game.currentPhase, Player.Ready));
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        Press("Done");
+        Assert.StartsWith("You still have Xenosathem in your pool.", Dialog<DialogBox>().text.text);
+        Press("CANCEL");
+        DashboardDeck militia = Game.troopDecks.First(x => x.TopCard && x.TopCard.id == CardID.MILITIA);
+        while (d.Xenosathem > 0) Drag(militia.TopCard, d.hand);
+        Press("Done");
+        Assert.Null(Dialog<DialogBox>());
+        RunUntilPhase(GamePhase.DEPLOY);
+        Press("Done");
+        Assert.StartsWith("You still have deployable cards in your hand.", Dialog<DialogBox>().text.text);
+        Press("CANCEL");
+        Assert.Equal(GamePhase.DEPLOY, Game.currentPhase);
+        Press("Done");
+        Press("CONFIRM");
+        RunUntilPhase(GamePhase.COMBAT);
+        NoErrors();
+    }
+
+    // Combat, lane by lane: each hive card is revealed (a Gatherer's reveal costs the base 1), then fights the front troop;
+    // both strike at once, and again while both stand; with no troop left it overruns, its power off the base HP.
+    [Fact]
+    public void AHiveCardIsRevealedFightsTheFrontTroopAndOverrunsAnEmptyLane()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
+        Division d = Divisions[0];
+        var watch = new Watch();
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        Drag(Hand(d, CardType.TROOP).First(c => c.id == CardID.MILITIA), d.lane.nortecSlots[0]);
+        Done();
+        int hp = Game.baseHP;
+        RunUntil(() => Game.currentPhase != GamePhase.COMBAT && Game.currentPhase != GamePhase.DEPLOY, "the end of combat");
+        Assert.Equal(4, watch.revealed.Count);
+        Assert.All(watch.revealed, c => Assert.True(c.revealed));
+        Fight fight = watch.fights[0];
+        Assert.Equal((CardID.MILITIA, false, false), (fight.troop.id, fight.troop.firstStrike, fight.enemy.firstStrike));
+        Assert.Equal((fight.enemy.power, fight.troop.power), (fight.troop.took, fight.enemy.took));
+        var overruns = watch.fights.Where(f => !f.troop.present).ToList();
+        Assert.NotEmpty(overruns);
+        Assert.All(overruns, f => Assert.Equal(f.enemy.power, f.baseDamage));
+        int reveals = watch.revealed.Count(c => c.id == CardID.GATHERER);
+        Assert.Equal(hp - reveals - overruns.Sum(f => f.baseDamage), Game.baseHP);
+        NoErrors();
+    }
+
+    // A first striker strikes first: a Ranger kills a Gatherer before it strikes back.
+    [Fact]
+    public void AFirstStrikerKillsBeforeItIsStruck()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
+        Division d = Divisions[0];
+        var watch = new Watch();
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        Drag(Game.troopDecks.First(x => x.TopCard && x.TopCard.id == CardID.RANGER).TopCard, d.hand);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        Drag(Hand(d, CardType.TROOP).First(c => c.id == CardID.RANGER), d.lane.nortecSlots[0]);
+        Done();
+        RunUntil(() => watch.fights.Count > 0 && Game.combatPhase == CombatPhase.ADVANCEMENT, "the first fight");
+        Fight fight = watch.fights[0];
+        Assert.Equal((CardID.RANGER, true, CardID.GATHERER, false), (fight.troop.id, fight.troop.firstStrike, fight.enemy.id, fight.enemy.firstStrike));
+        Assert.True(fight.enemy.died);
+        Assert.Equal(0, fight.troop.took);
+        NoErrors();
+    }
+
+    // Trample: a hive card that deals more than the front troop's HP deals the rest to the troop behind it, or to the base.
+    [Fact]
+    public void TrampleCarriesTheDamageBeyondTheFrontTroopOn()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
+        for (int round = 1; round <= 3; round++) PlayRound();
+        Division d = Divisions[0];
+        var watch = new Watch();
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        foreach (Card t in Troops(d).Where(t => t.activeAbility is ReturnToHand).ToList()) UseAbility(t);
+        foreach (Card m in Hand(d, CardType.TROOP).Where(c => c.id == CardID.MILITIA).ToList())
+            if (d.lane.nortecSlots.Any(s => s.Count == 0)) Drag(m, d.lane.nortecSlots.First(s => s.Count == 0));
+        Done();
+        RunUntil(() => Game.currentPhase != GamePhase.COMBAT && Game.currentPhase != GamePhase.DEPLOY, "the end of combat");
+        foreach (Fight f in watch.fights) log.Add("FIGHT " + f);
+        var tramples = watch.fights.Where(f => f.enemy.trample && f.troop.present && f.enemy.power - f.troop.armor > f.troop.hp).ToList();
+        Assert.NotEmpty(tramples);
+        foreach (Fight f in tramples)
+        {
+            int excess = f.enemy.power - f.troop.armor - f.troop.hp;
+            if (f.behind.present) Assert.Equal(System.Math.Max(0, excess - f.behind.armor), f.behind.took);
+            else Assert.Equal(excess, f.baseDamage);
+        }
+        NoErrors();
+    }
+
+    // Victory after round nine: the VICTORY dialog, the stats counted and kept, the save deleted.
+    [Fact]
+    public void SurvivingRoundNineIsAVictoryWithItsStatsKept()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
+        while (Game.currentPhase != GamePhase.GAME_OVER) PlayRound();
+        Assert.Equal((9, true), (Game.round, Game.baseHP > 0));
+        Assert.Equal("VICTORY", Dialog<VictoryDialog>().title.text);
+        Assert.False(File.Exists(XenoShyftApp.instance.SaveFilePath));
+        NoErrors();
+        Press("MAIN MENU");
+        Assert.Equal("MainMenu", ActiveMenu);
+        Key(KeyCode.Escape);
+        Press("CONFIRM");
+        Restart();
+        StartApp();
+        Assert.Equal((1, 1, 0), (PlayerPrefs.GetInt("TotalGames"), PlayerPrefs.GetInt("Victories"), PlayerPrefs.GetInt("Losses")));
+        Assert.Null(Dialog<DialogBox>());
+    }
+
+    // Defeat when the base HP reaches zero: a lane left empty on HARD falls in round two.
+    [Fact]
+    public void ZeroBaseHpIsADefeatWithItsStatsKept()
+    {
+        StartSoloGame(GameDifficulty.HARD, CardID.WEAPONS_RESEARCH);
+        while (Game.currentPhase != GamePhase.GAME_OVER)
+        {
+            Done();
+            RunUntil(() => Game.currentPhase == GamePhase.WRAP_UP || Game.currentPhase == GamePhase.GAME_OVER || Player.Ready == false && Game.currentPhase != GamePhase.COMBAT, "a phase to end");
+        }
+        Assert.True(Game.baseHP <= 0);
+        Assert.Equal("DEFEAT", Dialog<VictoryDialog>().title.text);
+        Assert.False(File.Exists(XenoShyftApp.instance.SaveFilePath));
+        NoErrors();
+        Press("MAIN MENU");
+        Key(KeyCode.Escape);
+        Press("CONFIRM");
+        Restart();
+        StartApp();
+        Assert.Equal((1, 0, 1), (PlayerPrefs.GetInt("TotalGames"), PlayerPrefs.GetInt("Victories"), PlayerPrefs.GetInt("Losses")));
+    }
+
+    // Save and resume: the game saves at the start of DEPLOY; quit (keeping the save), restart, CONTINUE: the same
+    // GameState, hand and lanes.
+    [Fact]
+    public void AResumedGameHasTheSavedState()
+    {
+        StartSoloGame(GameDifficulty.NORMAL, CardID.WEAPONS_RESEARCH);
+        PlayRound();
+        Division d = Divisions[0];
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        var saved = (Game.GameState)EasySerializer.DeserializeObjectFromFile(XenoShyftApp.instance.SaveFilePath);
+        Assert.True(saved.Equals(new Game.GameState(Game.instance)));
+        string board = Board();
+        Press("Menu");
+        Press("Quit");
+        Press("CONFIRM");
+        Press("NO");
+        Restart();
+        StartApp();
+        Assert.Equal("There's a saved solo game. Do you wish to continue it?", Dialog<DialogBox>().text.text);
+        Press("CONFIRM");
+        RunUntilPhase(GamePhase.DEPLOY);
+        Assert.True(saved.Equals(new Game.GameState(Game.instance)));
+        Assert.Equal(board, Board());
+        NoErrors();
+    }
+
+    // CONTINUE is also offered by SOLO PLAY on the new-game screen while a save exists; START NEW starts over.
+    [Fact]
+    public void SoloPlayOffersToContinueASavedGame()
+    {
+        StartSoloGame(GameDifficulty.NORMAL, CardID.WEAPONS_RESEARCH);
+        foreach (Card c in Hand(Divisions[0], CardType.RESOURCE)) Drag(c, Divisions[0].lane.nortecSlots[0]);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        string board = Board();
+        Restart();
+        StartApp();
+        Press("CANCEL");
+        Press("PLAY");
+        Press("SOLO PLAY");
+        Assert.StartsWith("There's a saved solo game. Do you wish to continue it or start a new one?", Dialog<DialogBox>().text.text);
+        Press("CONTINUE");
+        RunUntilPhase(GamePhase.DEPLOY);
+        Assert.Equal(board, Board());
+        NoErrors();
+    }
+
+    static string Board()
+    {
+        return Game.currentPhase + " " + Game.round + " " + Game.wave + " " + Game.baseHP + string.Concat(Divisions.Select(d => " " + d.id + " x" + d.Xenosathem
+            + " hand " + string.Join(",", d.hand.cards.Select(c => c.id)) + " deck " + d.deck.Count + " trash " + d.deck.trash.Count
+            + " lane " + string.Join("|", d.lane.nortecSlots.Select(s => string.Join(",", s.cards.Select(c => c.id + "/" + c.damage))))));
+    }
+
+    // What the game announces while it runs: phases, combat phases, and each fight with the cards' state before and after.
+    class Watch : IEventListener
+    {
+        public readonly List<(GamePhase phase, int round, int wave)> phases = new List<(GamePhase, int, int)>();
+        public readonly List<CombatPhase> combatPhases = new List<CombatPhase>();
+        public readonly List<Fight> fights = new List<Fight>();
+        public readonly List<Card> revealed = new List<Card>();
+        Fight open;
+
+        public Watch()
+        {
+            foreach (var n in new[] { Notification.PHASE_STARTED, Notification.COMBAT_PHASE_STARTED, Notification.COMBAT_PHASE_ENDED, Notification.HIVE_REVEALED })
+                NotificationCenter.AddListener(this, n);
+        }
+
+        public void Notify(Notification n, object data)
+        {
+            if (n == Notification.PHASE_STARTED) phases.Add(((GamePhase)data, Game.round, Game.wave));
+            if (n == Notification.HIVE_REVEALED) revealed.Add((Card)data);
+            if (n == Notification.COMBAT_PHASE_STARTED) combatPhases.Add((CombatPhase)data);
+            if (n == Notification.COMBAT_PHASE_STARTED && (CombatPhase)data == CombatPhase.FIGHT) fights.Add(open = new Fight());
+            if (n == Notification.COMBAT_PHASE_ENDED && open != null) { open.Close(); open = null; }
+        }
+    }
+
+    class Side
+    {
+        public readonly Card card;
+        public readonly bool present;
+        public readonly CardID id;
+        public readonly int damage, power, hp, armor;
+        public readonly bool firstStrike, trample;
+        public int took;
+        public bool died;
+        public Side(Card c)
+        {
+            card = c;
+            if (!c) return;
+            present = true;
+            id = c.id;
+            damage = c.damage; power = c.power; hp = c.currentHP; armor = c.armorValue; firstStrike = c.FirstStriking; trample = c.trampler;
+        }
+        public void Close()
+        {
+            if (!card) return;
+            died = card.IsDead || !card.container || card.container.type != ContainerType.LANE;
+            took = died ? hp : card.damage - damage;
+        }
+        public override string ToString() { return present ? id + " " + power + "/" + hp + (firstStrike ? " fs" : "") + (trample ? " tr" : "") + " took " + took + (died ? " died" : "") : "-"; }
+    }
+
+    class Fight
+    {
+        public readonly Side enemy, troop, behind;
+        public readonly int baseHP = Game.baseHP, round = Game.round;
+        public int baseDamage;
+        public Fight()
+        {
+            DivisionLane lane = Game.instance.CurrentDivision.lane;
+            enemy = new Side(lane.hiveLane[0]);
+            troop = new Side(lane.NextTroop(null, enemy.card.fightsBackwards));
+            behind = new Side(troop.card ? lane.NextTroop(troop.card) : null);
+        }
+        public void Close() { enemy.Close(); troop.Close(); behind.Close(); baseDamage = baseHP - Game.baseHP; }
+        public override string ToString() { return "round " + round + " " + enemy + " vs " + troop + " behind " + behind + " base -" + baseDamage; }
+    }
+}
