@@ -9,6 +9,8 @@
 //   slide <slider> <value>     moves a slider (or the OnGUI slider of a row, named by its first text) to the value
 //   wait <seconds>             lets the game run
 //   show                       prints what the screen holds
+// A name may end in #n: the n-th object so named, the oldest first (e.g. HiveView/GATHERER*_CardView#1, a lane's
+// front hive card).
 // Options: --data <folder> (PlayerPrefs and the save file; default ./xenoshyft-data), --scene <first scene>.
 using System;
 using System.Collections.Generic;
@@ -79,10 +81,13 @@ static class Program
     static GameObject Find(string name)
     {
         var all = Active().OrderByDescending(g => g.GetInstanceID()).ToList();
+        Match nth = Regex.Match(name, "#([0-9]+)$");
+        if (nth.Success) name = name.Substring(0, nth.Index);
         int slash = name.LastIndexOf('/');
         string parent = slash > 0 ? name.Substring(0, slash) : null, leaf = name.Substring(slash + 1);
         Func<GameObject, bool> named = g => Glob(g.name, leaf) && (parent == null || Under(g.transform.parent, parent.Split('/')));
         Func<GameObject, bool> pressable = g => g.GetComponent<IPointerClickHandler>() != null || g.GetComponent<IPointerDownHandler>() != null;
+        if (nth.Success) return all.Where(named).Reverse().Skip(int.Parse(nth.Groups[1].Value) - 1).FirstOrDefault();
         return all.FirstOrDefault(g => pressable(g) && named(g))
             ?? all.FirstOrDefault(g => pressable(g) && parent == null && Glob(Label(g), leaf))
             ?? all.Where(named).OrderByDescending(g => g.GetComponent<Collider>() is Collider c && c.enabled).FirstOrDefault();

@@ -1,8 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 // Card abilities resolving in a solo game started through the menus: the cards are the shipped data loaded as the game
 // loads them; the board is brought about through the game's own paths (drags, taps, its own calls where a short test
@@ -108,57 +108,31 @@ public class AbilityTests : EngineTest
     // While an ability targets: a tap on the card it targets.
     static void Target(Card card) { Click(card.view.gameObject); }
 
+    // A card's (or its division's) ability of that very class, as loaded from the card's data.
+    static T Ability<T>(Card card) where T : Ability
+    {
+        var all = card.triggeredAbilities.Append(card.activeAbility).Concat(card is Division d ? d.activeAbilities : new Ability[0]);
+        return (T)all.First(a => a && a.GetType() == typeof(T));
+    }
+
+    static void RunUntil(Func<bool> condition, string what)
+    {
+        Assert.True(EngineHost.RunUntil(condition, 10f), "no " + what + " at " + Game.currentPhase + "/" + Game.combatPhase);
+    }
+
     [Fact]
-    public void PlayedDamage_BarrageHitsARevealedHiveCardForTwo()
+    public void PlayedDamage_BarrageHitsARevealedHiveCard()
     {
         StartSolo(CardID.WEAPONS_RESEARCH);
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
-        Card enemy = FrontHive(CardID.OVERSEER);
+        Card overseer = FrontHive(CardID.OVERSEER);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         UseDivisionAbility(3);
-        Target(enemy);
-        Assert.Equal(2, enemy.damage);
-        Assert.Equal(3, enemy.currentHP);
+        Target(overseer);
+        Assert.Equal(Ability<DirectDamage>(division).damage, overseer.damage);
         NoErrors();
     }
 
-    [Fact]
-    public void HiveDamageToTroops_SmokerSpitsTwoAtTheFirstTroopOnReveal()
-    {
-        StartSolo(CardID.WEAPONS_RESEARCH);
-        To(GamePhase.DEPLOY);
-        Card ranger = Make(CardID.RANGER, division.hand);
-        Deploy(ranger, Slot(2));
-        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
-        FrontHive(CardID.SMOKER);
-        To(GamePhase.COMBAT, CombatPhase.REVEAL);
-        Assert.Equal(0, ranger.damage);
-        To(GamePhase.COMBAT, CombatPhase.REACTION);
-        Assert.Equal(2, ranger.damage);
-        NoErrors();
-    }
-
-    [Fact]
-    public void RevealCancel_ThePlasmaShotgunStopsAGatherersRevealDamage()
-    {
-        StartSolo(CardID.WEAPONS_RESEARCH);
-        To(GamePhase.DEPLOY);
-        Card ranger = Make(CardID.RANGER, division.hand);
-        Card shotgun = Make(CardID.MKIII_PLASMA_ARC_SHOTGUN, division.hand);
-        Deploy(ranger, Slot(1));
-        Deploy(shotgun, Slot(1));
-        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
-        Card gatherer = FrontHive(CardID.GATHERER);
-        To(GamePhase.COMBAT, CombatPhase.REVEAL);
-        int baseHP = Game.baseHP;
-        UseAbility(shotgun);
-        Target(gatherer);
-        Assert.True(gatherer.revealCanceled);
-        Assert.True(shotgun.IsInTrash);
-        To(GamePhase.COMBAT, CombatPhase.REACTION);
-        Assert.Equal(baseHP, Game.baseHP);
-        NoErrors();
-    }
     [Fact]
     public void TriggeredDamage_TheExMedBotShocksTheHiveCardItAttacks()
     {
@@ -169,19 +143,36 @@ public class AbilityTests : EngineTest
         Card swarmer = FrontHive(CardID.SWARMER);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         Tap("Done");
-        Assert.True(EngineHost.RunUntil(() => GameController.targetingAbility is DmgOnTrigger, 10f));
-        Assert.Equal(2, swarmer.damage);
+        RunUntil(() => GameController.targetingAbility is DmgOnTrigger, "Shock");
+        int hit = swarmer.damage;
+        Assert.Equal(exMedBot.power, hit);
         Target(swarmer);
-        Assert.Equal(3, swarmer.damage);
-        Assert.True(EngineHost.RunUntil(() => GameController.targetingAbility is TriggeredHeal, 10f));
+        Assert.Equal(hit + Ability<DmgOnTrigger>(exMedBot).damage, swarmer.damage);
+        RunUntil(() => GameController.targetingAbility is TriggeredHeal, "Nanites");
         Tap("Done");
         Tap("Done");
-        Assert.True(EngineHost.RunUntil(() => Game.combatPhase == CombatPhase.REVEAL, 10f), "the combat stalled at " + Game.combatPhase + " " + Player.Ready);
+        RunUntil(() => Game.combatPhase == CombatPhase.REVEAL, "next reveal");
         NoErrors();
     }
 
     [Fact]
-    public void BaseDamage_ASwarmerOverrunningAnEmptyLaneHitsTheBaseForOneMore()
+    public void HiveDamageToTroops_ARevealedSmokerSpitsAtTheFirstTroop()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card ranger = Make(CardID.RANGER, division.hand);
+        Deploy(ranger, Slot(2));
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        Card smoker = FrontHive(CardID.SMOKER);
+        To(GamePhase.COMBAT, CombatPhase.REVEAL);
+        Assert.Equal(0, ranger.damage);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Assert.Equal(Ability<TriggeredDamageAbility>(smoker).damage, ranger.damage);
+        NoErrors();
+    }
+
+    [Fact]
+    public void BaseDamage_ASwarmerOverrunningAnEmptyLaneHitsTheBaseHarder()
     {
         StartSolo(CardID.WEAPONS_RESEARCH);
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
@@ -189,31 +180,32 @@ public class AbilityTests : EngineTest
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         int baseHP = Game.baseHP;
         Tap("Done", 0f);
-        Assert.True(EngineHost.RunUntil(() => swarmer.container != Hive, 10f));
-        Assert.Equal(baseHP - swarmer.power - 1, Game.baseHP);
+        RunUntil(() => swarmer.container != Hive, "overrun");
+        Assert.Equal(baseHP - swarmer.power - Ability<BaseDamageAbility>(swarmer).baseDamage, Game.baseHP);
         NoErrors();
     }
 
     [Fact]
-    public void Healing_TriageAndTheExMedBotsNanitesHealDamage()
+    public void Healing_TheExMedBotsNanitesAndTriageHealIt()
     {
         StartSolo(CardID.MED_BAY);
         To(GamePhase.DEPLOY);
         Card exMedBot = Make(CardID.EX_MED_BOT, Slot(1));
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
-        FrontHive(CardID.SWARMER);
+        Card swarmer = FrontHive(CardID.SWARMER);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         Tap("Done");
-        Assert.True(EngineHost.RunUntil(() => GameController.targetingAbility is DmgOnTrigger, 10f));
+        RunUntil(() => GameController.targetingAbility is DmgOnTrigger, "Shock");
         Tap("Done");
-        Assert.True(EngineHost.RunUntil(() => GameController.targetingAbility is TriggeredHeal, 10f));
-        Assert.Equal(2, exMedBot.damage);
+        RunUntil(() => GameController.targetingAbility is TriggeredHeal, "Nanites");
+        Assert.Equal(swarmer.power, exMedBot.damage);
         Target(exMedBot);
-        Assert.Equal(1, exMedBot.damage);
+        int nanites = Ability<TriggeredHeal>(exMedBot).healingAmount, triage = Ability<Healing>(division).healingAmount;
+        Assert.Equal(swarmer.power - nanites, exMedBot.damage);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         UseDivisionAbility(1);
         Target(exMedBot);
-        Assert.Equal(0, exMedBot.damage);
+        Assert.Equal(Math.Max(0, swarmer.power - nanites - triage), exMedBot.damage);
         NoErrors();
     }
 
@@ -226,14 +218,16 @@ public class AbilityTests : EngineTest
         Deploy(militia, Slot(1));
         UseDivisionAbility(4);
         Target(militia);
-        Assert.Equal(new[] { 2, 2 }, new[] { militia.power, militia.hp });
+        BuffAbility adrenaline = Ability<BuffAbility>(division);
+        Assert.Equal((1 + adrenaline.powerBonus, 1 + adrenaline.hpBonus), (militia.power, militia.hp));
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
-        FrontHive(CardID.OVERSEER);
-        var others = Hive.cards.Skip(1).ToList();
-        Assert.All(others, c => Assert.Equal(1, c.power));
+        Card overseer = FrontHive(CardID.OVERSEER);
+        var others = Hive.cards.Skip(1).ToDictionary(c => c, c => c.power);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
-        Assert.Equal(3, Hive[0].power);
-        Assert.All(others, c => Assert.Equal(2, c.power));
+        int command = Ability<ContinuousBuff>(overseer).powerBonus;
+        Assert.All(others, o => Assert.Equal(o.Value + command, o.Key.power));
+        To(GamePhase.ACQUIRE);
+        Assert.Equal((1, 1), (militia.power, militia.hp));
         NoErrors();
     }
 
@@ -251,14 +245,15 @@ public class AbilityTests : EngineTest
         Card swarmer = FrontHive(CardID.SWARMER);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         Done();
-        Assert.True(EngineHost.RunUntil(() => Game.combatPhase == CombatPhase.REACTION, 10f));
+        RunUntil(() => Game.combatPhase == CombatPhase.REACTION, "second fight");
         Assert.Equal(0, ranger.damage);
         Assert.True(militia.IsInTrash);
         UseDivisionAbility(2);
         Target(ranger);
+        Assert.Equal(Ability<DamagePrevention>(division).damagePrevented, ranger.DmgPrevention);
         Done();
-        Assert.True(EngineHost.RunUntil(() => swarmer.container != Hive, 10f));
-        Assert.Equal(0, ranger.damage);
+        RunUntil(() => swarmer.container != Hive, "the swarmer's end");
+        Assert.Equal(Math.Max(0, swarmer.power - Ability<DamagePrevention>(division).damagePrevented), ranger.damage);
         NoErrors();
     }
 
@@ -270,14 +265,14 @@ public class AbilityTests : EngineTest
         Card ranger = Make(CardID.RANGER, division.hand), armor = Make(CardID.TSP_LIFEGUARD_ARMOR, division.hand);
         Deploy(ranger, Slot(1));
         Deploy(armor, Slot(1));
-        Assert.Equal(5, ranger.hp);
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
-        FrontHive(CardID.OVERSEER);
+        Card overseer = FrontHive(CardID.OVERSEER);
+        Assert.True(ranger.currentHP + ranger.armorValue > overseer.power, "the armored ranger outlives a plain hit");
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         int hiveCards = Hive.Count;
         Tap("Done", 0f);
-        Assert.True(EngineHost.RunUntil(() => ranger.isBurned, 10f));
-        Assert.Equal(Limbo.instance.Container, ranger.container);
+        RunUntil(() => ranger.isBurned, "the ranger burned");
+        Assert.Same(Limbo.instance.Container, ranger.container);
         Assert.True(armor.IsInTrash);
         Assert.Equal(hiveCards + 1, Hive.Count);
         Assert.Equal(CardID.GATHERER, Hive.cards.Last().id);
@@ -285,7 +280,7 @@ public class AbilityTests : EngineTest
     }
 
     [Fact]
-    public void Resurrection_AReviveBuffedMilitiaComesBackAtTheBackOfItsLane()
+    public void Resurrection_ARevivedMilitiaComesBackAtTheBackOfItsLane()
     {
         StartSolo(CardID.MED_BAY);
         To(GamePhase.DEPLOY);
@@ -297,7 +292,7 @@ public class AbilityTests : EngineTest
         FrontHive(CardID.GATHERER);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         Tap("Done", 0f);
-        Assert.True(EngineHost.RunUntil(() => militia.container == Slot(4), 10f));
+        RunUntil(() => militia.container == Slot(4), "the militia at the back");
         Assert.Equal(1, militia.currentHP);
         Run(3f);
         Assert.False(militia.IsInTrash);
@@ -314,37 +309,39 @@ public class AbilityTests : EngineTest
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
         Card swarmer = FrontHive(CardID.SWARMER);
         Game.hiveDecks[0].AddCardID(CardID.GATHERER);
+        Card top = Card.LoadByID(CardID.GATHERER);
         int deck = Game.hiveDecks[0].cards.Count;
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         UseDivisionAbility(3);
         Target(ranger);
         Tap("Done");
-        Assert.True(EngineHost.RunUntil(() => GameController.targetingAbility is MindControlAbility, 10f));
-        Assert.Equal(1, ranger.damage);
+        RunUntil(() => GameController.targetingAbility is MindControlAbility, "the controlled card's strike");
+        Assert.Equal(swarmer.power - (top.hp + 1) / 2, ranger.damage);
         Assert.Equal(deck - 1, Game.hiveDecks[0].cards.Count);
         Target(swarmer);
-        Assert.Equal(3, swarmer.damage);
+        Assert.Equal(ranger.power + (top.power + 1) / 2, swarmer.damage);
         Tap("Done");
-        Assert.True(EngineHost.RunUntil(() => Game.combatPhase == CombatPhase.REVEAL, 10f), "the combat stalled at " + Game.combatPhase + " " + Player.Ready);
+        RunUntil(() => Game.combatPhase == CombatPhase.REVEAL, "next reveal");
         NoErrors();
     }
 
     [Fact]
-    public void Spawn_ReinforcementsJoinTheHandAndADyingOverseerBringsAHiveCard()
+    public void Spawn_AMilitiaJoinsEachRoundAndADyingOverseerBringsAHiveCard()
     {
         StartSolo(CardID.WEAPONS_RESEARCH);
-        Assert.Equal(5, division.hand.cards.Concat(division.deck.cards).Count(c => c.id == CardID.MILITIA));
+        Assert.Equal(4 + 1, division.hand.cards.Concat(division.deck.cards).Count(c => c.id == CardID.MILITIA));
         To(GamePhase.DEPLOY);
         Card ranger = Make(CardID.RANGER, division.hand), shotgun = Make(CardID.MKIII_PLASMA_ARC_SHOTGUN, division.hand);
         Deploy(ranger, Slot(1));
         Deploy(shotgun, Slot(1));
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
         Card overseer = FrontHive(CardID.OVERSEER);
+        Assert.True(ranger.power >= overseer.hp, "the ranger kills the overseer first");
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         var before = Hive.cards.ToList();
         int deck = Game.hiveDecks[0].cards.Count;
         Tap("Done", 0f);
-        Assert.True(EngineHost.RunUntil(() => overseer.container != Hive, 10f));
+        RunUntil(() => overseer.container != Hive, "the overseer's death");
         Assert.Equal(before.Count, Hive.Count);
         Assert.DoesNotContain(Hive.cards.Last(), before, ReferenceEqualityComparer.Instance);
         Assert.Equal(deck - 1, Game.hiveDecks[0].cards.Count);
@@ -361,12 +358,12 @@ public class AbilityTests : EngineTest
         UseDivisionAbility(4);
         Target(ranger);
         Target(ranger);
-        Assert.Equal(division.hand, ranger.container);
+        Assert.Same(division.hand, ranger.container);
         To(GamePhase.DEPLOY);
         Deploy(ranger, Slot(1));
-        Assert.Equal(Slot(1), ranger.container);
+        Assert.Same(Slot(1), ranger.container);
         UseAbility(ranger);
-        Assert.Equal(division.hand, ranger.container);
+        Assert.Same(division.hand, ranger.container);
         NoErrors();
     }
 
@@ -377,10 +374,11 @@ public class AbilityTests : EngineTest
         int hand = division.hand.Count;
         UseDivisionAbility(2);
         Target(division);
-        Assert.Equal(hand + 1, division.hand.Count);
+        Assert.Equal(hand + Ability<CardDrawAbility>(division).cardsToDraw, division.hand.Count);
         To(GamePhase.DEPLOY);
         Card ranger = Make(CardID.RANGER, division.hand);
         Card rifle = Make(CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, division.hand), armor = Make(CardID.TSP_LIFEGUARD_ARMOR, division.hand);
+        int power = ranger.power, hp = ranger.hp;
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
         FrontHive(CardID.GATHERER);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
@@ -388,20 +386,20 @@ public class AbilityTests : EngineTest
         Assert.True(GameController.targetingAbility is ParatrooperAbility);
         Target(rifle);
         Target(armor);
-        Assert.Equal(new[] { 4, 5, 1 }, new[] { ranger.power, ranger.hp, ranger.armorValue });
-        Assert.Equal(Slot(1), rifle.container);
+        Assert.Equal((power + rifle.power, hp + armor.hp, armor.armorValue), (ranger.power, ranger.hp, ranger.armorValue));
+        Assert.Same(Slot(1), rifle.container);
         NoErrors();
     }
 
     [Fact]
-    public void CostReduction_ProcurementMakesAMarketItemCostOneLessThisRound()
+    public void CostReduction_ProcurementMakesAMarketItemCheaperThisRound()
     {
         StartSolo(CardID.WEAPONS_RESEARCH);
         Card item = Game.itemDecks[0].TopCard;
         int cost = item.cost;
         UseDivisionAbility(1);
         Target(item);
-        Assert.Equal(cost - 1, item.cost);
+        Assert.Equal(cost - Ability<CostReductionAbility>(division).costReduction, item.cost);
         To(GamePhase.WRAP_UP);
         To(GamePhase.ACQUIRE);
         Assert.Equal(cost, item.cost);
@@ -419,27 +417,52 @@ public class AbilityTests : EngineTest
         UseAbility(telekinesis);
         Target(militia);
         Target(medBot);
-        Assert.Equal(new[] { Slot(2), Slot(1) }, new[] { militia.container, medBot.container });
+        Assert.Same(Slot(2), militia.container);
+        Assert.Same(Slot(1), medBot.container);
         To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
         FrontHive(CardID.SWARMER);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         Tap("Done", 0f);
-        Assert.True(EngineHost.RunUntil(() => medBot.container == Slot(4), 10f));
+        RunUntil(() => medBot.container == Slot(4), "the med bot at the back");
         NoErrors();
     }
 
     [Fact]
-    public void Equipment_ArmorAndAWeaponEquipARanger()
+    public void RevealCancel_ThePlasmaShotgunStopsAGatherersRevealDamage()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card ranger = Make(CardID.RANGER, division.hand), shotgun = Make(CardID.MKIII_PLASMA_ARC_SHOTGUN, division.hand);
+        Deploy(ranger, Slot(1));
+        Deploy(shotgun, Slot(1));
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        Card gatherer = FrontHive(CardID.GATHERER);
+        To(GamePhase.COMBAT, CombatPhase.REVEAL);
+        int baseHP = Game.baseHP;
+        UseAbility(shotgun);
+        Target(gatherer);
+        Assert.True(gatherer.revealCanceled);
+        Assert.True(shotgun.IsInTrash);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Assert.Equal(baseHP, Game.baseHP);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Equipment_AnArmorAndAWeaponEquipARanger()
     {
         StartSolo(CardID.WEAPONS_RESEARCH);
         To(GamePhase.DEPLOY);
         Card ranger = Make(CardID.RANGER, division.hand);
         Card rifle = Make(CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, division.hand), armor = Make(CardID.TSP_LIFEGUARD_ARMOR, division.hand);
+        int power = ranger.power, hp = ranger.hp;
         Deploy(ranger, Slot(1));
         Deploy(rifle, Slot(1));
         Deploy(armor, Slot(1));
-        Assert.Equal(new[] { rifle, armor }, ranger.equipment.Cast<Card>());
-        Assert.Equal(new[] { 4, 5, 1 }, new[] { ranger.power, ranger.hp, ranger.armorValue });
+        Assert.Equal(2, ranger.equipment.Count);
+        Assert.Same(rifle, ranger.equipment[0]);
+        Assert.Same(armor, ranger.equipment[1]);
+        Assert.Equal((power + rifle.power, hp + armor.hp, armor.armorValue), (ranger.power, ranger.hp, ranger.armorValue));
         NoErrors();
     }
 }

@@ -9,8 +9,9 @@ using Object = UnityEngine.Object;
 
 // Drives a solo game as its user does: through the menus, then taps and drags on the board through the pointer.
 // Names are the example's: "Ancestor/Parent/Child" (the child's parent, then any ancestor above it), '*' any text.
-// PlayRound plays every division's round with a plain line of play (resources, buys, deploys, equipment, discards);
-// `actions` keeps what was done, one line each as the example reads it.
+// PlayRound plays every division's round with a plain line of play (resources, buys, deploys, equipment, discards).
+// `actions` keeps what was done as lines of an example script; with the example's settle (2s) and start (its first
+// scene, 2s), the script repeats the run (example/solo*.txt, resume.txt, continue.txt were recorded so).
 public abstract class SoloGameTest : EngineTest
 {
     protected readonly List<string> actions = new List<string>();
@@ -140,8 +141,6 @@ public abstract class SoloGameTest : EngineTest
 
     protected void Drag(Card card, CardContainer to) { Drag(card.view.gameObject, to.view.gameObject); }
 
-    protected void Drag(string from, string to) { Drag(At(from), At(to)); }
-
     // A card's active ability: full zoom by a double tap, then its ability button.
     protected void UseAbility(Card card)
     {
@@ -176,12 +175,6 @@ public abstract class SoloGameTest : EngineTest
         Answer();
         Press("Done");
         if (Object.FindObjectsOfType<DialogBox>().Any(d => d.title.text == "WARNING")) Press("CONFIRM");
-    }
-
-    protected void Wait(float seconds)
-    {
-        Record("wait " + seconds);
-        Run(seconds);
     }
 
     // Runs until the phase or the game's end, then lets the phase settle.
@@ -249,23 +242,23 @@ public abstract class SoloGameTest : EngineTest
     {
         MakeActive(d);
         foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
-        for (Card buy; (buy = ChooseBuy(d)) != null; ) Drag(buy, d.hand);
+        for (Card buy = ChooseBuy(d), last = null; buy && buy != last; last = buy, buy = ChooseBuy(d)) Drag(buy, d.hand);
     }
 
     static int Worth(Card c) { return c.power + c.hp + (c.firstStriker ? 2 : 0); }
 
-    static bool Has(Card troop, ItemTrait trait, IEnumerable<ItemCard> more = null)
+    static bool Has(Card troop, ItemTrait trait)
     {
         return troop.equipment.Any(e => e.traits.Contains(trait));
     }
 
-    // In turn: a first striker, a weapon for it, the next first striker, armor, and so on for four; else a troop
-    // while the lane has room.
+    // In turn: a first striker, a weapon for it, the next first striker, armor, and so on for four; else a troop while
+    // there are fewer than four; else other equipment for a troop without it.
     protected static Card ChooseBuy(Division d)
     {
         var troops = Troops(d).Concat(Hand(d, CardType.TROOP)).ToList();
         var items = troops.SelectMany(t => t.equipment).Concat(Hand(d, CardType.ITEM).Cast<ItemCard>()).ToList();
-        var market = Game.troopDecks.Skip(3).Concat(Game.itemDecks).Select(x => x.TopCard).Where(c => c && c.cost <= d.Xenosathem).ToList();
+        var market = Game.troopDecks.Skip(3).Concat(Game.itemDecks).Select(x => x.TopCard).Where(c => c && c.cost <= d.Xenosathem && c.CanPlay).ToList();
         int leaders = troops.Count(t => t.firstStriker), weapons = items.Count(i => i.IsWeapon), armor = items.Count(i => i.IsArmor);
         var wants = new List<Func<Card, bool>>();
         for (int i = 0; i < 4; i++)
@@ -275,10 +268,11 @@ public abstract class SoloGameTest : EngineTest
             if (armor <= i) wants.Add(c => c is ItemCard item && item.IsArmor);
         }
         if (troops.Count < 4) wants.Add(c => c.type == CardType.TROOP);
+        wants.Add(c => c is ItemCard item && item.IsEquipment && troops.Any(t => !t.equipment.Any(e => e.id == item.id)));
         return wants.Select(want => market.Where(want).OrderByDescending(c => c.power + c.hp).FirstOrDefault()).FirstOrDefault(c => c);
     }
 
-    // Damaged rangers fall back (healed); troops into the lane, the strongest at the front (at most two without first
+    // Damaged rangers fall back (healed); troops into the lane, the strongest at the front (at most three without first
     // strike, so that the lane keeps room); weapons and armor onto the front troops.
     protected void Deploy(Division d)
     {
@@ -287,7 +281,7 @@ public abstract class SoloGameTest : EngineTest
             UseAbility(t);
         foreach (Card t in Hand(d, CardType.TROOP).OrderByDescending(Worth))
         {
-            if (Troops(d).Count == 4 || !t.firstStriker && Troops(d).Count(x => !x.firstStriker) >= 2) break;
+            if (Troops(d).Count == 4 || !t.firstStriker && Troops(d).Count(x => !x.firstStriker) >= 3) break;
             LaneSlot front = d.lane.nortecSlots.FirstOrDefault(s => !s[0] || s[0].type != CardType.TROOP || Worth(s[0]) < Worth(t));
             Drag(t, front ?? d.lane.nortecSlots.First(s => !s[0] || s[0].type != CardType.TROOP));
             Answer();

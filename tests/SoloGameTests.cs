@@ -8,9 +8,6 @@ using Object = UnityEngine.Object;
 
 public class SoloGameTests : SoloGameTest
 {
-    protected object NewWatch() { return new Watch(); }
-    protected IEnumerable<object> Fights(object w) { return ((Watch)w).fights; }
-
     // A start: the menus, the first ACQUIRE (hand drawn, the free resource dealt), DONE to the first DEPLOY.
     [Fact]
     public void ASoloGameStartsFromTheMenusAndReachesItsFirstDeploy()
@@ -31,11 +28,13 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
+    // The lobby's slots opened and given divisions; the base's HP is the difficulty's for each division.
     [Fact]
     public void TheBaseHasTheDifficultysHpForEachDivision()
     {
-        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH, CardID.MED_BAY, CardID.PSYCHOGENICS_LAB);
-        Assert.Equal(new[] { CardID.WEAPONS_RESEARCH, CardID.MED_BAY, CardID.PSYCHOGENICS_LAB }, Divisions.Select(d => d.id).OrderBy(id => id == CardID.WEAPONS_RESEARCH ? 0 : id == CardID.MED_BAY ? 1 : 2));
+        var chosen = new[] { CardID.WEAPONS_RESEARCH, CardID.MED_BAY, CardID.PSYCHOGENICS_LAB };
+        StartSoloGame(GameDifficulty.EASY, chosen);
+        Assert.Equal(chosen.OrderBy(id => id), Divisions.Select(d => d.id).OrderBy(id => id));
         Assert.Equal(3 * 20, Game.baseHP);
         Assert.All(Divisions, d => Assert.True(d.lane && d.hand.Count > 0));
         NoErrors();
@@ -216,7 +215,6 @@ public class SoloGameTests : SoloGameTest
             if (d.lane.nortecSlots.Any(s => s.Count == 0)) Drag(m, d.lane.nortecSlots.First(s => s.Count == 0));
         Done();
         RunUntil(() => Game.currentPhase != GamePhase.COMBAT && Game.currentPhase != GamePhase.DEPLOY, "the end of combat");
-        foreach (Fight f in watch.fights) log.Add("FIGHT " + f);
         var tramples = watch.fights.Where(f => f.enemy.trample && f.troop.present && f.enemy.power - f.troop.armor > f.troop.hp).ToList();
         Assert.NotEmpty(tramples);
         foreach (Fight f in tramples)
@@ -239,7 +237,9 @@ public class SoloGameTests : SoloGameTest
         Assert.False(File.Exists(XenoShyftApp.instance.SaveFilePath));
         NoErrors();
         Press("MAIN MENU");
+        Run(2f);
         Assert.Equal("MainMenu", ActiveMenu);
+        Assert.Null(Dialog<DialogBox>());
         Key(KeyCode.Escape);
         Press("CONFIRM");
         Restart();
@@ -248,7 +248,8 @@ public class SoloGameTests : SoloGameTest
         Assert.Null(Dialog<DialogBox>());
     }
 
-    // Defeat when the base HP reaches zero: a lane left empty on HARD falls in round two.
+    // Defeat when the base HP reaches zero (a lane left empty on HARD): the DEFEAT dialog, the stats counted and kept, the
+    // save deleted.
     [Fact]
     public void ZeroBaseHpIsADefeatWithItsStatsKept()
     {
@@ -298,7 +299,7 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
-    // CONTINUE is also offered by SOLO PLAY on the new-game screen while a save exists; START NEW starts over.
+    // CONTINUE is also offered by SOLO PLAY on the new-game screen while a save exists.
     [Fact]
     public void SoloPlayOffersToContinueASavedGame()
     {
@@ -326,11 +327,11 @@ public class SoloGameTests : SoloGameTest
             + " lane " + string.Join("|", d.lane.nortecSlots.Select(s => string.Join(",", s.cards.Select(c => c.id + "/" + c.damage))))));
     }
 
-    // What the game announces while it runs: phases, combat phases, and each fight with the cards' state before and after.
+    // What the game announces while it runs: the phases, the hive cards revealed, and each fight (or overrun) with the
+    // cards' state before and after.
     class Watch : IEventListener
     {
         public readonly List<(GamePhase phase, int round, int wave)> phases = new List<(GamePhase, int, int)>();
-        public readonly List<CombatPhase> combatPhases = new List<CombatPhase>();
         public readonly List<Fight> fights = new List<Fight>();
         public readonly List<Card> revealed = new List<Card>();
         Fight open;
@@ -345,7 +346,6 @@ public class SoloGameTests : SoloGameTest
         {
             if (n == Notification.PHASE_STARTED) phases.Add(((GamePhase)data, Game.round, Game.wave));
             if (n == Notification.HIVE_REVEALED) revealed.Add((Card)data);
-            if (n == Notification.COMBAT_PHASE_STARTED) combatPhases.Add((CombatPhase)data);
             if (n == Notification.COMBAT_PHASE_STARTED && (CombatPhase)data == CombatPhase.FIGHT) fights.Add(open = new Fight());
             if (n == Notification.COMBAT_PHASE_ENDED && open != null) { open.Close(); open = null; }
         }
@@ -370,17 +370,16 @@ public class SoloGameTests : SoloGameTest
         }
         public void Close()
         {
-            if (!card) return;
-            died = card.IsDead || !card.container || card.container.type != ContainerType.LANE;
+            if (!present) return;
+            died = !card || card.IsDead || !card.container || card.container.type != ContainerType.LANE;
             took = died ? hp : card.damage - damage;
         }
-        public override string ToString() { return present ? id + " " + power + "/" + hp + (firstStrike ? " fs" : "") + (trample ? " tr" : "") + " took " + took + (died ? " died" : "") : "-"; }
     }
 
     class Fight
     {
         public readonly Side enemy, troop, behind;
-        public readonly int baseHP = Game.baseHP, round = Game.round;
+        public readonly int baseHP = Game.baseHP;
         public int baseDamage;
         public Fight()
         {
@@ -390,6 +389,5 @@ public class SoloGameTests : SoloGameTest
             behind = new Side(troop.card ? lane.NextTroop(troop.card) : null);
         }
         public void Close() { enemy.Close(); troop.Close(); behind.Close(); baseDamage = baseHP - Game.baseHP; }
-        public override string ToString() { return "round " + round + " " + enemy + " vs " + troop + " behind " + behind + " base -" + baseDamage; }
     }
 }
