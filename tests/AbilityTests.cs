@@ -61,17 +61,6 @@ public class AbilityTests : EngineTest
         return Make(id, Hive, 0);
     }
 
-    static void Click(GameObject go, float settle = 1f)
-    {
-        Input.SetPointer(go);
-        Input.PointerDown();
-        EngineHost.Frame();
-        Input.PointerUp();
-        EngineHost.Frame();
-        Input.SetPointer(null);
-        Run(settle);
-    }
-
     // (In combat a first tap closes the combat view.)
     static void Drag(Card card, Component to)
     {
@@ -94,7 +83,7 @@ public class AbilityTests : EngineTest
     {
         Click(card.view.gameObject, 0.6f);
         Click(card.view.gameObject, 0f);
-        Click(card.view.gameObject);
+        Click(card.view.gameObject, 1f);
         Tap("AbilityButton");
     }
 
@@ -106,7 +95,7 @@ public class AbilityTests : EngineTest
     }
 
     // While an ability targets: a tap on the card it targets.
-    static void Target(Card card) { Click(card.view.gameObject); }
+    static void Target(Card card) { Click(card.view.gameObject, 1f); }
 
     // A card's (or its division's) ability of that very class, as loaded from the card's data.
     static T Ability<T>(Card card) where T : Ability

@@ -88,6 +88,12 @@ public abstract class EngineTest : IDisposable
     {
         GameObject go = Find(name);
         Assert.True(go != null, "nothing to tap named " + name);
+        Click(go, settle);
+    }
+
+    // A tap through the pointer: down and up over the object, then the game runs on.
+    protected static void Click(GameObject go, float settle)
+    {
         Input.SetPointer(go);
         Input.PointerDown();
         EngineHost.Frame();

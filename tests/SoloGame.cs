@@ -112,17 +112,6 @@ public abstract class SoloGameTest : EngineTest
         Click(go, settle);
     }
 
-    static void Click(GameObject go, float settle)
-    {
-        Input.SetPointer(go);
-        Input.PointerDown();
-        EngineHost.Frame();
-        Input.PointerUp();
-        EngineHost.Frame();
-        Input.SetPointer(null);
-        Run(settle);
-    }
-
     // Drags one object onto another through the pointer.
     protected void Drag(GameObject from, GameObject to)
     {

@@ -53,13 +53,7 @@ public class TutorialTests : EngineTest
 
     static void Touch(string path, float settle = 1.5f)
     {
-        Input.SetPointer(At(path));
-        Input.PointerDown();
-        EngineHost.Frame();
-        Input.PointerUp();
-        EngineHost.Frame();
-        Input.SetPointer(null);
-        Run(settle);
+        Click(At(path), settle);
     }
 
     static void DoubleTap(string path)
