@@ -7,6 +7,11 @@
 //   type <field> <text>        taps an input field, erases it, types the text and presses Return
 //   drag <from> <to>           drags one object onto another through the pointer
 //   slide <slider> <value>     moves a slider (or the OnGUI slider of a row, named by its first text) to the value
+//   remote <action>            the other side of the network (PhotonNetwork.StandIn), players known by their names:
+//     list <slots> <difficulty> <expansion,...> <game name>   a remote commander's game is listed in the lobby
+//     join <player>            a remote player joins my room      chat <player> <text>       its chat message
+//     ready|cancel <player>    it readies, or no longer            division <player> <ID>     its division choice
+//     leave <player>           it leaves the room                  drop                       the connection drops
 //   wait <seconds>             lets the game run
 //   show                       prints what the screen holds
 // A name may end in #n: the n-th object so named, the oldest first (e.g. HiveView/GATHERER*_CardView#1, a lane's
@@ -56,6 +61,7 @@ static class Program
                 case "type": TypeInto(rest); break;
                 case "drag": Drag(rest); break;
                 case "slide": Slide(rest); break;
+                case "remote": Remote(rest); break;
                 case "wait": EngineHost.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
                 case "show": Show(); break;
                 default: Console.WriteLine("? unknown action: " + parts[0]); break;
@@ -150,6 +156,41 @@ static class Program
         if (Find(name) is GameObject go && go.GetComponent<Slider>() is Slider slider) slider.value = value;
         else if (GUI.Slide(name, value)) EngineHost.Frame();
         else { Console.WriteLine("? no slider named " + name); return; }
+        EngineHost.Run(settle);
+    }
+
+    // The remote players of my room, by name.
+    static readonly Dictionary<string, PhotonPlayer> remotes = new Dictionary<string, PhotonPlayer>();
+
+    static void Remote(string rest)
+    {
+        string[] parts = rest.Split(' ', 3);
+        string who = parts.Length > 1 ? parts[1] : "", text = parts.Length > 2 ? parts[2] : "";
+        if (parts[0] != "list" && parts[0] != "join" && parts[0] != "drop" && !remotes.ContainsKey(who)) { Console.WriteLine("? no remote player named " + who); return; }
+        try
+        {
+            switch (parts[0])
+            {
+                case "list":
+                    string[] game = rest.Split(' ', 5);
+                    string expansions = string.Join(",", game[3].Split(',').Select(x => (int)Enum.Parse<ExpansionID>(x)));
+                    PhotonNetwork.StandIn.AddListedRoom(game[4], int.Parse(game[1]), new ExitGames.Client.Photon.Hashtable { { "difficulty", (int)Enum.Parse<GameDifficulty>(game[2]) }, { "expansions", expansions } });
+                    break;
+                case "join":
+                    PhotonPlayer joined = PhotonNetwork.StandIn.AddRemotePlayer(who);
+                    if (joined == null) Console.WriteLine("The server refuses " + who + ": the game is closed or full");
+                    else remotes[who] = joined;
+                    break;
+                case "chat": PhotonNetwork.StandIn.Say(remotes[who], text); break;
+                case "ready": PhotonNetwork.StandIn.SetReady(remotes[who], true); break;
+                case "cancel": PhotonNetwork.StandIn.SetReady(remotes[who], false); break;
+                case "division": PhotonNetwork.StandIn.SelectDivision(remotes[who], (int)Enum.Parse<CardID>(text)); break;
+                case "leave": PhotonNetwork.StandIn.RemoveRemotePlayer(remotes[who]); remotes.Remove(who); break;
+                case "drop": PhotonNetwork.StandIn.LoseConnection(); break;
+                default: Console.WriteLine("? unknown remote action: " + parts[0]); return;
+            }
+        }
+        catch (Exception e) when (e is InvalidOperationException || e is ArgumentException || e is FormatException) { Console.WriteLine("? " + e.Message); return; }
         EngineHost.Run(settle);
     }
 

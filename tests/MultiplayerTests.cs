@@ -6,7 +6,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // Online play through the in-process lobby: no other client exists, so PhotonNetwork.StandIn lists the games of
-// remote hosts and brings remote players in and out, and the tests send what those remote clients would send.
+// remote hosts, brings remote players in and out and sends what they do, as the example's `remote` actions do.
 public class MultiplayerTests : EngineTest
 {
     // [] Helpers
@@ -30,23 +30,11 @@ public class MultiplayerTests : EngineTest
         Assert.Equal("GameLobby", ActiveMenu);
     }
 
-    // A game hosted by a remote commander as the lobby lists it: the host's game, chat and player objects are
-    // in the room's cache, so a client joining it gets them.
+    // A game hosted by a remote commander as the lobby lists it (its host gives a client who joins the first free slot).
     static Room HostedRoom(string name, GameDifficulty difficulty, string expansions, int maxPlayers = 4)
     {
-        Room room = PhotonNetwork.StandIn.AddListedRoom(name + "---5f2b", maxPlayers,
+        return PhotonNetwork.StandIn.AddListedRoom(name + "---5f2b", maxPlayers,
             new Hashtable { { "difficulty", (int)difficulty }, { "expansions", expansions } });
-        PhotonNetwork.StandIn.Instantiate(room, null, "Game/Game");
-        PhotonNetwork.StandIn.Instantiate(room, null, "Game/Chat");
-        PhotonNetwork.StandIn.Instantiate(room, PhotonNetwork.StandIn.MasterOf(room), "Game/Player", 0);
-        return room;
-    }
-
-    // The host of the joined room gives this client its slot, as its Game does for a newcomer.
-    static void HostGivesSlot(Room room, int slot)
-    {
-        PhotonNetwork.StandIn.Rpc(PhotonNetwork.StandIn.MasterOf(room), Game.instance.photonView, "CreateLocalPlayer", slot);
-        Run(0.5f);
     }
 
     static GameObject Slot(int slot, string child)
@@ -187,7 +175,6 @@ public class MultiplayerTests : EngineTest
         Assert.Same(open, PhotonNetwork.room);
         Assert.False(PhotonNetwork.isMasterClient);
 
-        HostGivesSlot(open, 1);
         Assert.Equal("Host (Owner)", SlotText(1, "Name"));
         Assert.Equal("Ranger", SlotText(2, "Name"));
         Assert.Equal("READY", Find("StartGame").GetComponentInChildren<Text>().text);
@@ -240,8 +227,8 @@ public class MultiplayerTests : EngineTest
         Tap("JoinGame");
         Assert.Equal("GameLobby", ActiveMenu);
         Assert.Same(lv426, PhotonNetwork.room);
-        HostGivesSlot(lv426, 1);
         Assert.Equal("Ranger", SlotText(2, "Name"));
+        Assert.Equal((int)GameDifficulty.EASY, lv426.customProperties["difficulty"]);
         NoErrors();
     }
 
@@ -304,11 +291,11 @@ public class MultiplayerTests : EngineTest
         Assert.Same(Game.instance.players[1], Player.PlayerFor(vasquez));
 
         TypeInto("ChatInput", "Hello");
-        PhotonNetwork.StandIn.Rpc(vasquez, Chat.instance.photonView, "ReceiveChat", "Let's rock");
+        PhotonNetwork.StandIn.Say(vasquez, "Let's rock");
         Run(0.5f);
         TapSlot(2, "Mute");
         Assert.Equal("UNMUTE", SlotText(2, "Mute"));
-        PhotonNetwork.StandIn.Rpc(vasquez, Chat.instance.photonView, "ReceiveChat", "Muted me?");
+        PhotonNetwork.StandIn.Say(vasquez, "Muted me?");
         Run(0.5f);
         Assert.EndsWith("Ranger:</color> Hello\n<color=#00FF00FF>Vasquez:</color> Let's rock", ChatText);
 
@@ -348,7 +335,7 @@ public class MultiplayerTests : EngineTest
         PhotonPlayer vasquez = PhotonNetwork.StandIn.AddRemotePlayer("Vasquez");
         Run(1f);
         Assert.Equal("Vasquez", SlotText(3, "Name"));
-        PhotonNetwork.StandIn.Rpc(vasquez, Game.instance.photonView, "RPC_SelectDivision", (int)CardID.MED_BAY, vasquez);
+        PhotonNetwork.StandIn.SelectDivision(vasquez, (int)CardID.MED_BAY);
         Run(0.5f);
         Assert.Equal("MED BAY", SlotText(3, "Division"));
 
@@ -381,10 +368,9 @@ public class MultiplayerTests : EngineTest
     public void AJoinedPlayerReadiesAndCancels()
     {
         StartAppAs("Ranger");
-        Room room = HostedRoom("Bug Hunt", GameDifficulty.NORMAL, "0");
+        HostedRoom("Bug Hunt", GameDifficulty.NORMAL, "0");
         Tap("PLAY");
         Tap("QUICK JOIN");
-        HostGivesSlot(room, 1);
         Assert.Equal("READY", Find("StartGame").GetComponentInChildren<Text>().text);
         Assert.Null(SlotText(2, "Ready"));
 
@@ -403,9 +389,10 @@ public class MultiplayerTests : EngineTest
     }
 
     [Fact]
-    public void TheOwnerStartsWhenAllAreReadyAndTheGameRunsAsInSolo()
+    public void TheOwnerStartsWhenAllAreReadyAndPlaysWithARemoteDivisionIntoRoundTwo()
     {
         StartAppAs("Ranger");
+        Options.autoSkipCombat.Value = true;
         CreateGame("Bug Hunt");
         PhotonPlayer vasquez = PhotonNetwork.StandIn.AddRemotePlayer("Vasquez");
         Run(1f);
@@ -413,27 +400,35 @@ public class MultiplayerTests : EngineTest
         Tap("StartGame");
         Assert.Equal("GameLobby", ActiveMenu);
 
-        Player remote = Player.PlayerFor(vasquez);
-        PhotonNetwork.StandIn.Rpc(vasquez, remote.photonView, "RPC_SetReady", true);
+        PhotonNetwork.StandIn.SetReady(vasquez, true);
         Run(0.5f);
         Assert.Equal("READY", SlotText(2, "Ready"));
         Assert.True(Interactable("StartGame"));
-        PhotonNetwork.StandIn.Rpc(vasquez, remote.photonView, "RPC_SetReady", false);
+        PhotonNetwork.StandIn.SetReady(vasquez, false);
         Run(0.5f);
         Assert.False(Interactable("StartGame"));
-        PhotonNetwork.StandIn.RemoveRemotePlayer(vasquez);
+        PhotonNetwork.StandIn.SetReady(vasquez, true);
         Run(0.5f);
-        Assert.True(Interactable("StartGame"));
 
+        // Vasquez chose no division: its client picks one that is free when the owner starts
         Tap("StartGame");
         Assert.False(PhotonNetwork.room.open || PhotonNetwork.room.visible);
         Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 60f), "the game did not reach its first acquire phase");
         Run(1f);
-        Division division = Game.instance.divisions.Single();
-        Assert.Same(Player.localPlayer, division.controller);
-        Assert.Equal(1, Game.round);
-        Assert.NotEmpty(division.hand.cards);
+        Assert.Equal(2, Game.instance.divisions.Count);
+        Assert.NotNull(Game.DivisionForPlayer(Player.localPlayer));
+        Assert.NotNull(Game.DivisionForPlayer(Player.PlayerFor(vasquez)));
         Assert.Null(ActiveMenu);
+
+        // Vasquez passes wherever the game waits on every player; so does the owner
+        foreach (GamePhase phase in new[] { GamePhase.ACQUIRE, GamePhase.DEPLOY, GamePhase.WRAP_UP })
+        {
+            Assert.True(EngineHost.RunUntil(() => Game.currentPhase == phase, 200f), "no " + phase + ", at " + Game.currentPhase + "/" + Game.combatPhase);
+            Tap("Done");
+            if (Dialog<DialogBox>()) Tap("CONFIRM");
+        }
+        Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 10f), "no second round");
+        Assert.Equal(2, Game.round);
         NoErrors();
     }
 

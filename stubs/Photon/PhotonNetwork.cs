@@ -1,4 +1,5 @@
-// Stand-in for Photon PUN classic's PhotonNetwork: offline mode, an in-process lobby (no network), RPCs run locally, network instantiation.
+// Stand-in for Photon PUN classic's PhotonNetwork: offline mode, an in-process lobby (no network), RPCs run locally, network instantiation;
+// StandIn plays the other side of the network.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,6 +46,7 @@ public static class PhotonNetwork
         networkingPeer = new NetworkingPeer();
         lastViewId = 1000;
         listed.Clear(); views.Clear(); instantiated.Clear();
+        StandIn.Reset();
         Cancel();
     }
 
@@ -242,6 +244,7 @@ public static class PhotonNetwork
         foreach (var e in r.cache) Spawn(e.prefab, Vector3.zero, Quaternion.identity, e.data, e.owner);
         if (created) SendToAll("OnCreatedRoom");
         SendToAll("OnJoinedRoom");
+        if (!created) StandIn.Joined(r);
     }
 
     static void AtMaster()
@@ -457,18 +460,24 @@ public static class PhotonNetwork
     // [] For tests and the example: the other side of the network, which no client here can reach
     public static class StandIn
     {
+        // The remote clients of this room that have started its game (see ToRemote).
+        static readonly HashSet<PhotonPlayer> playing = new HashSet<PhotonPlayer>();
+
+        // A game that a remote commander hosts, as the lobby lists it: its master has made the game's objects as the game's
+        // Game.Initialize does (the game, its chat, its own player object in slot 0), kept for whoever joins.
         public static Room AddListedRoom(string name, int maxPlayers, Hashtable props)
         {
             var r = new Room(name, new RoomOptions { maxPlayers = maxPlayers });
-            r.Add(new PhotonPlayer("Host"));
+            var host = new PhotonPlayer("Host");
+            r.Add(host);
             r.SetCustomProperties(props);
             r.lobbyProps = r.customProperties.Keys.OfType<string>().ToArray();
             listed.Add(r);
+            Instantiate(r, null, "Game/Game");
+            Instantiate(r, null, "Game/Chat");
+            Instantiate(r, host, "Game/Player", 0);
             return r;
         }
-
-        // The room's master: the remote host of a listed room.
-        public static PhotonPlayer MasterOf(Room r) { return r.master; }
 
         // A remote client joins this client's room; null when the server refuses it (the room closed or full).
         public static PhotonPlayer AddRemotePlayer(string name)
@@ -483,24 +492,15 @@ public static class PhotonNetwork
 
         public static void RemoveRemotePlayer(PhotonPlayer remote)
         {
-            if (room == null || remote == player || !room.players.Contains(remote)) throw new InvalidOperationException("RemoveRemotePlayer: not a remote player of this room.");
+            Check(remote, "RemoveRemotePlayer");
             RemoteLeft(remote);
         }
 
-        // A remote client's PhotonNetwork.Instantiate (owner null: a scene object of the room's master): kept in the
-        // room's cache, as the server does, so this client gets it at once if it is in the room, else when it joins.
-        public static GameObject Instantiate(Room r, PhotonPlayer owner, string prefabName, params object[] data)
-        {
-            r.cache.Add((prefabName, owner, data));
-            return room == r ? Spawn(prefabName, Vector3.zero, Quaternion.identity, data, owner) : null;
-        }
-
-        // A remote client's RPC reaching this client's object.
-        public static void Rpc(PhotonPlayer sender, PhotonView view, string methodName, params object[] args)
-        {
-            if (room == null || sender == player || !room.players.Contains(sender)) throw new InvalidOperationException("Rpc: not a remote player of this room.");
-            PhotonNetwork.Rpc(view, methodName, true, args, sender);
-        }
+        // What a remote player does in the lobby, as the game's code on its client sends it: a chat message (Chat.SendChat),
+        // its ready (Player.SetReady), its division (Game.SelectDivision; CardID.NONE for a random one).
+        public static void Say(PhotonPlayer remote, string message) { Send(Check(remote, "Say"), "ReceiveChat", message); }
+        public static void SetReady(PhotonPlayer remote, bool ready) { Send(Check(remote, "SetReady"), "RPC_SetReady", ready); }
+        public static void SelectDivision(PhotonPlayer remote, int divisionID) { Send(Check(remote, "SelectDivision"), "RPC_SelectDivision", divisionID, remote); }
 
         // The connection drops (as on a timeout): the room is gone, OnConnectionFail then OnDisconnectedFromPhoton.
         public static void LoseConnection()
@@ -514,13 +514,80 @@ public static class PhotonNetwork
             SendToAll("OnDisconnectedFromPhoton");
         }
 
-        // What a remote client does with an RPC sent to it alone: only what the lobby needs of it, creating its
-        // player object for the slot the master gives it (the game's CreateLocalPlayer, answered as Player.Initialize).
-        internal static void ToRemote(PhotonPlayer remote, string methodName, object[] args)
+        static PhotonPlayer Check(PhotonPlayer remote, string call)
         {
-            if (room == null || !room.players.Contains(remote) || methodName != "CreateLocalPlayer" || args.Length != 1 || !(args[0] is int slot)) return;
-            Room r = room;
-            Later(() => { if (room == r && r.players.Contains(remote)) Instantiate(r, remote, "Game/Player", slot); });
+            if (room == null || remote == player || !room.players.Contains(remote)) throw new InvalidOperationException(call + ": not a remote player of this room.");
+            return remote;
         }
+
+        // A remote client's PhotonNetwork.Instantiate (owner null: a scene object of the room's master): kept in the
+        // room's cache, as the server does, so this client gets it at once if it is in the room, else when it joins.
+        static void Instantiate(Room r, PhotonPlayer owner, string prefabName, params object[] data)
+        {
+            r.cache.Add((prefabName, owner, data));
+            if (room == r) Spawn(prefabName, Vector3.zero, Quaternion.identity, data, owner);
+        }
+
+        // A remote client's RPC reaching this client: on the object that takes it, the sender's own, else the room's.
+        static void Send(PhotonPlayer sender, string methodName, params object[] args)
+        {
+            PhotonView view = views.Values.Where(v => v && (v.owner == sender || v.owner == null)
+                && v.GetComponents<UnityEngine.MonoBehaviour>().Any(mb => RpcMethods(mb.GetType(), methodName).Count > 0)).OrderBy(v => v.owner == null).FirstOrDefault();
+            if (view == null) Debug.LogError("A remote client's RPC \"" + methodName + "\" found no PhotonView that takes it.");
+            else PhotonNetwork.Rpc(view, methodName, true, args, sender);
+        }
+
+        // This client joined a remote master's room: that master gives it the first free slot, as the game's
+        // Game.OnPhotonPlayerConnected does (CreateLocalPlayer, to it alone).
+        internal static void Joined(Room r)
+        {
+            if (r.master == player) return;
+            var taken = r.cache.Where(e => e.prefab == "Game/Player").Select(e => (int)e.data[0]).ToList();
+            int slot = 0;
+            while (taken.Contains(slot)) slot++;
+            Later(() => { if (room == r) Send(r.master, "CreateLocalPlayer", slot); });
+        }
+
+        // An RPC of this client reaching the other clients of the room.
+        internal static void ToOthers(PhotonView view, string methodName, PhotonTargets target, object[] args)
+        {
+            if (room == null) return;
+            foreach (PhotonPlayer remote in room.players.ToArray())
+            {
+                if (remote != player && (target != PhotonTargets.MasterClient || remote == room.master)) ToRemote(remote, view, methodName, args);
+            }
+        }
+
+        // What a remote client does with an RPC that reaches it, as the game's code on it answers where the master waits
+        // on it: it creates its player object for the slot the master gives it (CreateLocalPlayer: Player.Initialize); told
+        // to randomize its division, it picks at random a division of the game's expansions that no one has, and is ready
+        // (RPC_RandomizeDivision). In a started game (RPC_StartGame: its level loaded) it is a player who passes: ready,
+        // and ready again whenever the master clears its ready (Game.ClearReadies), with no play of its own.
+        internal static void ToRemote(PhotonPlayer remote, PhotonView view, string methodName, object[] args)
+        {
+            Room r = room;
+            if (r == null || !r.players.Contains(remote)) return;
+            Action answer = null;
+            if (methodName == "CreateLocalPlayer") answer = () => Instantiate(r, remote, "Game/Player", args[0]);
+            else if (methodName == "RPC_RandomizeDivision") answer = () =>
+            {
+                var free = new List<int>();
+                foreach (dynamic e in ((dynamic)Receiver(view, methodName)).Expansions)
+                    foreach (dynamic d in e.divisions) if (d.IsAvailable) free.Add((int)d.id);
+                Send(remote, "RPC_SelectDivision", free[UnityEngine.Random.Range(0, free.Count)], remote);
+                Send(remote, "RPC_SetReady", true);
+            };
+            else if (methodName == "RPC_StartGame" && playing.Add(remote)) answer = () => Send(remote, "RPC_SetReady", true);
+            else if (methodName == "RPC_SetReady" && view.owner == remote && !(bool)args[0] && playing.Contains(remote)) answer = () => Send(remote, "RPC_SetReady", true);
+            if (answer != null) Later(() => { if (room == r && r.players.Contains(remote)) answer(); });
+        }
+
+        // The script of the view whose [PunRPC] method that is (its copy on the remote client is the same).
+        static UnityEngine.MonoBehaviour Receiver(PhotonView view, string methodName)
+        {
+            return view.GetComponents<UnityEngine.MonoBehaviour>().First(mb => RpcMethods(mb.GetType(), methodName).Count > 0);
+        }
+
+        internal static void Reset() { playing.Clear(); }
     }
 }

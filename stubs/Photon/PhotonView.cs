@@ -40,12 +40,13 @@ public class PhotonView : Photon.MonoBehaviour
         bool local = target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered
             && (target != PhotonTargets.MasterClient || PhotonNetwork.isMasterClient);
         PhotonNetwork.Rpc(this, methodName, local, parameters);
+        PhotonNetwork.StandIn.ToOthers(this, methodName, target, parameters ?? new object[0]);
     }
 
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         PhotonNetwork.Rpc(this, methodName, targetPlayer == PhotonNetwork.player, parameters);
-        if (targetPlayer != PhotonNetwork.player) PhotonNetwork.StandIn.ToRemote(targetPlayer, methodName, parameters ?? new object[0]);
+        if (targetPlayer != PhotonNetwork.player) PhotonNetwork.StandIn.ToRemote(targetPlayer, this, methodName, parameters ?? new object[0]);
     }
 
     void Awake() { if (viewID != 0) PhotonNetwork.Register(this); }

@@ -1688,6 +1688,8 @@ public class Game : Photon.MonoBehaviour, IEventListener {
 		set {
 			// set game settings for remote rooms
 			difficulty = value;
+			if (!PhotonNetwork.isMasterClient)
+				return;
 
 			var ht = new ExitGames.Client.Photon.Hashtable ();
 			ht ["difficulty"] = (int)difficulty;
