@@ -9,9 +9,13 @@
 //   slide <slider> <value>     moves a slider (or the OnGUI slider of a row, named by its first text) to the value
 //   wait <seconds>             lets the game run
 //   show                       prints what the screen holds
+//   prefs <key> ...            prints the numbers PlayerPrefs keeps under these keys (the stats: TotalGames Victories Losses)
+//   push <payload>             delivers a push notification, its JSON payload, through Parse (as the push service does)
 // A name may end in #n: the n-th object so named, the oldest first (e.g. HiveView/GATHERER*_CardView#1, a lane's
 // front hive card).
-// Options: --data <folder> (PlayerPrefs and the save file; default ./xenoshyft-data), --scene <first scene>.
+// At the end of its input the app closes as Unity's does: OnApplicationQuit sent, PlayerPrefs saved.
+// Options: --data <folder> (PlayerPrefs and the save file; default ./xenoshyft-data), --scene <first scene>,
+// --platform <RuntimePlatform> (runs as that platform, e.g. Android; default LinuxPlayer).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +37,7 @@ static class Program
         {
             if (args[i] == "--data") data = args[i + 1];
             else if (args[i] == "--scene") scene = args[i + 1];
+            else if (args[i] == "--platform") Application.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[i + 1], true);
         }
         Directory.CreateDirectory(data);
         PlayerPrefs.Folder = Path.GetFullPath(data);
@@ -58,9 +63,12 @@ static class Program
                 case "slide": Slide(rest); break;
                 case "wait": EngineHost.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
                 case "show": Show(); break;
+                case "prefs": foreach (string key in rest.Split(' ')) Console.WriteLine(key + " = " + PlayerPrefs.GetInt(key)); break;
+                case "push": Parse.ParsePush.Receive(rest); EngineHost.Run(settle); break;
                 default: Console.WriteLine("? unknown action: " + parts[0]); break;
             }
         }
+        EngineHost.Quit();
         return 0;
     }
 

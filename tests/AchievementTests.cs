@@ -1,20 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Xunit;
 using Object = UnityEngine.Object;
 
 public class AchievementTests : DebugStartTest
 {
-    // What the social platform (Google Play Games) keeps: achievement id -> percent reported.
-    static Dictionary<string, double> Reported()
-    {
-        var kept = new Dictionary<string, double>();
-        Social.LoadAchievements(all => { foreach (IAchievement a in all) kept[a.id] = a.percentCompleted; });
-        return kept;
-    }
-
     static Achievement Kept(string name)
     {
         return Object.FindObjectOfType<AchievementManager>().achievements.First(a => a.name == name);
@@ -50,29 +41,6 @@ public class AchievementTests : DebugStartTest
         Press("EXTRAS");
         Press("ACHIEVEMENTS");
         Assert.Contains("  ACH_ALWAYS_PREPARED: 100% (unlocked)", log);
-        NoErrors();
-    }
-
-    [Fact]
-    public void AWonGameAwardsItsDivisionsWinAndCountsTowardTenWinsAndRoundsWithoutDamage()
-    {
-        StartSoloGame(GameDifficulty.EASY, CardID.MED_BAY);
-        int unharmed = 0;
-        for (int i = 0; i < 9 && Game.currentPhase != GamePhase.GAME_OVER; i++)
-        {
-            int hp = Game.baseHP;
-            PlayRound();
-            if (Game.baseHP == hp) unharmed++;
-        }
-        Assert.True(Game.baseHP > 0 && Game.round == 9, "the game was lost");
-        var kept = Reported();
-        Assert.Equal(System.Math.Min(unharmed, 5) * 20, kept["ACH_DODGER"], 3);
-        Assert.Equal(100, kept["ACH_DOCTORS_ORDERS"]);
-        Assert.Equal(10, kept["ACH_VETERAN_COMMANDER"]);
-        Assert.False(kept.ContainsKey("ACH_RUGGED_SOLDIER"));    // EASY, not HARD
-        Assert.False(kept.ContainsKey("ACH_ME_MYSELF_AND_I"));   // one division
-        Assert.True(Game.baseHP < (int)GameDifficulty.EASY);
-        Assert.False(kept.ContainsKey("ACH_GHOST"));             // the base took damage
         NoErrors();
     }
 

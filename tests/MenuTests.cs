@@ -65,6 +65,7 @@ public class MenuTests : EngineTest
     {
         StartApp();
         Tap("OPTIONS");
+        Assert.Equal(0.5f, Find("Music").GetComponent<Slider>().value);
         foreach (string toggle in new[] { "AutoSkipCombat", "DisableAnimation", "LowQuality", "StaticCamera" }) Tap(toggle, 0.2f);
         Find("Music").GetComponent<Slider>().value = 0.2f;
         Find("Audio").GetComponent<Slider>().value = 0.3f;

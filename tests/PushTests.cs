@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Parse;
 using UnityEngine;
 using Xunit;
@@ -20,7 +19,7 @@ public class PushTests : EngineTest
         Application.platform = RuntimePlatform.Android;
         StartApp();
         Assert.NotNull(Object.FindObjectOfType<PushManager>());
-        ParsePush.ReceiveForTest(new Dictionary<string, object> { { "alert", "Reinforcements have landed" } });
+        ParsePush.Receive("{\"alert\":\"Reinforcements have landed\"}");
         Assert.Contains(HandledOnAndroid, log);
         NoErrors();
     }
@@ -31,7 +30,7 @@ public class PushTests : EngineTest
         StartApp();
         Assert.Contains("PushManager - Platform: LinuxPlayer", log);
         Assert.Null(Object.FindObjectOfType<PushManager>());
-        ParsePush.ReceiveForTest(new Dictionary<string, object> { { "alert", "Reinforcements have landed" } });
+        ParsePush.Receive("{\"alert\":\"Reinforcements have landed\"}");
         Assert.DoesNotContain(log, l => l.StartsWith("Java "));
     }
 }

@@ -185,6 +185,14 @@ public abstract class SoloGameTest : EngineTest
 
     protected void Record(string line) { actions.Add(line); }
 
+    // What the social platform (Google Play Games) keeps: achievement id -> percent reported.
+    protected static Dictionary<string, double> Reported()
+    {
+        var kept = new Dictionary<string, double>();
+        Social.LoadAchievements(all => { foreach (UnityEngine.SocialPlatforms.IAchievement a in all) kept[a.id] = a.percentCompleted; });
+        return kept;
+    }
+
     // Makes a division the active one (its hand and xenosathem used for buying) by tapping its panel.
     protected void MakeActive(Division d)
     {

@@ -226,25 +226,42 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
-    // Victory after round nine: the VICTORY dialog, the stats counted and kept, the save deleted.
+    // Victory after round nine: the VICTORY dialog, the save deleted, the win's achievements reported (the division's
+    // win, one of ten wins, rounds without damage); the app closed as the player closes it and started again: the stats
+    // counted and the achievements' progress kept.
     [Fact]
-    public void SurvivingRoundNineIsAVictoryWithItsStatsKept()
+    public void SurvivingRoundNineIsAVictoryWithItsStatsAndAchievementsKept()
     {
-        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
-        while (Game.currentPhase != GamePhase.GAME_OVER) PlayRound();
+        StartSoloGame(GameDifficulty.EASY, CardID.MED_BAY);
+        int unharmed = 0;
+        while (Game.currentPhase != GamePhase.GAME_OVER)
+        {
+            int hp = Game.baseHP;
+            PlayRound();
+            if (Game.baseHP == hp) unharmed++;
+        }
         Assert.Equal((9, true), (Game.round, Game.baseHP > 0));
         Assert.Equal("VICTORY", Dialog<VictoryDialog>().title.text);
         Assert.False(File.Exists(XenoShyftApp.instance.SaveFilePath));
+        var kept = Reported();
+        Assert.Equal(System.Math.Min(unharmed, 5) * 20, kept["ACH_DODGER"], 3);
+        Assert.Equal(100, kept["ACH_DOCTORS_ORDERS"]);
+        Assert.Equal(10, kept["ACH_VETERAN_COMMANDER"]);
+        Assert.False(kept.ContainsKey("ACH_RUGGED_SOLDIER"));    // EASY, not HARD
+        Assert.False(kept.ContainsKey("ACH_ME_MYSELF_AND_I"));   // one division
+        Assert.True(Game.baseHP < (int)GameDifficulty.EASY);
+        Assert.False(kept.ContainsKey("ACH_GHOST"));             // the base took damage
         NoErrors();
         Press("MAIN MENU");
         Run(2f);
         Assert.Equal("MainMenu", ActiveMenu);
         Assert.Null(Dialog<DialogBox>());
-        Key(KeyCode.Escape);
-        Press("CONFIRM");
+        EngineHost.Quit();
         Restart();
         StartApp();
         Assert.Equal((1, 1, 0), (PlayerPrefs.GetInt("TotalGames"), PlayerPrefs.GetInt("Victories"), PlayerPrefs.GetInt("Losses")));
+        Assert.Equal(kept, Reported());
+        Assert.Equal(1, Object.FindObjectOfType<AchievementManager>().achievements.First(a => a.id == AchievementID.VETERAN_COMMANDER).progressCount);
         Assert.Null(Dialog<DialogBox>());
     }
 

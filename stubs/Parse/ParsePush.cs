@@ -1,15 +1,12 @@
-// Stand-in for Parse push (namespace Parse): no push service here; a test raises a received notification with
-// ParsePush.ReceiveForTest.
+// Stand-in for Parse push (namespace Parse): no push service here; the host (the example player or a test) delivers a
+// received notification, its JSON payload, with ParsePush.Receive.
 using System;
-using System.Collections.Generic;
-using System.Text.Json;
 using UnityEngine;
 
 namespace Parse
 {
     public class ParsePushNotificationEventArgs : EventArgs
     {
-        public IDictionary<string, object> Payload { get; internal set; }
         public string StringPayload { get; internal set; }
     }
 
@@ -19,11 +16,10 @@ namespace Parse
 
         static ParsePush() { EngineHost.OnReset += () => ParsePushNotificationReceived = null; }
 
-        // Test-facing: delivers a notification with this payload (e.g. {"alert": "..."}) to the subscribers.
-        public static void ReceiveForTest(IDictionary<string, object> payload)
+        // Delivers a notification with this payload (e.g. {"alert": "..."}) to the subscribers.
+        public static void Receive(string payload)
         {
-            var args = new ParsePushNotificationEventArgs { Payload = payload, StringPayload = JsonSerializer.Serialize(payload) };
-            ParsePushNotificationReceived?.Invoke(null, args);
+            ParsePushNotificationReceived?.Invoke(null, new ParsePushNotificationEventArgs { StringPayload = payload });
         }
     }
 }

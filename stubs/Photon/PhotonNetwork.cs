@@ -53,7 +53,6 @@ public static class PhotonNetwork
     public static Room room { get; private set; }
     public static NetworkingPeer networkingPeer { get; private set; }
     public static TypedLobby lobby { get; } = new TypedLobby();
-    public static string playerName { get { return player.name; } set { player.name = value; } }
 
     public static ConnectionState connectionState { get { return offline ? ConnectionState.Connected : state; } }
     public static bool connected { get { return connectionState == ConnectionState.Connected; } }

@@ -10,7 +10,6 @@ public class PhotonPlayer
     internal PhotonPlayer(string name) { this.name = name; }
 
     public int ID { get; internal set; } = -1;
-    public bool isLocal { get { return this == PhotonNetwork.player; } }
     public bool isMasterClient { get { return this == PhotonNetwork.MasterPlayer; } }
     public Hashtable customProperties { get; } = new Hashtable();
 

@@ -1,8 +1,11 @@
 // Stand-in for UnityEngine.Social and UnityEngine.SocialPlatforms: a local platform whose player signs in at once and
-// which keeps the achievement progress reported; ShowAchievementsUI lists it through Debug.Log.
+// which keeps the achievement progress reported, in a file under Application.persistentDataPath (as Google Play Games
+// keeps it on its side, it outlives a restart); ShowAchievementsUI lists it through Debug.Log.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -38,8 +41,20 @@ namespace UnityEngine.SocialPlatforms
 
     public class Local : ISocialPlatform, ILocalUser
     {
-        // Achievement id -> percent completed (0-100), as last reported.
-        readonly Dictionary<string, double> progress = new Dictionary<string, double>();
+        // Achievement id -> percent completed (0-100), as last reported; read from the file at first use.
+        Dictionary<string, double> kept;
+
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "achievements.json"); } }
+
+        Dictionary<string, double> progress
+        {
+            get
+            {
+                return kept ?? (kept = File.Exists(FilePath)
+                    ? JsonSerializer.Deserialize<Dictionary<string, double>>(File.ReadAllText(FilePath))
+                    : new Dictionary<string, double>());
+            }
+        }
 
         public ILocalUser localUser { get { return this; } }
         public bool authenticated { get; private set; }
@@ -52,7 +67,12 @@ namespace UnityEngine.SocialPlatforms
 
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
-            if (authenticated) this.progress[achievementID ?? ""] = progress;
+            if (authenticated)
+            {
+                this.progress[achievementID ?? ""] = progress;
+                Directory.CreateDirectory(Application.persistentDataPath);
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(this.progress));
+            }
             callback?.Invoke(authenticated);
         }
 

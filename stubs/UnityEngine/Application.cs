@@ -12,30 +12,24 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float unscaledTime { get { return time; } }
-        public static float fixedDeltaTime { get { return EngineHost.TimeStep; } set {} }
-        public static float timeScale = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup { get { return time; } }
-        public static float timeSinceLevelLoad { get { return time; } }
 
         internal static void Advance(float step)
         {
-            deltaTime = step * timeScale;
+            deltaTime = step;
             time += deltaTime;
             frameCount++;
         }
-        internal static void Reset() { time = 0f; deltaTime = 0f; frameCount = 0; timeScale = 1f; }
+        internal static void Reset() { time = 0f; deltaTime = 0f; frameCount = 0; }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
         // Where the game's log goes; the host may replace it.
         public static Action<LogType, string> Output = (type, text) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-        public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Output(LogType.Log, Str(message)); }
         public static void Log(object message, Object context) { Log(message); }
@@ -43,52 +37,32 @@ namespace UnityEngine
         public static void LogFormat(Object context, string format, params object[] args) { LogFormat(format, args); }
         public static void LogWarning(object message) { Output(LogType.Warning, Str(message)); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Output(LogType.Error, Str(message)); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogErrorFormat(Object context, string format, params object[] args) { LogErrorFormat(format, args); }
         public static void LogException(Exception exception) { Output(LogType.Exception, exception.ToString()); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) {}
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) {}
-        public static void Assert(bool condition, object message = null) { if (!condition) Output(LogType.Assert, Str(message)); }
-        public static void Break() {}
 
         static string Str(object o) { return o == null ? "Null" : Convert.ToString(o, CultureInfo.InvariantCulture); }
     }
 
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WebGLPlayer }
-    public enum SystemLanguage { English }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum RuntimePlatform { OSXEditor, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
 
     public static class Application
     {
         // The folder for the save file; the host sets it.
         public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "XenoShyft");
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-        public static string version = "1.0";
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static int targetFrameRate = -1;
-        public static bool runInBackground;
         public static string dataPath { get { return EngineHost.DataPath; } }
-        public static string streamingAssetsPath { get { return Path.Combine(EngineHost.DataPath, "StreamingAssets"); } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static readonly List<string> OpenedURLs = new List<string>();
 
-        // Ends the run: the host stops calling frames.
+        // Ends the run: the app closes (EngineHost.Quit) and the host stops calling frames.
         public static void Quit()
         {
             Debug.Log("Application.Quit");
-            PlayerPrefs.Save();
-            EngineHost.QuitRequested = true;
+            EngineHost.Quit();
         }
         public static void OpenURL(string url)
         {
-            OpenedURLs.Add(url);
             Debug.Log("OpenURL " + url);
         }
     }
@@ -121,8 +95,6 @@ namespace UnityEngine
         public static void Reload() { values = null; }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static int GetInt(string key, int defaultValue = 0)
         {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: the lifecycle messages found by name
-// (Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnDisable, OnDestroy), coroutines and Invoke.
+// (Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnDisable, OnDestroy) and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,12 +26,7 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObject.GetComponentsInParent<T>(includeInactive); }
         public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
 
-        public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { gameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { gameObject.BroadcastMessage(methodName); }
         public void BroadcastMessage(string methodName, object parameter) { gameObject.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, parameter, options); }
 
         internal override void DestroyNow()
         {
@@ -109,10 +104,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout = true;
-
-        public static void print(object message) { Debug.Log(message); }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -145,25 +136,6 @@ namespace UnityEngine
         {
             foreach (Coroutine c in EngineHost.Coroutines.Where(c => c.owner == this).ToArray()) c.Stop();
         }
-
-        public void Invoke(string methodName, float time)
-        {
-            EngineHost.Delay(time, () => { if (this) Messages.Invoke(this, methodName); }, this, methodName);
-        }
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            Action repeat = null;
-            repeat = () =>
-            {
-                if (!this) return;
-                Messages.Invoke(this, methodName);
-                EngineHost.Delay(repeatRate, repeat, this, methodName);
-            };
-            EngineHost.Delay(time, repeat, this, methodName);
-        }
-        public void CancelInvoke() { EngineHost.CancelDelays(this, null); }
-        public void CancelInvoke(string methodName) { EngineHost.CancelDelays(this, methodName); }
-        public bool IsInvoking(string methodName) { return EngineHost.HasDelay(this, methodName); }
     }
 
     // Finds and calls the messages that Unity sends by name.

@@ -1,6 +1,6 @@
 // Stand-in for Unity's coroutines: a started routine runs to its first yield at once, then once a frame;
-// it waits on null (next frame), WaitForSeconds (game time), another Coroutine, a nested IEnumerator,
-// an AsyncOperation or a CustomYieldInstruction. It ends with its owner's object deactivated or destroyed.
+// it waits on null (next frame), WaitForSeconds (game time), another Coroutine, a nested IEnumerator or
+// an AsyncOperation. It ends with its owner's object deactivated or destroyed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,36 +14,10 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public class WaitForSecondsRealtime : WaitForSeconds { public WaitForSecondsRealtime(float time) : base(time) {} }
-    public sealed class WaitForEndOfFrame : YieldInstruction {}
-    public sealed class WaitForFixedUpdate : YieldInstruction {}
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() {}
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation = true;
-        public int priority;
         internal Action onRun;
     }
 
@@ -75,19 +49,16 @@ namespace UnityEngine
 
         internal void Stop() { done = true; }
 
-        internal bool Ready(bool endOfFrame)
+        internal bool Ready()
         {
             if (done) return false;
             if (!owner || !owner.gameObject.activeInHierarchy) { done = true; return false; }
             switch (waitingOn)
             {
-                case null: return !endOfFrame;
-                case WaitForEndOfFrame _: return endOfFrame;
-                case WaitForSeconds _: return !endOfFrame && Time.time >= resumeAt;
-                case Coroutine c: return !endOfFrame && c.done;
-                case AsyncOperation op: return !endOfFrame && op.isDone;
-                case IEnumerator e: return !endOfFrame && !e.MoveNext();
-                default: return !endOfFrame;
+                case WaitForSeconds _: return Time.time >= resumeAt;
+                case Coroutine c: return c.done;
+                case AsyncOperation op: return op.isDone;
+                default: return true;
             }
         }
 
@@ -96,7 +67,7 @@ namespace UnityEngine
         {
             foreach (Coroutine c in EngineHost.Coroutines.ToArray())
             {
-                if (c.waitingOn == this && c.Ready(false)) c.Step();
+                if (c.waitingOn == this && c.Ready()) c.Step();
             }
         }
 
@@ -125,7 +96,7 @@ namespace UnityEngine
                     continue;
                 }
                 object y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction))
+                if (y is IEnumerator nested)
                 {
                     stack.Push(nested);
                     continue;

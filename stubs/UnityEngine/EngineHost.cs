@@ -1,6 +1,6 @@
 // Stand-in for the Unity player loop. The host (the example player or a test) sets the data and
 // PlayerPrefs folders, loads the first scene and calls Frame(); each frame moves time by a fixed step
-// and runs Start, FixedUpdate, the pointer, Update, coroutines, Invoke timers, LateUpdate, OnGUI and the
+// and runs Start, FixedUpdate, the pointer, Update, coroutines, timers, LateUpdate, OnGUI and the
 // end-of-frame destroys.
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace UnityEngine
         // Folder holding Resources/ and Scenes/ (the game's Assets folder as copied to the build output).
         public static string DataPath = Path.Combine(AppContext.BaseDirectory, "Assets");
         public static float TimeStep = 0.05f;
-        // Set by Application.Quit.
+        // Set once the app closes (Quit).
         public static bool QuitRequested { get; internal set; }
         // Runs before the Update calls of each frame (the pointer's events).
         internal static event Action PreUpdate;
@@ -38,8 +38,6 @@ namespace UnityEngine
         {
             public float at;
             public Action action;
-            public object owner;
-            public string name;
         }
 
         internal static void Register(GameObject go) { objects.Add(go); }
@@ -58,15 +56,10 @@ namespace UnityEngine
             }
         }
 
-        internal static void Delay(float seconds, Action action, object owner = null, string name = null)
+        internal static void Delay(float seconds, Action action)
         {
-            timers.Add(new Timer { at = Time.time + seconds, action = action, owner = owner, name = name });
+            timers.Add(new Timer { at = Time.time + seconds, action = action });
         }
-        internal static void CancelDelays(object owner, string name)
-        {
-            timers.RemoveAll(t => t.owner == owner && (name == null || t.name == name));
-        }
-        internal static bool HasDelay(object owner, string name) { return timers.Any(t => t.owner == owner && t.name == name); }
 
         // Clears every object, scene, timer and cached resource, and sets time back to zero.
         public static void Reset()
@@ -90,17 +83,26 @@ namespace UnityEngine
             PreUpdate?.Invoke();
             RunStarts();
             Call("Update");
-            RunCoroutines(false);
+            RunCoroutines();
             RunTimers();
             RunOperations();
             Call("LateUpdate");
             GUI.BeginPass();
             Call("OnGUI");
             GUI.EndPass();
-            RunCoroutines(true);
             Input.EndFrame();
             FlushDestroys();
             Compact();
+        }
+
+        // Closes the app as the player does when it quits (Application.Quit, or the user closing it): OnApplicationQuit to
+        // the behaviours of the active objects, PlayerPrefs saved; then no more frames run.
+        public static void Quit()
+        {
+            if (QuitRequested) return;
+            QuitRequested = true;
+            foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>()) Messages.Invoke(mb, "OnApplicationQuit");
+            PlayerPrefs.Save();
         }
 
         // Runs frames for the given game time, or until the app quits.
@@ -148,11 +150,11 @@ namespace UnityEngine
             return false;
         }
 
-        static void RunCoroutines(bool endOfFrame)
+        static void RunCoroutines()
         {
             foreach (Coroutine c in Coroutines.ToArray())
             {
-                if (c.Ready(endOfFrame)) c.Step();
+                if (c.Ready()) c.Step();
             }
             Coroutines.RemoveAll(c => c.done);
         }

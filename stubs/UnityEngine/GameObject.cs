@@ -18,14 +18,9 @@ namespace UnityEngine
 
         public string tag = "Untagged";
         public int layer;
-        public bool isStatic;
 
         public GameObject() : this("New Game Object") {}
         public GameObject(string name) : this(name, SceneManager.ActiveSceneForNewObjects) {}
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, Scene scene)
         {
             this.name = name;
@@ -121,10 +116,7 @@ namespace UnityEngine
         {
             foreach (var req in type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>())
             {
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
-                }
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             }
             var c = (Component)Activator.CreateInstance(type);
             AddInternal(c);
@@ -148,7 +140,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-        public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -185,8 +176,6 @@ namespace UnityEngine
         public bool CompareTag(string tag) { return this.tag == tag; }
 
         // [] Messages
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -198,9 +187,7 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
             if (!activeInHierarchy) return;
@@ -224,9 +211,6 @@ namespace UnityEngine
             }
             return AllInScenes().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return AllInScenes().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return AllInScenes().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 
         internal static IEnumerable<GameObject> AllInScenes() { return EngineHost.AllObjects().Where(g => g.IsLive); }
 
@@ -237,7 +221,6 @@ namespace UnityEngine
             copy.activeSelfFlag = activeSelfFlag;
             copy.tag = tag;
             copy.layer = layer;
-            copy.hideFlags = hideFlags;
             map[this] = copy;
             map[transform] = copy.transform;
             copy.transform.CopyLocal(transform);

@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int nextId;
@@ -16,7 +14,6 @@ namespace UnityEngine
         string objName;
 
         public virtual string name { get { return objName; } set { objName = value; } }
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() { return instanceId; }
         public override int GetHashCode() { return instanceId; }
@@ -54,11 +51,6 @@ namespace UnityEngine
 
         // [] Instantiate
         public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Clone(original, parent, null, null);
-        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Clone(original, null, position, rotation);
@@ -67,9 +59,6 @@ namespace UnityEngine
         {
             return (T)Clone(original, parent, position, rotation);
         }
-        public static Object Instantiate(Object original) { return Clone(original, null, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, position, rotation); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, null, null); }
 
         internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, Action<GameObject> beforeAwake = null)
         {
@@ -111,10 +100,5 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public Collider collider;
         public Vector3 point;
         public Vector3 normal;
-        public float distance;
 
         public Transform transform { get { return collider ? collider.transform : null; } }
         public Rigidbody rigidbody { get { return collider ? collider.GetComponentInParent<Rigidbody>() : null; } }
@@ -47,7 +46,6 @@ namespace UnityEngine
             if (c == null) return false;
             hitInfo.collider = c;
             hitInfo.point = go.transform.position;
-            hitInfo.distance = (hitInfo.point - origin).magnitude;
             hitInfo.normal = -direction.normalized;
             return true;
         }

@@ -56,33 +56,21 @@ namespace UnityEngine.SceneManagement
 
     public class Scene
     {
-        internal static readonly Scene DontDestroy = new Scene("DontDestroyOnLoad", -1);
+        internal static readonly Scene DontDestroy = new Scene("DontDestroyOnLoad");
 
         public string name { get; }
-        public int buildIndex { get; }
-        public bool isLoaded { get; internal set; }
 
-        internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return GameObject.AllInScenes().Where(g => g.transform.parent == null && g.scene == this).ToArray();
-        }
+        internal Scene(string name) { this.name = name; }
     }
 
     public static class SceneManager
     {
-        static readonly List<Scene> loaded = new List<Scene>();
         static Scene active;
 
         // New objects go to the active scene; before any scene loads, to a scene of their own.
-        internal static Scene ActiveSceneForNewObjects { get { return active ?? (active = new Scene("Untitled", -1) { isLoaded = true }); } }
+        internal static Scene ActiveSceneForNewObjects { get { return active ?? (active = new Scene("Untitled")); } }
 
-        public static int sceneCount { get { return loaded.Count; } }
-        public static Scene GetActiveScene() { return ActiveSceneForNewObjects; }
-        public static Scene GetSceneAt(int index) { return loaded[index]; }
-
-        internal static void Reset() { loaded.Clear(); active = null; }
+        internal static void Reset() { active = null; }
 
         static string[] BuildScenes()
         {
@@ -94,7 +82,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex) { LoadScene(BuildScenes()[sceneBuildIndex], LoadSceneMode.Single); }
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 
         // The load happens in the frame's operations step, after the Update calls.
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
@@ -114,11 +101,8 @@ namespace UnityEngine.SceneManagement
                 foreach (GameObject go in GameObject.AllInScenes().Where(g => g.transform.parent == null && g.scene != Scene.DontDestroy).ToArray())
                     Object.Destroy(go);
                 EngineHost.FlushDestroys();
-                foreach (Scene s in loaded) s.isLoaded = false;
-                loaded.Clear();
             }
-            var scene = new Scene(sceneName, Array.IndexOf(BuildScenes(), sceneName)) { isLoaded = true };
-            loaded.Add(scene);
+            var scene = new Scene(sceneName);
             if (mode == LoadSceneMode.Single || active == null || active.name == "Untitled") active = scene;
             List<GameObject> roots;
             using (JsonDocument doc = DataLoader.Read(file)) roots = DataLoader.LoadScene(file, doc.RootElement);

@@ -52,8 +52,6 @@ namespace UnityEngine
             return new Vector3(Div(unrotated.x, localScale.x), Div(unrotated.y, localScale.y), Div(unrotated.z, localScale.z));
         }
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
@@ -64,9 +62,6 @@ namespace UnityEngine
         }
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
-        public void Translate(Vector3 translation) { position += rotation * translation; }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
         public Transform Find(string path)
         {
@@ -79,23 +74,18 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) { return Find(path); }
         public bool IsChildOf(Transform other)
         {
             for (Transform t = this; t != null; t = t.parentT) if (t == other) return true;
             return false;
         }
 
-        public int GetSiblingIndex() { return parentT == null ? 0 : parentT.Children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             if (parentT == null) return;
             parentT.Children.Remove(this);
             parentT.Children.Insert(Mathf.Clamp(index, 0, parentT.Children.Count), this);
         }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void DetachChildren() { foreach (Transform c in Children.ToArray()) c.SetParent(null); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
@@ -137,13 +127,10 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         public Vector2 anchoredPosition;
         public Vector3 anchoredPosition3D { get { return anchoredPosition; } set { anchoredPosition = value; } }
         public Vector2 sizeDelta = new Vector2(100f, 100f);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
 
         public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
@@ -167,7 +154,7 @@ namespace UnityEngine
             if (other is RectTransform r)
             {
                 anchoredPosition = r.anchoredPosition; sizeDelta = r.sizeDelta;
-                anchorMin = r.anchorMin; anchorMax = r.anchorMax; pivot = r.pivot;
+                pivot = r.pivot;
             }
         }
     }

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     [Serializable]
     public class PersistentCall
@@ -29,9 +28,6 @@ namespace UnityEngine.Events
         {
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = method, argument = argument });
         }
-
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-        public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].methodName; }
 
         protected void InvokePersistent(object[] dynamicArgs)
         {
@@ -62,7 +58,6 @@ namespace UnityEngine.Events
         [NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { (listeners ?? (listeners = new List<UnityAction>())).Add(call); }
-        public void RemoveListener(UnityAction call) { listeners?.Remove(call); }
         public void RemoveAllListeners() { listeners?.Clear(); }
 
         public void Invoke()
@@ -78,8 +73,6 @@ namespace UnityEngine.Events
         [NonSerialized] List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { (listeners ?? (listeners = new List<UnityAction<T0>>())).Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners?.Remove(call); }
-        public void RemoveAllListeners() { listeners?.Clear(); }
 
         public void Invoke(T0 arg0)
         {
