@@ -417,6 +417,25 @@ public class AbilityTests : EngineTest
     }
 
     [Fact]
+    public void Instants_TelekinesisDraggedOffTheHandInCombatSwapsTwoTroops()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card militia = Make(CardID.MILITIA, Slot(1)), medBot = Make(CardID.MED_BOT, Slot(2));
+        Card telekinesis = Make(CardID.TELEKINESIS, division.hand);
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        FrontHive(CardID.GATHERER);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Drag(telekinesis, Slot(1).view);
+        Target(militia);
+        Target(medBot);
+        Assert.Same(Slot(2), militia.container);
+        Assert.Same(Slot(1), medBot.container);
+        Assert.True(telekinesis.IsInTrash);
+        NoErrors();
+    }
+
+    [Fact]
     public void RevealCancel_ThePlasmaShotgunStopsAGatherersRevealDamage()
     {
         StartSolo(CardID.WEAPONS_RESEARCH);
@@ -434,6 +453,19 @@ public class AbilityTests : EngineTest
         Assert.True(shotgun.IsInTrash);
         To(GamePhase.COMBAT, CombatPhase.REACTION);
         Assert.Equal(baseHP, Game.baseHP);
+
+        // reshuffled and drawn again, the shotgun blasts again
+        To(GamePhase.DEPLOY);
+        division.deck.Shuffle(true);
+        division.hand.AddCard(shotgun);
+        Deploy(Make(CardID.RANGER, division.hand), Slot(1));
+        Deploy(shotgun, Slot(1));
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        gatherer = FrontHive(CardID.GATHERER);
+        To(GamePhase.COMBAT, CombatPhase.REVEAL);
+        UseAbility(shotgun);
+        Target(gatherer);
+        Assert.True(gatherer.revealCanceled);
         NoErrors();
     }
 
