@@ -79,10 +79,16 @@ public class AchievementTests : DebugStartTest
     [Fact]
     public void ThreeItemsOnATroopAwardFullyDeckedAndAHeroDeployedNortecElite()
     {
-        StartDebugSoloGame(CardID.WEAPONS_RESEARCH);
+        StartDebugSoloGame(CardID.MED_BAY);
         Division d = Divisions[0];
-        foreach (CardID id in new[] { CardID.MILITIA, CardID.TSP_LIFEGUARD_ARMOR, CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, CardID.HARPY_BIO_MECH_WINGS, CardID.EX_MED_BOT })
+        foreach (CardID id in new[] { CardID.MILITIA, CardID.TSP_LIFEGUARD_ARMOR, CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, CardID.HARPY_BIO_MECH_WINGS })
             Drag(Market(id), d.hand);
+        // Recover: the hero comes back from the discard pile
+        Press("ActiveDivision");
+        Press("Ability4");
+        Card hero = d.deck.trash.First(c => c.id == CardID.EX_MED_BOT);
+        Press(hero.view.gameObject);
+        Press(hero.view.gameObject);
         Done();
         RunUntilPhase(GamePhase.DEPLOY);
         Card troop = Hand(d, CardType.TROOP).First(c => c.id == CardID.MILITIA);
@@ -95,7 +101,7 @@ public class AchievementTests : DebugStartTest
         Assert.Equal(100, Reported()["ACH_FULLY_DECKED"]);
 
         Assert.False(Reported().ContainsKey("ACH_NORTEC_ELITE"));
-        Drag(Hand(d, CardType.TROOP).First(c => c.id == CardID.EX_MED_BOT), d.lane.nortecSlots[1]);
+        Drag(hero, d.lane.nortecSlots[1]);
         Assert.Equal(100, Reported()["ACH_NORTEC_ELITE"]);
         NoErrors();
     }

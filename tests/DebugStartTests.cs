@@ -34,14 +34,15 @@ public class DebugStartTests : DebugStartTest
     [Fact]
     public void TheDebugSceneStartsTheAppAndItsCardsAndWaveReachASoloGame()
     {
-        StartDebugSoloGame(CardID.WEAPONS_RESEARCH);
+        StartDebugSoloGame(CardID.MED_BAY);
         Division d = Divisions[0];
         Assert.Equal(2, Game.wave);
         Assert.Equal(4, Game.round);
         Assert.True(game.DEBUG_MODE);
-        Assert.Equal(new[] { CardID.HARPY_BIO_MECH_WINGS, CardID.TSP_LIFEGUARD_ARMOR, CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, CardID.EX_MED_BOT },
+        // Med Bay's Med Packs take an item deck, the debug items the others
+        Assert.Equal(new[] { CardID.MED_PACK, CardID.HARPY_BIO_MECH_WINGS, CardID.TSP_LIFEGUARD_ARMOR, CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE },
             Game.itemDecks.Select(x => x.card_id).ToArray());
-        Assert.Equal(new[] { CardID.TELEKINESIS }, d.deck.trash.Select(c => c.id).ToArray());
+        Assert.Equal(new[] { CardID.TELEKINESIS, CardID.EX_MED_BOT }, d.deck.trash.Select(c => c.id).ToArray());
         Assert.Equal(new[] { CardID.SMOKER, CardID.OVERSEER }, Game.hiveDecks[1].cards.Skip(Game.hiveDecks[1].cards.Count - 2).ToArray());
 
         int xenosathem = d.Xenosathem;
