@@ -132,6 +132,15 @@ public class TutorialTests : EngineTest
         Drag("HandView(Clone)/XENOSATHEM*_CardView", "Slot1");
         Assert.Equal(Step(10), Tutorial.tutorialText.text);
         Assert.Equal(5, Division.activeDivision.Xenosathem);
+
+        // "zoom in" waits on a zoom out, and completes once the camera is down from its top view to 250
+        Tap("Next");
+        Tap("Next");
+        Key(KeyCode.Q);
+        Assert.Equal(Step(12), Tutorial.tutorialText.text);
+        for (int i = 0; i < 40 && Tutorial.tutorialText.text == Step(12); i++) Key(KeyCode.E);   // each tap zooms a little
+        Assert.Equal(Step(13), Tutorial.tutorialText.text);
+        Assert.True(GameController.instance.gameCamera.transform.position.y <= 250);
         NoErrors();
     }
 
@@ -168,7 +177,7 @@ public class TutorialTests : EngineTest
         for (int i = 0; i < 5; i++) Drag("HandView(Clone)/XENOSATHEM*_CardView", "Slot1");
         Tap("Next");
         Tap("Next");
-        Key(KeyCode.E);
+        for (int i = 0; i < 40 && Tutorial.tutorialText.text == Step(12); i++) Key(KeyCode.E);
         Drag("Items1_View/MED_PACK*_CardView", "HandView(Clone)");
         Drag("Troops1_View/RANGER*_CardView", "HandView(Clone)");
         Drag("Items2_View/MKIII*_CardView", "HandView(Clone)");
