@@ -95,6 +95,26 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
+    // With an expansion chosen the lanes move back for combat and DEPLOY (GameController.RearrangeCombatHolders), clear of
+    // the hand: a Ranger bought and dragged from the hand drops onto the first slot.
+    [Fact]
+    public void WithAnExpansionChosenTheHandStillDeploysOntoTheFirstSlot()
+    {
+        StartApp();
+        foreach (string name in new[] { "OPTIONS", "AutoSkipCombat", "BACK", "PLAY", "SOLO PLAY", "NORMAL", "PSYCHOGENICS", "OK", "Slot1/Division", "WEAPONS RESEARCH", "SELECT", "START GAME" }) Press(name);
+        RunUntilPhase(GamePhase.ACQUIRE);
+        Division d = Divisions[0];
+        Assert.Contains(game.Expansions, e => e.id == ExpansionID.PSYCHOGENICS);
+        foreach (Card c in Hand(d, CardType.RESOURCE)) Drag(c, d.lane.nortecSlots[0]);
+        Card ranger = Game.troopDecks.First(x => x.TopCard && x.TopCard.id == CardID.RANGER).TopCard;
+        Drag(ranger, d.hand);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        Drag(ranger, d.lane.nortecSlots[0]);
+        Assert.Same(d.lane.nortecSlots[0], ranger.container);
+        NoErrors();
+    }
+
     // UNDO gives back the last buy (its Xenosathem with it) in ACQUIRE, and the last deploy in DEPLOY.
     [Fact]
     public void UndoTakesBackABuyAndADeploy()
