@@ -221,6 +221,29 @@ public class AbilityTests : EngineTest
     }
 
     [Fact]
+    public void AbilityInjection_NanoSurgeGivesASentinelAnArcThatStrikesWhenItAttacks()
+    {
+        StartSolo(CardID.PSYCHOGENICS_LAB);
+        To(GamePhase.DEPLOY);
+        Card sentinel = Make(CardID.SENTINEL, division.hand), surge = Make(CardID.NANO_SURGE, division.hand);
+        Deploy(sentinel, Slot(1));
+        int power = sentinel.power, abilities = sentinel.triggeredAbilities.Count;
+        UseAbility(surge);
+        Target(sentinel);
+        Assert.Equal((power + Ability<NanoSurgeBuff>(surge).powerBonus, abilities + 1), (sentinel.power, sentinel.triggeredAbilities.Count));
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        Card broodMother = FrontHive(CardID.BROOD_MOTHER);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Tap("Done");
+        RunUntil(() => GameController.targetingAbility is DmgOnTrigger, "the injected Arc");
+        Target(broodMother);
+        Assert.Equal(sentinel.power + ((DmgOnTrigger)sentinel.triggeredAbilities.Last()).damage, broodMother.damage);
+        To(GamePhase.ACQUIRE);
+        Assert.Equal((power, abilities), (sentinel.power, sentinel.triggeredAbilities.Count));
+        NoErrors();
+    }
+
+    [Fact]
     public void DamagePrevention_ABodyguardMilitiaAndTheFieldShieldTakeTheSwarmersHits()
     {
         StartSolo(CardID.MED_BAY);
@@ -243,6 +266,41 @@ public class AbilityTests : EngineTest
         Done();
         RunUntil(() => swarmer.container != Hive, "the swarmer's end");
         Assert.Equal(Math.Max(0, swarmer.power - Ability<DamagePrevention>(division).damagePrevented), ranger.damage);
+        NoErrors();
+    }
+
+    [Fact]
+    public void DamageReflection_TheScytheBeetlesSpinesHitTheSentinelThatStrikesIt()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card sentinel = Make(CardID.SENTINEL, division.hand);
+        Deploy(sentinel, Slot(1));
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        Card beetle = FrontHive(CardID.SCYTHE_BEETLE);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Tap("Done", 0f);
+        RunUntil(() => beetle.damage > 0 && sentinel.damage > beetle.power, "the fight");
+        Assert.Equal((sentinel.power, beetle.power + Ability<DamageShield>(beetle).damage), (beetle.damage, sentinel.damage));
+        NoErrors();
+    }
+
+    [Fact]
+    public void DamageRedirect_ASentinelTakesTheSwarmersHitOnTheRangerItDefends()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card ranger = Make(CardID.RANGER, division.hand), sentinel = Make(CardID.SENTINEL, division.hand);
+        Deploy(ranger, Slot(1));
+        Deploy(sentinel, Slot(2));
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        Card swarmer = FrontHive(CardID.SWARMER);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        UseAbility(sentinel);
+        Target(ranger);
+        Tap("Done", 0f);
+        RunUntil(() => sentinel.damage > 0, "the redirected hit");
+        Assert.Equal((0, swarmer.power), (ranger.damage, sentinel.damage));
         NoErrors();
     }
 
@@ -338,6 +396,25 @@ public class AbilityTests : EngineTest
     }
 
     [Fact]
+    public void Replace_APulsarScannerReplacesAHiddenHiveCardWithTheTopOfItsWave()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        Card scanner = Make(CardID.PULSAR_SCANNER, division.hand);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Card hidden = Hive.cards[1];
+        CardID top = Game.hiveDecks[0].cards.Last();
+        int deck = Game.hiveDecks[0].cards.Count;
+        UseAbility(scanner);
+        Target(hidden);
+        Assert.True(hidden.revealed);
+        Tap("Answer2");
+        Assert.True(hidden.isBurned);
+        Assert.Equal((top, false, deck - 1), (Hive.cards[1].id, Hive.cards[1].revealed, Game.hiveDecks[0].cards.Count));
+        Assert.True(scanner.IsInTrash);
+        NoErrors();
+    }
+
+    [Fact]
     public void ReturnToHandAndRecovery_MedBayRecoversARangerThatThenFallsBack()
     {
         StartSolo(CardID.MED_BAY);
@@ -377,6 +454,40 @@ public class AbilityTests : EngineTest
         Target(armor);
         Assert.Equal((power + rifle.power, hp + armor.hp, armor.armorValue), (ranger.power, ranger.hp, ranger.armorValue));
         Assert.Same(Slot(1), rifle.container);
+        NoErrors();
+    }
+
+    [Fact]
+    public void DrawDebuff_ADroneOverrunningTheLaneCutsTheNextDrawByOne()
+    {
+        StartSolo(CardID.MED_BAY);
+        foreach (Card c in division.hand.cards.Where(c => c.type == CardType.RESOURCE).ToList()) Drag(c, Slot(1).view);
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        Card drone = FrontHive(CardID.DRONE);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Tap("Done", 0f);
+        RunUntil(() => drone.container != Hive, "the overrun");
+        Assert.Equal(1, division.DrawDebuff);
+        Assert.True(division.hand.Count <= 5);
+        To(GamePhase.ACQUIRE);
+        // drawn to one less than six, then the free resource dealt
+        Assert.Equal((0, 6 - 1 + 1), (division.DrawDebuff, division.hand.Count));
+        NoErrors();
+    }
+
+    [Fact]
+    public void BuyAndDeploy_ARecruitmentBeaconDeploysAMarketRangerForFreeAndBurns()
+    {
+        StartSolo(CardID.MED_BAY);
+        To(GamePhase.DEPLOY);
+        Card beacon = Make(CardID.RECRUITMENT_BEACON, division.hand), ranger = Game.troopDecks[3].TopCard;
+        int xenosathem = division.Xenosathem;
+        Deploy(beacon, Slot(1));
+        RunUntil(() => GameController.targetingAbility is BurnBuyAndDeploy, "the beacon's recruit");
+        Target(ranger);
+        Assert.Same(Slot(1), ranger.container);
+        Assert.Equal((division, xenosathem), (ranger.Owner, division.Xenosathem));
+        Assert.True(beacon.isBurned);
         NoErrors();
     }
 

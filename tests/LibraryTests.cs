@@ -32,19 +32,19 @@ public class LibraryTests : EngineTest
         StartApp();
         Tap("CARD LIBRARY");
         Assert.Equal(new[] { "CORE GAME", "PSYCHOGENICS" }, Texts("Categories"));
-        Assert.Equal("1/24 ", Index);   // all but divisions and resources; a hive card once per copy in the wave lists
+        Assert.Equal("1/42 ", Index);   // all but divisions and resources; a hive card once per copy in the wave lists
         Tap("CORE GAME");
         Assert.Equal(new[] { "ENEMY", "NORTEC" }, Texts("Categories"));
         Tap("ENEMY");
         Assert.Equal(new[] { "WAVE 1", "WAVE 2", "WAVE 3" }, Texts("Categories"));
         Tap("WAVE 1");
-        Assert.Equal("1/5 ", Index);
+        Assert.Equal("1/6 ", Index);
         Assert.Equal(CardID.GATHERER, Shown.Card.id);
         Tap("PREVIOUS");
-        Assert.Equal("5/5 ", Index);
+        Assert.Equal("6/6 ", Index);
         Assert.Equal(CardID.OVERSEER, Shown.Card.id);
         Tap("NEXT");
-        Assert.Equal("1/5 ", Index);
+        Assert.Equal("1/6 ", Index);
 
         Tap("CORE GAME>");
         Tap("NORTEC");
@@ -52,10 +52,10 @@ public class LibraryTests : EngineTest
         Tap("ITEM");
         Tap("WEAPON");
         Assert.Equal(new[] { "CARDS>", "CORE GAME>", "NORTEC>", "ITEM>" }, Texts("Breadcrumbs"));
-        Assert.Equal("1/2 ", Index);
-        Assert.Equal(CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, Shown.Card.id);
+        Assert.Equal("1/4 ", Index);
+        Assert.Equal(CardID.CHAINSAW, Shown.Card.id);
         Tap("NEXT");
-        Assert.Equal(CardID.MKIII_PLASMA_ARC_SHOTGUN, Shown.Card.id);
+        Assert.Equal(CardID.HEAT_LANCE, Shown.Card.id);
         Tap("NORTEC>");
         Tap("TROOP");
         Tap("WAVE 2");
@@ -64,7 +64,7 @@ public class LibraryTests : EngineTest
         Assert.Equal(CardID.MED_BOT, Shown.Card.id);
         Tap("CARDS>");
         Assert.Equal(new[] { "CARDS>" }, Texts("Breadcrumbs"));
-        Assert.Equal("24", Index.Split('/')[1].Trim());
+        Assert.Equal("42", Index.Split('/')[1].Trim());
         NoErrors();
     }
 
@@ -80,16 +80,16 @@ public class LibraryTests : EngineTest
         DoubleTap(Shown);
         Assert.True(ZoomShown);
         Assert.Null(Shown);
-        Assert.Equal(CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, Zoomed.Card.id);
+        Assert.Equal(CardID.CHAINSAW, Zoomed.Card.id);
         Tap("NextZoom");
-        Assert.Equal(CardID.MKIII_PLASMA_ARC_SHOTGUN, Zoomed.Card.id);
-        Assert.Equal("2/2 ", Index);
+        Assert.Equal(CardID.HEAT_LANCE, Zoomed.Card.id);
+        Assert.Equal("2/4 ", Index);
         Tap("PrevZoom");
-        Assert.Equal(CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, Zoomed.Card.id);
+        Assert.Equal(CardID.CHAINSAW, Zoomed.Card.id);
         Tap("CloseZoom");
         Assert.False(ZoomShown);
         Assert.Null(Zoomed);
-        Assert.Equal(CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, Shown.Card.id);
+        Assert.Equal(CardID.CHAINSAW, Shown.Card.id);
         NoErrors();
     }
 
@@ -116,23 +116,24 @@ public class LibraryTests : EngineTest
         Assert.Empty(Object.FindObjectsOfType<CardView>());
         Assert.False(Card.onlyInitView);
         Tap("CARD LIBRARY");
-        Assert.Equal("1/24 ", Index);
+        Assert.Equal("1/42 ", Index);
         Assert.False(ZoomShown);
         Assert.Equal(new[] { "CARDS>" }, Texts("Breadcrumbs"));
         NoErrors();
     }
 
     [Fact]
-    public void AnExpansionWithNoCardsShowsNone()
+    public void ThePsychogenicsExpansionShowsItsOwnCards()
     {
         StartApp();
         Tap("CARD LIBRARY");
         Tap("PSYCHOGENICS");
-        Assert.Equal("0/0 ", Index);
-        Assert.Null(Shown);
-        Assert.Empty(Texts("Categories"));
+        Assert.Equal("1/2 ", Index);
+        Assert.Equal(CardID.DRONE, Shown.Card.id);
+        Assert.Equal(new[] { "ENEMY", "NORTEC" }, Texts("Categories"));
         Tap("NEXT");
-        Assert.Equal("0/0 ", Index);
+        Assert.Equal("2/2 ", Index);
+        Assert.Equal(CardID.STIMPACK, Shown.Card.id);
         NoErrors();
     }
 }

@@ -40,6 +40,20 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
+    // The hive's decks: each wave's cards and, with three divisions, two of its bosses shuffled in.
+    [Fact]
+    public void EachWaveDealsTwoOfItsBossesWithThreeDivisions()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH, CardID.MED_BAY, CardID.PSYCHOGENICS_LAB);
+        for (int wave = 1; wave <= 3; wave++)
+        {
+            var bosses = Game.hiveDecks[wave - 1].cards.Select(Card.LoadByID).Cast<Enemy>().Where(e => e.boss && e.wave == wave).ToList();
+            Assert.Equal(2, bosses.Count);
+            Assert.NotEqual(bosses[0].id, bosses[1].id);
+        }
+        NoErrors();
+    }
+
     // Phases: DRAW, ACQUIRE, DEPLOY, COMBAT, WRAP_UP each round; a new wave every third round; combat per hive card:
     // REVEAL, REACTION, FIGHT (again while both stand), ADVANCEMENT.
     [Fact]

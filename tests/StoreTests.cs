@@ -26,7 +26,7 @@ public class StoreTests : EngineTest
         Tap("DETAILS");
         Assert.True(Details.gameObject.activeSelf);
         Assert.Equal("PSYCHOGENICS", Details.title.text);
-        Assert.Equal(Psychogenics.description + "\n\n<b>CONTAINS:</b>\n\n<color=#FFFFFFFF></color>", Details.description.text);
+        Assert.Equal(Psychogenics.description + "\n\n<b>CONTAINS:</b>\n\n<color=#FFFFFFFF>1 ITEM CARD\n1 HIVE CARD</color>", Details.description.text);
         // Expansion.Unlocked reads true for every expansion, so the dialog offers no price.
         Assert.Equal("UNLOCKED", Details.unlockButtonText.text);
         Assert.False(Details.unlockButton.interactable);

@@ -524,7 +524,7 @@ public class Game : Photon.MonoBehaviour, IEventListener {
   {
     foreach (var deck in itemDecks)
     {
-      if (deck.Count == 0 && itemsBag.Count > 0)
+      if (deck.Count == 0)
       {
         deck.card_id =  itemsBag[0];
         deck.cardCount = 5;
