@@ -530,8 +530,8 @@ public static class PhotonNetwork
         // A remote client's RPC reaching this client: on the object that takes it, the sender's own, else the room's.
         static void Send(PhotonPlayer sender, string methodName, params object[] args)
         {
-            PhotonView view = views.Values.Where(v => v && (v.owner == sender || v.owner == null)
-                && v.GetComponents<UnityEngine.MonoBehaviour>().Any(mb => RpcMethods(mb.GetType(), methodName).Count > 0)).OrderBy(v => v.owner == null).FirstOrDefault();
+            PhotonView view = views.Values.Where(v => v && (v.owner == sender || v.owner == null) && Receiver(v, methodName) != null)
+                .OrderBy(v => v.owner == null).FirstOrDefault();
             if (view == null) Debug.LogError("A remote client's RPC \"" + methodName + "\" found no PhotonView that takes it.");
             else PhotonNetwork.Rpc(view, methodName, true, args, sender);
         }
@@ -581,10 +581,10 @@ public static class PhotonNetwork
             if (answer != null) Later(() => { if (room == r && r.players.Contains(remote)) answer(); });
         }
 
-        // The script of the view whose [PunRPC] method that is (its copy on the remote client is the same).
+        // The script of the view whose [PunRPC] method that is, if any (its copy on the remote client is the same).
         static UnityEngine.MonoBehaviour Receiver(PhotonView view, string methodName)
         {
-            return view.GetComponents<UnityEngine.MonoBehaviour>().First(mb => RpcMethods(mb.GetType(), methodName).Count > 0);
+            return view.GetComponents<UnityEngine.MonoBehaviour>().FirstOrDefault(mb => RpcMethods(mb.GetType(), methodName).Count > 0);
         }
 
         internal static void Reset() { playing.Clear(); }
