@@ -233,6 +233,22 @@ public class MultiplayerTests : EngineTest
     }
 
     [Fact]
+    public void AGuestChoosesADivisionOfTheListedGamesExpansionsAndItsHostGivesIt()
+    {
+        StartAppAs("Ranger");
+        HostedRoom("LV-426", GameDifficulty.NORMAL, "0," + (int)ExpansionID.PSYCHOGENICS);
+        Tap("PLAY");
+        Tap("QUICK JOIN");
+        Assert.True(Game.instance.IsExpansionAllowed(ExpansionManager.GetByID(ExpansionID.PSYCHOGENICS)));
+        TapSlot(2, "Division");
+        Tap("PSYCHOGENICS LAB");
+        Tap("SELECT");
+        Assert.Equal("PSYCHOGENICS LAB", SlotText(2, "Division"));
+        Assert.Same(Player.localPlayer, Game.instance.divisions.Single().controller);
+        NoErrors();
+    }
+
+    [Fact]
     public void AGameThatClosedMeanwhileCannotBeJoinedAndTheListIsRefreshed()
     {
         StartAppAs("Ranger");
@@ -469,6 +485,37 @@ public class MultiplayerTests : EngineTest
         Assert.True(NetworkManager.ready);
         Assert.True(Interactable("CreateGame"));
         Assert.Equal("Connection established!", Object.FindObjectOfType<StatusPanel>().text.text);
+        NoErrors();
+    }
+
+    [Fact]
+    public void ALostConnectionLeavesALobbyForTheNewGameScreenAndAGameWithADialogForTheMainMenu()
+    {
+        StartAppAs("Ranger");
+        CreateGame("Bug Hunt");
+        PhotonNetwork.StandIn.LoseConnection();
+        Run(0.1f);
+        Assert.Equal("NewGame", ActiveMenu);
+        Assert.Null(PhotonNetwork.room);
+
+        Assert.True(EngineHost.RunUntil(() => NetworkManager.ready, 10f), "not connected again");
+        Tap("CREATE GAME");
+        Tap("OK");
+        Tap("NORMAL");
+        Tap("OK");
+        PhotonPlayer vasquez = PhotonNetwork.StandIn.AddRemotePlayer("Vasquez");
+        Run(1f);
+        PhotonNetwork.StandIn.SetReady(vasquez, true);
+        Run(0.5f);
+        Tap("StartGame");
+        Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 60f), "the game did not reach its first acquire phase");
+
+        PhotonNetwork.StandIn.LoseConnection();
+        Run(0.1f);
+        Assert.False(Game.instance);
+        Assert.Equal("You have been disconnected, please check your internet connection and try again.", Dialog<DialogBox>().text.text);
+        Tap("OK");
+        Assert.True(EngineHost.RunUntil(() => ActiveMenu == "MainMenu", 10f), "the main menu did not show");
         NoErrors();
     }
 }

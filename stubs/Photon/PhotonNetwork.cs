@@ -501,14 +501,17 @@ public static class PhotonNetwork
         public static void SetReady(PhotonPlayer remote, bool ready) { Send(Check(remote, "SetReady"), "RPC_SetReady", ready); }
         public static void SelectDivision(PhotonPlayer remote, int divisionID) { Send(Check(remote, "SelectDivision"), "RPC_SelectDivision", divisionID, remote); }
 
-        // The connection drops (as on a timeout): the room is gone, OnConnectionFail then OnDisconnectedFromPhoton.
+        // The connection drops (as on a timeout): the room is left (OnLeftRoom, as LeaveRoom), then OnConnectionFail and
+        // OnDisconnectedFromPhoton.
         public static void LoseConnection()
         {
             if (offline || state == ConnectionState.Disconnected) return;
             Cancel();
+            bool inRoom = room != null;
             DropRoom();
             inLobby = false;
             state = ConnectionState.Disconnected;
+            if (inRoom) SendToAll("OnLeftRoom");
             SendToAll("OnConnectionFail", DisconnectCause.TimeoutDisconnect);
             SendToAll("OnDisconnectedFromPhoton");
         }
@@ -536,11 +539,14 @@ public static class PhotonNetwork
             else PhotonNetwork.Rpc(view, methodName, true, args, sender);
         }
 
-        // This client joined a remote master's room: that master gives it the first free slot, as the game's
-        // Game.OnPhotonPlayerConnected does (CreateLocalPlayer, to it alone).
+        // This client joined a remote master's room: it gets the game's expansions that master's Game.Expansions setter
+        // sent (RPC_SetExpansions, buffered), from the room's listed ones; then that master gives it the first free slot,
+        // as the game's Game.OnPhotonPlayerConnected does (CreateLocalPlayer, to it alone).
         internal static void Joined(Room r)
         {
             if (r.master == player) return;
+            if (r.customProperties["expansions"] is string listed && listed.Length > 0)
+                Send(r.master, "RPC_SetExpansions", listed.Split(',').Select(int.Parse).ToArray());
             var taken = r.cache.Where(e => e.prefab == "Game/Player").Select(e => (int)e.data[0]).ToList();
             int slot = 0;
             while (taken.Contains(slot)) slot++;
@@ -575,6 +581,16 @@ public static class PhotonNetwork
                     foreach (dynamic d in e.divisions) if (d.IsAvailable) free.Add((int)d.id);
                 Send(remote, "RPC_SelectDivision", free[UnityEngine.Random.Range(0, free.Count)], remote);
                 Send(remote, "RPC_SetReady", true);
+            };
+            else if (methodName == "RPC_SelectDivision" && remote == r.master && (int)args[0] != 9999) answer = () =>
+            {
+                // The remote master's Game.RPC_SelectDivision: the division's scene object for the chooser's slot, if no one has it.
+                dynamic game = Receiver(view, methodName);
+                string prefab = null;
+                foreach (dynamic e in game.Expansions)
+                    foreach (dynamic d in e.divisions) if ((int)d.id == (int)args[0]) prefab = "Cards/Divisions/" + d.id;
+                int slot = Array.FindIndex((UnityEngine.Component[])game.players, p => p && p.GetComponent<PhotonView>().owner == (PhotonPlayer)args[1]);
+                if (prefab != null && slot >= 0 && !r.cache.Any(e => e.prefab == prefab)) Instantiate(r, null, prefab, slot);
             };
             else if (methodName == "RPC_StartGame" && playing.Add(remote)) answer = () => Send(remote, "RPC_SetReady", true);
             else if (methodName == "RPC_SetReady" && view.owner == remote && !(bool)args[0] && playing.Contains(remote)) answer = () => Send(remote, "RPC_SetReady", true);

@@ -40,7 +40,9 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        public string text = "";
+        [SerializeField] string m_Text = "";
+        // As Unity's: a null text is kept as an empty one.
+        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public TextAnchor alignment;
         public int resizeTextMinSize = 10;
         public int resizeTextMaxSize = 40;
