@@ -262,6 +262,7 @@ public static class PhotonNetwork
     {
         if (room == null) return;
         room.Remove(player);
+        StandIn.Left(room);
         if (room.playerCount == 0) listed.Remove(room);
         room = null;
         player.ID = -1;
@@ -553,6 +554,13 @@ public static class PhotonNetwork
             Later(() => { if (room == r) Send(r.master, "CreateLocalPlayer", slot); });
         }
 
+        // This client left a room: a remote master's game drops the division it made for this client (the slot no cached
+        // player holds), as a division does when its player leaves.
+        internal static void Left(Room r)
+        {
+            r.cache.RemoveAll(e => e.prefab.StartsWith("Cards/Divisions/") && !r.cache.Any(p => p.prefab == "Game/Player" && p.data[0].Equals(e.data[0])));
+        }
+
         // An RPC of this client reaching the other clients of the room.
         internal static void ToOthers(PhotonView view, string methodName, PhotonTargets target, object[] args)
         {
@@ -590,7 +598,9 @@ public static class PhotonNetwork
                 foreach (dynamic e in game.Expansions)
                     foreach (dynamic d in e.divisions) if ((int)d.id == (int)args[0]) prefab = "Cards/Divisions/" + d.id;
                 int slot = Array.FindIndex((UnityEngine.Component[])game.players, p => p && p.GetComponent<PhotonView>().owner == (PhotonPlayer)args[1]);
-                if (prefab != null && slot >= 0 && !r.cache.Any(e => e.prefab == prefab)) Instantiate(r, null, prefab, slot);
+                if (prefab == null || slot < 0 || r.cache.Any(e => e.prefab == prefab)) return;
+                r.cache.RemoveAll(e => e.prefab.StartsWith("Cards/Divisions/") && e.data[0].Equals(slot));
+                Instantiate(r, null, prefab, slot);
             };
             else if (methodName == "RPC_StartGame" && playing.Add(remote)) answer = () => Send(remote, "RPC_SetReady", true);
             else if (methodName == "RPC_SetReady" && view.owner == remote && !(bool)args[0] && playing.Contains(remote)) answer = () => Send(remote, "RPC_SetReady", true);
