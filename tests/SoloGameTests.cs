@@ -40,6 +40,26 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
+    // Four slots, one division chosen and three left RANDOM: the game gives them the other three; at its start Command's
+    // Requisition takes two market cards for its deck, and the first ACQUIRE comes with a base of four divisions' HP.
+    [Fact]
+    public void FourSlotsStartAGameOfAllFourDivisions()
+    {
+        StartApp();
+        foreach (string name in new[] { "PLAY", "SOLO PLAY", "NORMAL", "OK", "Slot1/Division", "MED BAY", "SELECT", "Slot2/SlotButton", "Slot3/SlotButton", "Slot4/SlotButton", "START GAME" }) Press(name);
+        RunUntil(() => GameController.targetingAbility is CommandAcquireAbility, "Requisition");
+        var taken = new[] { CardID.SENTINEL, CardID.RANGER }.Select(id => Game.troopDecks.First(x => x.TopCard && x.TopCard.id == id).TopCard).ToList();
+        foreach (Card c in taken) Press(c.view.gameObject);
+        RunUntilPhase(GamePhase.ACQUIRE);
+        Assert.Equal(new[] { CardID.MED_BAY, CardID.PSYCHOGENICS_LAB, CardID.WEAPONS_RESEARCH, CardID.COMMAND }.OrderBy(id => id), Divisions.Select(d => d.id).OrderBy(id => id));
+        Assert.Equal(4 * 15, Game.baseHP);
+        Division command = Divisions.Single(d => d.id == CardID.COMMAND);
+        Assert.All(taken, c => Assert.Contains(c, command.deck.cards.Concat(command.hand.cards)));
+        Assert.Contains(Game.itemDecks, x => x.card_id == CardID.RECRUITMENT_BEACON);
+        Assert.All(Divisions, d => Assert.True(d.lane && d.hand.Count > 0));
+        NoErrors();
+    }
+
     // The hive's decks: each wave's cards and, with three divisions, two of its bosses shuffled in.
     [Fact]
     public void EachWaveDealsTwoOfItsBossesWithThreeDivisions()

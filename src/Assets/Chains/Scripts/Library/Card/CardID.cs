@@ -28,6 +28,7 @@ public enum CardID
     MED_BAY = 2000,
     PSYCHOGENICS_LAB,
     WEAPONS_RESEARCH,
+    COMMAND,
 
     GATHERER = 3000,
     OVERSEER,
