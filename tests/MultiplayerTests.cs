@@ -426,14 +426,18 @@ public class MultiplayerTests : EngineTest
         PhotonNetwork.StandIn.SetReady(vasquez, true);
         Run(0.5f);
 
-        // Vasquez chose no division: its client picks one that is free when the owner starts
+        // Vasquez chose no division: its client picks one that is free when the owner starts (with this seed, Command,
+        // whose Requisition asks Vasquez for targets at the start: Vasquez passes on it)
+        Random.InitState(5);
         Tap("StartGame");
         Assert.False(PhotonNetwork.room.open || PhotonNetwork.room.visible);
         Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 60f), "the game did not reach its first acquire phase");
         Run(1f);
         Assert.Equal(2, Game.instance.divisions.Count);
         Assert.NotNull(Game.DivisionForPlayer(Player.localPlayer));
-        Assert.NotNull(Game.DivisionForPlayer(Player.PlayerFor(vasquez)));
+        Division command = Game.DivisionForPlayer(Player.PlayerFor(vasquez));
+        Assert.Equal(CardID.COMMAND, command.id);
+        Assert.Equal(13, command.deck.Count + command.hand.Count); // its twelve and a dealt Xenosathem: Requisition took none
         Assert.Null(ActiveMenu);
 
         // Vasquez passes wherever the game waits on every player; so does the owner

@@ -575,7 +575,8 @@ public static class PhotonNetwork
         // on it: it creates its player object for the slot the master gives it (CreateLocalPlayer: Player.Initialize); told
         // to randomize its division, it picks at random a division of the game's expansions that no one has, and is ready
         // (RPC_RandomizeDivision). In a started game (RPC_StartGame: its level loaded) it is a player who passes: ready,
-        // and ready again whenever the master clears its ready (Game.ClearReadies), with no play of its own.
+        // and ready again whenever the master clears its ready (Game.ClearReadies), with no play of its own: a triggered
+        // ability of its own that asks for targets or an answer, it cancels (ABILITY_CANCELED).
         internal static void ToRemote(PhotonPlayer remote, PhotonView view, string methodName, object[] args)
         {
             Room r = room;
@@ -604,7 +605,24 @@ public static class PhotonNetwork
             };
             else if (methodName == "RPC_StartGame" && playing.Add(remote)) answer = () => Send(remote, "RPC_SetReady", true);
             else if (methodName == "RPC_SetReady" && view.owner == remote && !(bool)args[0] && playing.Contains(remote)) answer = () => Send(remote, "RPC_SetReady", true);
+            else if (methodName == "RPC_AnnounceViewAndInt" && playing.Contains(remote) && AsksFor(remote, view, args)) answer = () =>
+                Send(remote, methodName, Notification(view, "ABILITY_CANCELED"), args[1], args[2]);
             if (answer != null) Later(() => { if (room == r && r.players.Contains(remote)) answer(); });
+        }
+
+        // A triggered ability of a card of the remote player's division, that asks its player for targets or an answer (as
+        // Game's ABILITY_TRIGGERED handler tests): the player who passes cancels it, as GameController's CANCEL does.
+        static bool AsksFor(PhotonPlayer remote, PhotonView view, object[] args)
+        {
+            if ((int)args[0] != Notification(view, "ABILITY_TRIGGERED")) return false;
+            dynamic card = PhotonView.Find((int)args[1]).GetComponent(view.gameObject.GetComponent("NotificationCenter").GetType().Assembly.GetType("Card"));
+            dynamic ability = card.triggeredAbilities[(int)args[2]];
+            return card.owner != null && card.owner.controller.photonView.owner == remote && (ability.numTargets > 0 || ability.optionalResolution);
+        }
+
+        static int Notification(PhotonView view, string name)
+        {
+            return (int)Enum.Parse(view.gameObject.GetComponent("NotificationCenter").GetType().Assembly.GetType("Notification"), name);
         }
 
         // The script of the view whose [PunRPC] method that is, if any (its copy on the remote client is the same).
