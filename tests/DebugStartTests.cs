@@ -22,11 +22,6 @@ public abstract class DebugStartTest : SoloGameTest
         Press("START GAME");
         RunUntilPhase(GamePhase.ACQUIRE);
     }
-
-    protected static Card Market(CardID id)
-    {
-        return Game.troopDecks.Concat(Game.itemDecks).Select(d => d.TopCard).First(c => c && c.id == id);
-    }
 }
 
 public class DebugStartTests : DebugStartTest

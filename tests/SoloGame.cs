@@ -213,6 +213,11 @@ public abstract class SoloGameTest : EngineTest
         return d.hand.cards.Where(c => c.type == type).ToList();
     }
 
+    protected static Card Market(CardID id)
+    {
+        return Game.troopDecks.Concat(Game.itemDecks).Select(d => d.TopCard).First(c => c && c.id == id);
+    }
+
     // A plain line of play for one round, from ACQUIRE to the next round's ACQUIRE or the game's end.
     protected void PlayRound()
     {

@@ -48,7 +48,7 @@ public class SoloGameTests : SoloGameTest
         StartApp();
         foreach (string name in new[] { "PLAY", "SOLO PLAY", "NORMAL", "OK", "Slot1/Division", "MED BAY", "SELECT", "Slot2/SlotButton", "Slot3/SlotButton", "Slot4/SlotButton", "START GAME" }) Press(name);
         RunUntil(() => GameController.targetingAbility is CommandAcquireAbility, "Requisition");
-        var taken = new[] { CardID.SENTINEL, CardID.RANGER }.Select(id => Game.troopDecks.First(x => x.TopCard && x.TopCard.id == id).TopCard).ToList();
+        var taken = new[] { CardID.SENTINEL, CardID.RANGER }.Select(Market).ToList();
         foreach (Card c in taken) Press(c.view.gameObject);
         RunUntilPhase(GamePhase.ACQUIRE);
         Assert.Equal(new[] { CardID.MED_BAY, CardID.PSYCHOGENICS_LAB, CardID.WEAPONS_RESEARCH, CardID.COMMAND }.OrderBy(id => id), Divisions.Select(d => d.id).OrderBy(id => id));
@@ -99,6 +99,36 @@ public class SoloGameTests : SoloGameTest
             Assert.True(next[combat[i - 1]].Contains(combat[i]), combat[i - 1] + " then " + combat[i]);
         Assert.Equal(7, combat.Count(p => p == "COMBAT_START"));
         Assert.True(combat.Count(p => p == "REVEAL") >= 7 * 4, "each hive card revealed");
+        NoErrors();
+    }
+
+    // Wave 3's first DRAW with four divisions, each holding the most Xenosathem it can (nine +1 and six +3 in its discard
+    // pile): three +1 are traded for a +3, then two +3 for a +6, and ACQUIRE deals a +6; neither pile runs dry.
+    [Fact]
+    public void InWaveThreeTheDrawTradesXenosathemUpForFourDivisions()
+    {
+        StartApp();
+        foreach (string name in new[] { "OPTIONS", "AutoSkipCombat", "BACK", "PLAY", "SOLO PLAY", "EASY", "OK", "Slot2/SlotButton", "Slot3/SlotButton", "Slot4/SlotButton", "START GAME" }) Press(name);
+        RunUntil(() => GameController.targetingAbility is CommandAcquireAbility, "Requisition");
+        foreach (CardID id in new[] { CardID.SENTINEL, CardID.RANGER }) Press(Market(id).view.gameObject);
+        RunUntilPhase(GamePhase.ACQUIRE);
+        Game.round = 6; Game.wave = 2;   // as XenoDebugger's debugRound: the round before wave 3
+        foreach (Division d in Divisions)
+            foreach (CardID id in Enumerable.Repeat(CardID.XENOSATHEM, 9).Concat(Enumerable.Repeat(CardID.XENOSATHEM3, 6))) d.deck.Trash(Card.InstantiateByID(id));
+        foreach (GamePhase phase in new[] { GamePhase.ACQUIRE, GamePhase.DEPLOY, GamePhase.WRAP_UP })
+        {
+            RunUntilPhase(phase);
+            Done();
+        }
+        RunUntil(() => Game.round == 7 && Game.currentPhase == GamePhase.ACQUIRE, "round 7");
+        Assert.Equal(3, Game.wave);
+        foreach (Division d in Divisions)
+        {
+            Assert.Equal(new[] { CardID.XENOSATHEM3, CardID.XENOSATHEM6, CardID.XENOSATHEM6, CardID.XENOSATHEM6, CardID.XENOSATHEM6 },
+                d.deck.trash.Where(c => c.type == CardType.RESOURCE).Select(c => c.id).OrderBy(id => id));
+            Assert.Contains(d.hand.cards, c => c.id == CardID.XENOSATHEM6);
+        }
+        Assert.Equal((24 - 4 * 3, 24 - 4 * 4 - 4), (Game.troopDecks[1].cards.Count, Game.troopDecks[2].cards.Count));
         NoErrors();
     }
 

@@ -43,6 +43,7 @@ public enum CardID
 
     XENOSATHEM = 4000,
     XENOSATHEM3,
+    XENOSATHEM6,
 
     NONE = 9999
 }
