@@ -615,14 +615,17 @@ public static class PhotonNetwork
         static bool AsksFor(PhotonPlayer remote, PhotonView view, object[] args)
         {
             if ((int)args[0] != Notification(view, "ABILITY_TRIGGERED")) return false;
-            dynamic card = PhotonView.Find((int)args[1]).GetComponent(view.gameObject.GetComponent("NotificationCenter").GetType().Assembly.GetType("Card"));
+            dynamic card = PhotonView.Find((int)args[1]).GetComponent(GameType(view, "Card"));
             dynamic ability = card.triggeredAbilities[(int)args[2]];
             return card.owner != null && card.owner.controller.photonView.owner == remote && (ability.numTargets > 0 || ability.optionalResolution);
         }
 
-        static int Notification(PhotonView view, string name)
+        static int Notification(PhotonView view, string name) { return (int)Enum.Parse(GameType(view, "Notification"), name); }
+
+        // A type of the game's scripts, from the assembly of the view's NotificationCenter.
+        static Type GameType(PhotonView view, string name)
         {
-            return (int)Enum.Parse(view.gameObject.GetComponent("NotificationCenter").GetType().Assembly.GetType("Notification"), name);
+            return view.gameObject.GetComponent("NotificationCenter").GetType().Assembly.GetType(name);
         }
 
         // The script of the view whose [PunRPC] method that is, if any (its copy on the remote client is the same).
