@@ -149,7 +149,7 @@ static class Program
     {
         string[] parts = rest.Split(' ', 2);
         if (!Tap(parts[0], false)) return;
-        InputField field = Find(parts[0]).GetComponent<InputField>();
+        InputField field = Find(parts[0]) is GameObject go ? go.GetComponent<InputField>() : null;
         Input.TypeText(new string('\b', field ? field.text.Length : 0) + (parts.Length > 1 ? parts[1] : ""));
         EngineHost.Frame();
         Input.PressKey(KeyCode.Return);

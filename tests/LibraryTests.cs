@@ -136,4 +136,45 @@ public class LibraryTests : EngineTest
         Assert.Equal(CardID.STIMPACK, Shown.Card.id);
         NoErrors();
     }
+
+    [Fact]
+    public void GoingBackUpByABreadcrumbDropsTheChosenTrait()
+    {
+        StartApp();
+        Tap("CARD LIBRARY");
+        Tap("CORE GAME");
+        Tap("NORTEC");
+        Tap("ITEM");
+        Assert.Equal("1/17 ", Index);
+        Tap("WEAPON");
+        Assert.Equal("1/4 ", Index);
+        Tap("CORE GAME>");
+        Tap("NORTEC");
+        Tap("ITEM");
+        Assert.Equal("17", Index.Split('/')[1].Trim());
+        Tap("WEAPON");
+        Tap("NORTEC>");
+        Tap("ITEM");
+        Assert.Equal("17", Index.Split('/')[1].Trim());
+        NoErrors();
+    }
+
+    [Fact]
+    public void PreviousAndNextOnAnEmptyListShowNoCard()
+    {
+        StartApp();
+        Tap("CARD LIBRARY");
+        Tap("PSYCHOGENICS");
+        Tap("ENEMY");
+        Tap("WAVE 2");
+        Assert.Equal("0/0 ", Index);
+        Tap("PREVIOUS");
+        Assert.Equal("0/0 ", Index);
+        Assert.Null(Shown);
+        Tap("NEXT");
+        Tap("WAVE 1");
+        Assert.Equal("1/1 ", Index);
+        Assert.Equal(CardID.DRONE, Shown.Card.id);
+        NoErrors();
+    }
 }

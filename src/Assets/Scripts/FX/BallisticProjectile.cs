@@ -10,7 +10,7 @@ public class BallisticProjectile : ProjectileEffect
         Debug.Log("Distance magnitude: "+distance.magnitude);
 
         float angle = 0.5f * Mathf.Asin(
-            (Physics.gravity.magnitude * distance.magnitude) / (velocity * velocity));
+            (Physics.gravity.magnitude * distance.magnitude) / (velocity * velocity)) * Mathf.Rad2Deg;
 
         return 270f - angle;
     }

@@ -139,7 +139,7 @@ public class TutorialController : MonoBehaviour, IEventListener {
 			}
 		}
 
-		if(n == CurrentStep.completionTrigger) {
+		if(currentStep < steps.Count && n == CurrentStep.completionTrigger) {
 			currentTriggerCount++;
 			if(currentTriggerCount >= CurrentStep.triggerCountToComplete && SpecialStepConditions()) {
 				NotificationCenter.RemoveListener(this, CurrentStep.completionTrigger);

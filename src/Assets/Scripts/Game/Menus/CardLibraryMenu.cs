@@ -165,6 +165,7 @@ public class CardLibraryMenu : Menu
 				selectedNoertecOrEnemy = NortecOrEnemy.NONE;
 				selectedWave = null;
 				selectedItemOrTroop = ItemOrTroop.NONE;
+				selectedTrait = ItemTrait.NONE;
 				Refresh();
 			});
 			if(selectedNoertecOrEnemy != NortecOrEnemy.NONE)
@@ -172,6 +173,7 @@ public class CardLibraryMenu : Menu
 				AddCrumb(selectedNoertecOrEnemy.ToString(), delegate(){
 					selectedWave = null;
 					selectedItemOrTroop = ItemOrTroop.NONE;
+					selectedTrait = ItemTrait.NONE;
 					Refresh();
 				});
 				if(selectedNoertecOrEnemy == NortecOrEnemy.NORTEC &&
@@ -364,7 +366,7 @@ public class CardLibraryMenu : Menu
 	{
 		if(currentIndex < 0)
 		{
-			currentIndex = cardsToShow.Count - 1;
+			currentIndex = Mathf.Max(cardsToShow.Count - 1, 0);
 		}
 		else if(currentIndex >= cardsToShow.Count)
 		{

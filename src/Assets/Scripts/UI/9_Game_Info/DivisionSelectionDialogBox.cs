@@ -55,6 +55,7 @@ public class DivisionSelectionDialogBox : DialogBox {
 			Object.Destroy(divisionButtons[0].gameObject);
 			divisionButtons.RemoveAt(0);
 		}
+		selectedButtons.Clear();
 	}
 
 	protected void DidSelectDivision(DivisionSelectionButton button)
