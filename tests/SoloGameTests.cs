@@ -400,6 +400,28 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
+    // Combat's hive cards are drawn from the wave's deck as removals that its copies and its view hear of; a state of the
+    // deck taken before keeps the cards it held then.
+    [Fact]
+    public void CombatDrawsTheHiveCardsAsAnnouncedRemovalsAndAStateTakenBeforeKeepsThem()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
+        CardIDContainer deck = Game.hiveDecks[0];
+        var before = new CardIDContainer.State(deck);
+        var held = new List<CardID>(deck.cards);
+        int removed = 0;
+        deck.OnChange += op => { if (op == ContainerOperation.REMOVED) removed++; };
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        Done();
+        RunUntil(() => Game.currentPhase != GamePhase.COMBAT && Game.currentPhase != GamePhase.DEPLOY, "the end of combat");
+        Assert.True(held.Count - deck.cards.Count >= 4, "the lane's four hive cards drawn");
+        Assert.Equal(held.Count - deck.cards.Count, removed);
+        Assert.Equal(held, before.cards);
+        NoErrors();
+        Assert.False(before.Equals(new CardIDContainer.State(deck)));
+    }
+
     // CONTINUE is also offered by SOLO PLAY on the new-game screen while a save exists.
     [Fact]
     public void SoloPlayOffersToContinueASavedGame()

@@ -430,6 +430,7 @@ public class Game : Photon.MonoBehaviour, IEventListener {
 				var deck = itemDecks [i];
 				deck.LoadState (state.itemDecks[i], true);
 			}
+			SyncItemsBag ();
 			yield break;
 		}
 		else {
@@ -1311,9 +1312,9 @@ public class Game : Photon.MonoBehaviour, IEventListener {
   {
 		if (PhotonNetwork.isMasterClient && currentPhase != GamePhase.PRE_GAME) {
 			// figure out firstDivision index instantly before removing the division
-			if (instance.firstDivision == instance.divisions.IndexOf(d)) {
-				// determine the new firstDivision before removing the last one.
-				instance.firstDivision++;
+			if (instance.firstDivision > instance.divisions.IndexOf(d) && instance.divisions.Contains(d)) {
+				// a division before the first one shifts it down once removed; a leaving first one hands over to the next, at its index.
+				instance.firstDivision--;
 				instance.firstDivision = (instance.firstDivision >= instance.divisions.Count) ? 0 : instance.firstDivision;
 			}
 

@@ -36,6 +36,8 @@ public class Achievement : MonoBehaviour, IEventListener {
       if (completed) {
         NotificationCenter.RemoveListener(this);
         progressCount = toComplete;
+      } else {
+        Awake();
       }
     }
   }

@@ -13,8 +13,8 @@ public class CardIDContainer : Photon.MonoBehaviour
 
 		public State (CardIDContainer container)
 		{
-			cards = container.cards;
-			trash = container.trash;
+			cards = new List<CardID>(container.cards);
+			trash = new List<CardID>(container.trash);
 		}
 
 		public bool Equals (State other)
@@ -135,7 +135,7 @@ public class CardIDContainer : Photon.MonoBehaviour
 			return null;
 		
 		Card card = InstantiateCardAt(index);
-		cards.RemoveAt(index);
+		RemoveCardID(index);
 		
 		if(card && card.view)
 			card.view.Enabled = true;

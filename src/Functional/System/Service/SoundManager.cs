@@ -42,7 +42,7 @@ public class SoundManager : MonoBehaviour
 	void ShuffleMusic()
 	{
 		musicBag.Clear();
-		musicBag.AddRange(soundtracks.GetRange(1, soundtracks.Count - 1));
+		musicBag.AddRange(soundtracks.Count > 1 ? soundtracks.GetRange(1, soundtracks.Count - 1) : soundtracks);
 
 		for(int i = 0; i < musicBag.Count; i++) 
 		{

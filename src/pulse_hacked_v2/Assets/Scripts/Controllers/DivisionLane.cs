@@ -74,6 +74,7 @@ public class DivisionLane : Photon.MonoBehaviour, IEventListener
     {
         NotificationCenter.AddListener(this, Notification.ROUND_ENDED);
         NotificationCenter.AddListener(this, Notification.CARD_KILLED);
+        NotificationCenter.AddListener(this, Notification.CARD_BURNED);
         NotificationCenter.AddListener(this, Notification.FIGHT_ROUND_ENDED);
     }
 

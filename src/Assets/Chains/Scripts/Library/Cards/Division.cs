@@ -59,7 +59,7 @@ public class Division : Card {
                 Debug.LogError("triggeredAbilities "+this.id);
                 return false;
             }
-            if (activeAbility != null && !activeAbility.Equals(other.activeAbility))
+            if (activeAbility == null ? other.activeAbility != null : !activeAbility.Equals(other.activeAbility))
             {
                 Debug.LogError("activeAbility");
                 return false;
