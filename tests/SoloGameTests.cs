@@ -310,6 +310,31 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
+    // A trampling troop's excess goes to the hive card behind the one it strikes; behind the last of its lane there is
+    // none, and the excess stops there (combat goes on).
+    [Fact]
+    public void ATramplingTroopsExcessStopsAtTheLastHiveCardOfItsLane()
+    {
+        StartSoloGame(GameDifficulty.EASY, CardID.WEAPONS_RESEARCH);
+        DivisionLane lane = Divisions[0].lane;
+        Card Make(CardID id, CardContainer into)
+        {
+            Card c = PhotonNetwork.InstantiateSceneObject(Card.PathForID(id), Vector3.zero, Quaternion.identity, 0, null).GetComponent<Card>();
+            into.AddCard(c);
+            return c;
+        }
+        Card medBot = Make(CardID.EX_MED_BOT, lane.nortecSlots[0]);
+        Card front = Make(CardID.GATHERER, lane.hiveLane), last = Make(CardID.GATHERER, lane.hiveLane);
+        Run(1f);
+        Assert.True(medBot.trampler && medBot.power == front.hp);
+        front.TakeDamage(medBot, 1);
+        Card.ResolveCombat(new CombatCtx(front, medBot, lane) { nortecAttacks = true });
+        Assert.Equal((front.hp, 1), (front.damage, last.damage));
+        Card.ResolveCombat(new CombatCtx(last, medBot, lane) { nortecAttacks = true });
+        Assert.Equal(last.hp, last.damage);
+        NoErrors();
+    }
+
     // Victory after round nine: the VICTORY dialog, the save deleted, the win's achievements reported (the division's
     // win, one of ten wins, rounds without damage); the app closed as the player closes it and started again: the stats
     // counted and the achievements' progress kept.

@@ -114,7 +114,7 @@ public class MindControlAbility : TriggeredAbility, IEventListener {
 			}
 			NotificationCenter.RemoveListener(this, Notification.COMBAT_FIGHT_ENDED);
 			NotificationCenter.RemoveListener(this, Notification.PHASE_ENDED);
-			NotificationCenter.RemoveListener(this, Notification.HIVE_REVEALED);
+			NotificationCenter.RemoveListener(this, Notification.HIVE_CARD_HIGHLIGHTED);
 			topEnemy = null;
 			card.triggeredAbilities.Remove(this);
 			targettingText = originalHelpText;

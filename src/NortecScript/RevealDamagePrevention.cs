@@ -25,8 +25,6 @@ public class RevealDamagePrevention : Ability , IEventListener
 	}
 	
 	bool OnBeforeTakeDamage(ProcCtx ctx) {
-		ctx.target.OnBeforeTakeDamage -= OnBeforeTakeDamage;
-		protectedCards.Remove(ctx.target);
 		if(Game.combatPhase != CombatPhase.ATTACK) {
 			return false;
 		}
@@ -39,6 +37,8 @@ public class RevealDamagePrevention : Ability , IEventListener
 		if(ctx.damage <= 0) { //This means the attacker wont deal damage...
 			return false;
 		}
+		ctx.target.OnBeforeTakeDamage -= OnBeforeTakeDamage;
+		protectedCards.Remove(ctx.target);
 		//Reduce the damage ony during the attack phase
 		if(PhotonNetwork.isMasterClient) {
 			int exDamagePrevented = 0;

@@ -12,7 +12,7 @@ public class ReviveBuff : BuffAbility {
 		}
 		else {
 			if(PhotonNetwork.isMasterClient) {
-				foreach(Card card in buffedCards) {
+				foreach(Card card in targets) {
 					card.Ressurect(false);
 					card.damage = card.hp - 1; //Damg == armor for them
 					//return it to its lane...
@@ -25,7 +25,9 @@ public class ReviveBuff : BuffAbility {
 			if(fx) {
 				fx.Play(targets[0], null);
 			}
-			ClearBuff();
+			foreach(Card card in targets) {
+				RemoveBuff(card);
+			}
 		}
 	}
 	

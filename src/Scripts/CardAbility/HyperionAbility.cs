@@ -3,10 +3,10 @@ using UnityEngine;
 public class HyperionAbility : Ability {
   public int damage = 4;
   public override void Resolve(Card[] targets, int optionalParameter) {
-    foreach(Card target in targets) {
-      target.OnTakeDamage += OnTakeDamage;
-    }
     if(targets != null) {
+      foreach(Card target in targets) {
+        target.OnTakeDamage += OnTakeDamage;
+      }
       this.targets = new List<Card>(targets);
     } else {
       this.targets = null;

@@ -268,7 +268,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
 		// register for turn transitions
 		if (type == CardType.NORTEC_TROOP || type == CardType.HIVE)
 		{
-		    NotificationCenter.AddListener(this, Notification.PHASE_STARTED);
+		    NotificationCenter.AddListener(this, Notification.PHASE_ENDED);
             NotificationCenter.AddListener(this, Notification.COMBAT_PHASE_ENDED);
 			NotificationCenter.AddListener(this, Notification.FIGHT_ROUND_ENDED);
 		}
@@ -635,7 +635,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
             dmg = ctx.nortecCard.Attack(ctx.hiveCard);
             if (ctx.nortecCard.trampler && dmg > 0)
             {
-                if (ctx.lane.hiveLane.Count > 1)
+                if (ctx.lane.hiveLane.Count > ctx.lane.hiveLane.IndexOf(ctx.hiveCard) + 1)
                     ctx.lane.hiveLane[ctx.lane.hiveLane.IndexOf(ctx.hiveCard) + 1].TakeDamage(ctx.nortecCard, dmg);
             }
         }

@@ -38,7 +38,7 @@ public class TemplarBuff : TriggeredAbility {
       }
     }
     if (op == ContainerOperation.ADDED) {
-      if (card == this) {
+      if (card == this.card) {
         Debug.LogWarning("Weird behaviour for TemplarBuff");
       } else if (ShouldApply()) {
         Apply();

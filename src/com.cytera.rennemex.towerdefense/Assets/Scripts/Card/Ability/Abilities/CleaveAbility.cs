@@ -15,8 +15,9 @@ public class CleaveAbility : TriggeredAbility
 
         List<Card> extraTargetsInLane = new List<Card>();
 
-        if (this.damage == 0)
-            this.damage = this.card.power;
+        int damage = this.damage;
+        if (damage == 0)
+            damage = this.card.power;
 
         if (this.hitsFirstTarget)
             extraTargetsInLane.Add(target);

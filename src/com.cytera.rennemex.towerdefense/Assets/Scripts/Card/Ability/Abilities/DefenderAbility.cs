@@ -21,6 +21,9 @@ public class DefenderAbility : Ability, IEventListener
     protected void OnDestroy()
     {
         NotificationCenter.RemoveListener(this);
+        if (defendedTargets != null)
+            foreach(Card c in defendedTargets)
+                c.OnBeforeTakeDamage -= this.OnBeforeTakeDamage;
     }
 
     bool OnBeforeTakeDamage(ProcCtx ctx)
