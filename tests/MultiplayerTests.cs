@@ -452,6 +452,40 @@ public class MultiplayerTests : EngineTest
         NoErrors();
     }
 
+    // A hand card that another division comes to own while it is dragged (its owner set over the network) is let go: it
+    // goes back to its place in the hand.
+    [Fact]
+    public void AHandCardThatAnotherDivisionOwnsWhileDraggedGoesBackToTheHand()
+    {
+        StartAppAs("Ranger");
+        CreateGame("Bug Hunt");
+        PhotonPlayer vasquez = PhotonNetwork.StandIn.AddRemotePlayer("Vasquez");
+        Run(1f);
+        PhotonNetwork.StandIn.SetReady(vasquez, true);
+        Run(0.5f);
+        Tap("StartGame");
+        Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 60f), "the game did not reach its first acquire phase");
+        Run(1f);
+        Division mine = Game.DivisionForPlayer(Player.localPlayer);
+        Card card = mine.hand.cards.First(c => c.type == CardType.RESOURCE);
+        Vector3 place = card.view.transform.position;
+        Input.SetPointer(card.view.gameObject);
+        Input.PointerDown();
+        EngineHost.Frame();
+        Input.SetPointer(mine.lane.nortecSlots[0].view.gameObject);
+        Run(0.5f);
+        Assert.NotEqual(place, card.view.transform.position);
+        card.Owner = Game.DivisionForPlayer(Player.PlayerFor(vasquez));
+        Run(0.5f);
+        Input.PointerUp();
+        EngineHost.Frame();
+        Input.SetPointer(null);
+        Run(1f);
+        Assert.Same(mine.hand, card.container);
+        Assert.Equal(place, card.view.transform.position);
+        NoErrors();
+    }
+
     [Fact]
     public void QuitGameLeavesTheGameForTheNewGameScreen()
     {

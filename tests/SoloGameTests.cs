@@ -310,6 +310,33 @@ public class SoloGameTests : SoloGameTest
         NoErrors();
     }
 
+    // An optional resolution whose data gives no answers asks NO or YES: a Pulsar Scanner so loaded, used in REACTION on
+    // a hidden hive card, and YES replaces it.
+    [Fact]
+    public void AnOptionalResolutionWithoutAnswersAsksNoOrYes()
+    {
+        StartApp();
+        foreach (string name in new[] { "PLAY", "SOLO PLAY", "EASY", "OK", "Slot1/Division", "WEAPONS RESEARCH", "SELECT", "START GAME" }) Press(name);
+        RunUntilPhase(GamePhase.ACQUIRE);
+        Division d = Divisions[0];
+        Card scanner = PhotonNetwork.InstantiateSceneObject(Card.PathForID(CardID.PULSAR_SCANNER), Vector3.zero, Quaternion.identity, 0, null).GetComponent<Card>();
+        scanner.activeAbility.resolutionAnswers = null;
+        d.hand.AddCard(scanner);
+        Done();
+        RunUntilPhase(GamePhase.DEPLOY);
+        Done();
+        for (int i = 0; i < 4 && Game.combatPhase != CombatPhase.REACTION; i++) Press("Done");
+        Assert.Equal(CombatPhase.REACTION, Game.combatPhase);
+        Card hidden = d.lane.hiveLane.cards[1];
+        Press(scanner.view.gameObject);
+        UseAbility(scanner);
+        Press(hidden.view.gameObject);
+        Assert.Equal(new[] { "NO", "YES" }, Object.FindObjectOfType<InGameUI>().answerTexts.Take(2).Select(t => t.text));
+        Press("Answer2");
+        Assert.True(hidden.isBurned);
+        NoErrors();
+    }
+
     // Victory after round nine: the VICTORY dialog, the save deleted, the win's achievements reported (the division's
     // win, one of ten wins, rounds without damage); the app closed as the player closes it and started again: the stats
     // counted and the achievements' progress kept.

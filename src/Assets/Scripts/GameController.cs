@@ -457,6 +457,7 @@ public class GameController : MonoBehaviour, IEventListener
                 if ( !Game.soloPlay && draggedCard.containerView.Container.type == ContainerType.HAND 
                     && draggedCard.Card.owner != Division.activeDivision )
                 {
+                    draggedCard.StopDragging();
                     clickedCard = null;
                     zoomedCard = null;
                     draggedCard = null;
@@ -1036,7 +1037,7 @@ public class GameController : MonoBehaviour, IEventListener
         if ( c != null )
         {
             if ( fullyZoomedCard )
-                instance.DoFullZoomOut(instantly);
+                instance.StartCoroutine(instance.DoFullZoomOut(instantly));
             {
                 fullyZoomedCard = c;
                 instance.StartCoroutine(instance.DoFullZoom());

@@ -146,6 +146,7 @@ public class CardContainerView : MonoBehaviour {
 
         if (container.type == ContainerType.DECK || container.type == ContainerType.WAVE) {
             if (!deckModelTransform) {
+                materialSet = false;
                 deckModelTransform = Instantiate(deckModelPrefab, transform.position, transform.rotation) as Transform;
                 deckModelTransform.parent = transform;
                 deckModelTransform.localRotation = Quaternion.Euler(0, 0, 180);

@@ -439,7 +439,8 @@ public class CardView : MonoBehaviour {
 
     public void WillCast() {
         gameObject.SetActive(true);
-        castingViews.Add(this);
+        if (!castingViews.Contains(this))
+            castingViews.Add(this);
         StartCoroutine(CastAnimation());
     }
 
@@ -615,7 +616,7 @@ public class CardView : MonoBehaviour {
             dmgFX.localScale = Vector3.one;
             var txt = dmgFX.GetComponent<Text>();
             txt.CrossFadeAlpha(1, 0, true);
-            txt.text = (dmg >= 0 ? "-" : "+") + dmg;
+            txt.text = (dmg >= 0 ? "-" : "+") + Mathf.Abs(dmg);
             txt.CrossFadeAlpha(0, 2f, false);
 
             var i = (++damageCounter) % 3 * 0.7f - 1f;
@@ -634,7 +635,7 @@ public class CardView : MonoBehaviour {
         else {
             damageLabel.gameObject.SetActive(true);
             damageLabel.CrossFadeAlpha(1, 0, true);
-            damageLabel.text = (dmg >= 0 ? "-" : "+") + dmg;
+            damageLabel.text = (dmg >= 0 ? "-" : "+") + Mathf.Abs(dmg);
             damageLabel.CrossFadeAlpha(0, 2f, false);
             while (totalTime < 2f) {
                 totalTime += Time.deltaTime;

@@ -594,7 +594,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 		
 		if (!numericResolution) {
 			string[] answers = GameController.optionalResolution.resolutionAnswers;
-			for (int i = 0; i < answers.Length; i++) {
+			for (int i = 0; answers != null && i < answers.Length; i++) {
 				answerTexts[i].text = answers[i];
 			}
 			if (answers == null || answers.Length == 0) {
