@@ -597,4 +597,125 @@ public class AbilityTests : EngineTest
         Assert.Equal((power + rifle.power, hp + armor.hp, armor.armorValue), (ranger.power, ranger.hp, ranger.armorValue));
         NoErrors();
     }
+
+    // An ability class that no card of the data carries, given to a card as its data would give it (or to none: a template).
+    static T Give<T>(Card card) where T : TriggeredAbility
+    {
+        T ability = new GameObject(typeof(T).Name).AddComponent<T>();
+        ability.card = card;
+        ability.triggers = new List<Notification>();
+        ability.procs = new List<ProcType>();
+        if (card) card.triggeredAbilities.Add(ability);
+        return ability;
+    }
+
+    [Fact]
+    public void Buffs_AdrenalineOnAnEquippedRifleLeavesTheRangerWhenItEnds()
+    {
+        StartSolo(CardID.PSYCHOGENICS_LAB);
+        To(GamePhase.WRAP_UP);
+        Card ranger = Make(CardID.RANGER, Slot(1)), rifle = Make(CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, Slot(1));
+        int power = ranger.power, hp = ranger.hp;
+        Assert.Same(ranger, ((ItemCard)rifle).equipee);
+        Ability<BuffAbility>(division).Resolve(new[] { rifle }, 0);
+        Assert.Equal((power + 1, hp + 1), (ranger.power, ranger.hp));
+        To(GamePhase.ACQUIRE);
+        Assert.Equal((power, hp), (ranger.power, ranger.hp));
+        NoErrors();
+    }
+
+    [Fact]
+    public void VoidMine_AMineAloneInItsSlotBlowsWhenDamagedByNoCard()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card mine = Make(CardID.VOID_MINE, division.hand);
+        Deploy(mine, Slot(1));
+        Assert.Same(Slot(1), mine.container);
+        mine.TakeDamage(null, 1, true, false);
+        Assert.True(mine.IsInTrash);
+        Assert.Contains("Weapons Research played Void Mine's ability on Void Mine.", log);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Shocker_EachResolveHitsByTheBaseDamageTimesTheTroopsEquipment()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        foreach (CardID id in new[] { CardID.RANGER, CardID.MKII_SPARK_JUMPER_ASSAULT_RIFLE, CardID.TSP_LIFEGUARD_ARMOR })
+        {
+            Make(id, Slot(1));
+            Make(id == CardID.RANGER ? CardID.SENTINEL : id, Slot(2));
+        }
+        Card sentinel = Slot(2)[0];
+        var shocker = Give<ShockerAbility>(Make(CardID.SWARMER, Hive, 0));
+        shocker.Resolve(null, 0);
+        Assert.True(Slot(1).Count == 0 && sentinel.equipment.Count == 2);
+        shocker.Resolve(null, 0);
+        Assert.Equal(2 * shocker.damage - 1, sentinel.damage);
+        Assert.Empty(sentinel.equipment);
+        NoErrors();
+    }
+
+    [Fact]
+    public void BuffPerTroop_AResolveOnAnEmptyLaneStillLeavesTheBonusForLaterOnes()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card swarmer = Make(CardID.SWARMER, Hive, 0);
+        var buff = Give<BuffPerTroopAbility>(swarmer);
+        buff.powerBonus = 1;
+        buff.lastsUntil = Notification.PHASE_ENDED;
+        int power = swarmer.power;
+        buff.Resolve(null, 0);
+        Assert.Equal(power, swarmer.power);
+        Deploy(Make(CardID.RANGER, division.hand), Slot(1));
+        Deploy(Make(CardID.MILITIA, division.hand), Slot(2));
+        buff.Resolve(null, 0);
+        Assert.Equal(power + 2, swarmer.power);
+        To(GamePhase.COMBAT);
+        Assert.Equal(power, swarmer.power);
+        NoErrors();
+    }
+
+    [Fact]
+    public void HarpyWings_AXenosathemInHandIsNoTargetOnceATroopAndItsArmorAreChosen()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card wings = Make(CardID.HARPY_BIO_MECH_WINGS, division.hand), ranger = Make(CardID.RANGER, division.hand);
+        Card armor = Make(CardID.TSP_LIFEGUARD_ARMOR, division.hand), xenosathem = Make(CardID.XENOSATHEM, division.hand);
+        To(GamePhase.COMBAT, CombatPhase.COMBAT_START);
+        FrontHive(CardID.GATHERER);
+        To(GamePhase.COMBAT, CombatPhase.REACTION);
+        Drag(wings, Slot(1).view);
+        Target(ranger);
+        Target(armor);
+        Assert.False(GameController.targetingAbility.CanTarget(xenosathem));
+        Tap("Done");
+        Assert.Same(Slot(1), ranger.container);
+        Assert.Contains(armor, ranger.equipment);
+        NoErrors();
+    }
+
+    [Fact]
+    public void Havoc_ASecondResolveBuffsTheLaneAgainAfterTheFirstBuffIsGone()
+    {
+        StartSolo(CardID.WEAPONS_RESEARCH);
+        To(GamePhase.DEPLOY);
+        Card swarmer = Make(CardID.SWARMER, Hive, 0);
+        var havoc = Give<HavocAbility>(swarmer);
+        havoc.buff = Give<BuffAbility>(null);
+        havoc.buff.powerBonus = 1;
+        havoc.buff.lastsUntil = Notification.PHASE_ENDED;
+        int power = swarmer.power;
+        havoc.Resolve(null, 0);
+        Assert.Equal(power + 1, swarmer.power);
+        To(GamePhase.COMBAT);
+        Assert.Equal(power, swarmer.power);
+        havoc.Resolve(null, 0);
+        Assert.Equal(power + 1, swarmer.power);
+        NoErrors();
+    }
 }

@@ -176,6 +176,14 @@ public class BuffAbility : TriggeredAbility, IEventListener {
         c.hp -= GetBuff(hpBonus);
         c.armorValue -= GetBuff(armorBonus);
 
+        var item = c as ItemCard;
+        if (item && item.equipee)
+        {
+            item.equipee.power -= GetBuff(powerBonus);
+            item.equipee.hp -= GetBuff(hpBonus);
+            item.equipee.armorValue -= GetBuff(armorBonus);
+        }
+
         if (firstStrike)
         {
             c.firstStriker = false;

@@ -7,10 +7,10 @@ public class HavocAbility : TriggeredAbility {
     CardContainer cc = (card.container.type == ContainerType.LIMBO ? card.previousContainer : card.container);
     List<Card> allCards = new List<Card>(cc.cards);
     
-    buff = Instantiate(buff);
-    buff.autoDestroy = true;
-    buff.card = card;
-    buff.Resolve(allCards.ToArray(), optionalParameter);
+    BuffAbility instance = Instantiate(buff);
+    instance.autoDestroy = true;
+    instance.card = card;
+    instance.Resolve(allCards.ToArray(), optionalParameter);
     
     base.Resolve(allCards.ToArray(), optionalParameter);
   }

@@ -12,9 +12,11 @@ public class ShockerAbility : TriggeredDamageAbility {
         }
         cardsAffected.Add(chosenTarget);
         List<ItemCard> chosenTargetEquipment = new List<ItemCard>(chosenTarget.equipment);
+        int baseDamage = damage;
         damage *= chosenTarget.equipment.Count;
         this.targets = cardsAffected;
         base.Resolve(this.targets.ToArray(), optionalParameter);
+        damage = baseDamage;
         while(chosenTargetEquipment.Count > 0) {
           chosenTargetEquipment[0].Burn();
           chosenTargetEquipment.RemoveAt(0);

@@ -51,7 +51,7 @@ public class VoidMineAbility : TriggeredAbility {
   }
 
   bool OnTakeDamage(ProcCtx ctx) {
-    if (ctx.source.id == CardID.VOID_MINE) {
+    if (ctx.source && ctx.source.id == CardID.VOID_MINE) {
       return false;
     }
     if (listenedCard) {
@@ -80,5 +80,17 @@ public class VoidMineAbility : TriggeredAbility {
     }
     Resolve(newTargets.ToArray(), 0);
     return true;
+  }
+
+  protected override void OnDestroy() {
+    base.OnDestroy();
+    foreach (DivisionLane l in FindObjectsOfType<DivisionLane>()) {
+      foreach (LaneSlot slot in l.nortecSlots) {
+        slot.OnChange -= ContainerChangeHandler;
+      }
+    }
+    if (listenedCard) {
+      listenedCard.OnTakeDamage -= OnTakeDamage;
+    }
   }
 }

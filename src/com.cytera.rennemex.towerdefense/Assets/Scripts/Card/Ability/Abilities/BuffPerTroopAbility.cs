@@ -17,11 +17,14 @@ public class BuffPerTroopAbility : BuffAbility
                 ++troopCount;
         }
 
-        this.powerBonus *= troopCount;
-        this.hpBonus *= troopCount;
-        this.armorBonus *= troopCount;
+        if (troopCount > 0)
+        {
+            this.powerBonus *= troopCount;
+            this.hpBonus *= troopCount;
+            this.armorBonus *= troopCount;
+        }
 
-        base.Resolve(new Card[] { card }, optionalParameter);
+        base.Resolve(troopCount > 0 ? new Card[] { card } : new Card[0], optionalParameter);
     }
 
     protected override void RemoveBuff(Card c)

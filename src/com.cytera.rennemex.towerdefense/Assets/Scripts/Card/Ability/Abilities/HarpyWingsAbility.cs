@@ -111,6 +111,8 @@ public class HarpyWingsAbility : TriggeredAbility
             if (itemCard.traits.Contains(ItemTrait.GRAFT))
                 return false;
         }
+        else
+            return false;
 
         //If there is only a trooop in play
         //cant colide or be same trait as any other item
