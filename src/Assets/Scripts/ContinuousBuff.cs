@@ -118,4 +118,17 @@ public class ContinuousBuff : BuffAbility
         }
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        foreach(var l in FindObjectsOfType<DivisionLane>())
+        {
+            foreach(var slot in l.nortecSlots)
+            {
+                slot.OnChange -= ContainerChangeHandler;
+            }
+            l.hiveLane.OnChange -= ContainerChangeHandler;
+        }
+    }
+
 }
