@@ -30,6 +30,18 @@ public class MultiplayerTests : EngineTest
         Assert.Equal("GameLobby", ActiveMenu);
     }
 
+    // Vasquez joins the owner's lobby and readies, and the owner starts: the game reaches its first ACQUIRE.
+    PhotonPlayer StartWithVasquez()
+    {
+        PhotonPlayer vasquez = PhotonNetwork.StandIn.AddRemotePlayer("Vasquez");
+        Run(1f);
+        PhotonNetwork.StandIn.SetReady(vasquez, true);
+        Run(0.5f);
+        Tap("StartGame");
+        Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 60f), "the game did not reach its first acquire phase");
+        return vasquez;
+    }
+
     // A game hosted by a remote commander as the lobby lists it (its host gives a client who joins the first free slot).
     static Room HostedRoom(string name, GameDifficulty difficulty, string expansions, int maxPlayers = 4)
     {
@@ -459,12 +471,7 @@ public class MultiplayerTests : EngineTest
     {
         StartAppAs("Ranger");
         CreateGame("Bug Hunt");
-        PhotonPlayer vasquez = PhotonNetwork.StandIn.AddRemotePlayer("Vasquez");
-        Run(1f);
-        PhotonNetwork.StandIn.SetReady(vasquez, true);
-        Run(0.5f);
-        Tap("StartGame");
-        Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 60f), "the game did not reach its first acquire phase");
+        PhotonPlayer vasquez = StartWithVasquez();
         Run(1f);
         Division mine = Game.DivisionForPlayer(Player.localPlayer);
         Card card = mine.hand.cards.First(c => c.type == CardType.RESOURCE);
@@ -541,12 +548,7 @@ public class MultiplayerTests : EngineTest
         Tap("OK");
         Tap("NORMAL");
         Tap("OK");
-        PhotonPlayer vasquez = PhotonNetwork.StandIn.AddRemotePlayer("Vasquez");
-        Run(1f);
-        PhotonNetwork.StandIn.SetReady(vasquez, true);
-        Run(0.5f);
-        Tap("StartGame");
-        Assert.True(EngineHost.RunUntil(() => Game.currentPhase == GamePhase.ACQUIRE, 60f), "the game did not reach its first acquire phase");
+        StartWithVasquez();
 
         PhotonNetwork.StandIn.LoseConnection();
         Run(0.1f);
