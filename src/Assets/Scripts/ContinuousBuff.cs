@@ -92,8 +92,8 @@ public class ContinuousBuff : BuffAbility
         if (deployed) return;
         deployed = true;
         var container = card.container;
-        var slott = container as LaneSlot;
-        if (!slott)
+        var slot = container as LaneSlot;
+        if (!slot)
         {
             foreach(var c in container)
             {
@@ -105,7 +105,7 @@ public class ContinuousBuff : BuffAbility
             }
             return;
         }
-        foreach (var lslot in slott.lane.nortecSlots)
+        foreach (var lslot in slot.lane.nortecSlots)
         {
             foreach (var c in lslot)
             {

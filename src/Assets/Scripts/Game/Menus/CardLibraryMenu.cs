@@ -39,7 +39,7 @@ public class CardLibraryMenu : Menu
 	private CardView currentView;
 	private int currentIndex;
 	private Expansion selectedExpansion;
-	private NortecOrEnemy selectedNoertecOrEnemy = NortecOrEnemy.NONE;
+	private NortecOrEnemy selectedNortecOrEnemy = NortecOrEnemy.NONE;
 	private int? selectedWave;
 	private ItemOrTroop selectedItemOrTroop = ItemOrTroop.NONE;
 	private ItemTrait selectedTrait = ItemTrait.NONE;
@@ -52,7 +52,7 @@ public class CardLibraryMenu : Menu
 	private void ResetSelection()
 	{
 		selectedExpansion = null;
-		selectedNoertecOrEnemy = NortecOrEnemy.NONE;
+		selectedNortecOrEnemy = NortecOrEnemy.NONE;
 		selectedWave = null;
 		selectedItemOrTroop = ItemOrTroop.NONE;
 		selectedTrait = ItemTrait.NONE;
@@ -154,29 +154,29 @@ public class CardLibraryMenu : Menu
 	{
 		while(breadcrumbParent.childCount > 1)
 		{
-			Transform brumb = breadcrumbParent.GetChild(1);
-			brumb.SetParent(null);
-			Destroy(brumb.gameObject);
+			Transform crumb = breadcrumbParent.GetChild(1);
+			crumb.SetParent(null);
+			Destroy(crumb.gameObject);
 		}
 
 		if(selectedExpansion)
 		{
 			AddCrumb(selectedExpansion.title.ToUpper(), delegate(){
-				selectedNoertecOrEnemy = NortecOrEnemy.NONE;
+				selectedNortecOrEnemy = NortecOrEnemy.NONE;
 				selectedWave = null;
 				selectedItemOrTroop = ItemOrTroop.NONE;
 				selectedTrait = ItemTrait.NONE;
 				Refresh();
 			});
-			if(selectedNoertecOrEnemy != NortecOrEnemy.NONE)
+			if(selectedNortecOrEnemy != NortecOrEnemy.NONE)
 			{
-				AddCrumb(selectedNoertecOrEnemy.ToString(), delegate(){
+				AddCrumb(selectedNortecOrEnemy.ToString(), delegate(){
 					selectedWave = null;
 					selectedItemOrTroop = ItemOrTroop.NONE;
 					selectedTrait = ItemTrait.NONE;
 					Refresh();
 				});
-				if(selectedNoertecOrEnemy == NortecOrEnemy.NORTEC &&
+				if(selectedNortecOrEnemy == NortecOrEnemy.NORTEC &&
 				   selectedItemOrTroop != ItemOrTroop.NONE)
 				{
 					AddCrumb(selectedItemOrTroop.ToString(), delegate(){
@@ -209,12 +209,12 @@ public class CardLibraryMenu : Menu
 				});
 			}
 		}
-		else if(selectedNoertecOrEnemy == NortecOrEnemy.NONE)
+		else if(selectedNortecOrEnemy == NortecOrEnemy.NONE)
 		{
 			if(cardsToShow.Find(c => c.type == CardType.HIVE))
 			{
 				AddCategory("ENEMY", delegate(){
-					selectedNoertecOrEnemy = NortecOrEnemy.ENEMY;
+					selectedNortecOrEnemy = NortecOrEnemy.ENEMY;
 					Refresh();
 				});
 			}
@@ -222,13 +222,13 @@ public class CardLibraryMenu : Menu
 			if(cardsToShow.Find(c => c.type == CardType.ITEM || c.type == CardType.NORTEC_TROOP))
 			{
 				AddCategory("NORTEC", delegate(){
-					selectedNoertecOrEnemy = NortecOrEnemy.NORTEC;
+					selectedNortecOrEnemy = NortecOrEnemy.NORTEC;
 					Refresh();
 				});
 			}
 		}
-		else if(selectedNoertecOrEnemy == NortecOrEnemy.ENEMY ||
-		        (selectedNoertecOrEnemy == NortecOrEnemy.NORTEC &&
+		else if(selectedNortecOrEnemy == NortecOrEnemy.ENEMY ||
+		        (selectedNortecOrEnemy == NortecOrEnemy.NORTEC &&
 		 selectedItemOrTroop == ItemOrTroop.TROOP))
 		{
 			for(int i = 0; i < WaveNames.Length; ++i)
@@ -287,11 +287,11 @@ public class CardLibraryMenu : Menu
 		{
 			return false;
 		}
-		else if(selectedNoertecOrEnemy == NortecOrEnemy.NONE)
+		else if(selectedNortecOrEnemy == NortecOrEnemy.NONE)
 		{
 			return true;
 		}
-		else if(selectedNoertecOrEnemy == NortecOrEnemy.ENEMY)
+		else if(selectedNortecOrEnemy == NortecOrEnemy.ENEMY)
 		{
 			if(c.type != CardType.HIVE)
 			{
