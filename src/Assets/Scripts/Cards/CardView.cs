@@ -769,10 +769,10 @@ public class CardView : MonoBehaviour {
     protected virtual void ToggleStaticElements(bool toggle) {
         if (!toggle) {
 
-            if (card.power == 0 && card.type != CardType.NORTEC && card.type != CardType.HIVE)
+            if (card.power == 0 && card.type != CardType.TROOP && card.type != CardType.HIVE)
                 powerLabel.gameObject.SetActive(false);
 
-            if (card.hp == 0 && card.type != CardType.NORTEC && card.type != CardType.HIVE)
+            if (card.hp == 0 && card.type != CardType.TROOP && card.type != CardType.HIVE)
                 hpLabel.gameObject.SetActive(false);
 
             if (card.cost == 0)
@@ -805,7 +805,7 @@ public class CardView : MonoBehaviour {
         if (card.activeAbility && card.activeAbility.Exhausted) abilityToken.enabled = true;
         else abilityToken.enabled = false;
 
-        if (card.type == CardType.NORTEC || card.type == CardType.ITEM) {
+        if (card.type == CardType.TROOP || card.type == CardType.ITEM) {
             costLabel.text = (card as NortecCard).cost.ToString();
             if(costLabel.text == "0") {
                 costLabel.gameObject.SetActive(false);
@@ -816,7 +816,7 @@ public class CardView : MonoBehaviour {
             xenoCostPanel.gameObject.SetActive(false);
         }
 
-        if (card.type == CardType.NORTEC) {
+        if (card.type == CardType.TROOP) {
             cardFrame.sprite = troopFrame;
         }
 
@@ -897,7 +897,7 @@ public class CardView : MonoBehaviour {
             text = "<color=" + resourceYellowColor + ">" + card.text + "</color> ";
             text += card.flavorText.ToUpper();
             return text;
-        } else if (card.type == CardType.ITEM || card.type == CardType.NORTEC) {
+        } else if (card.type == CardType.ITEM || card.type == CardType.TROOP) {
             if(card.wave > 1 && !card.id.IsHeroTroop()) {
                 text += "<color=" + nortecTextColor + ">NOT AVAILABLE UNTIL WAVE " + card.wave + "+</color>\n\n";
             }

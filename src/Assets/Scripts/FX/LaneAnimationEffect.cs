@@ -21,7 +21,7 @@ public class LaneAnimationEffect : AbilityEffect
         Card target = targets[0];
         DivisionLane targetLane;
 
-        if(target.type == CardType.ANIMAL || 
+        if(target.type == CardType.TROOP || 
             target.type == CardType.ITEM) {
             targetLane = (target.container as LaneSlot).lane;
         }

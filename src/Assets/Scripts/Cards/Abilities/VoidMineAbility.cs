@@ -66,7 +66,7 @@ public class VoidMineAbility : TriggeredAbility {
       container = card.previousContainer;
     }
     foreach (Card c in container) {
-      if (c.type == CardType.UNIT) {
+      if (c.type == CardType.TROOP) {
         newTargets.Add(c);
       } else if (c.type == CardType.ITEM) {
         ItemCard i = c as ItemCard;
