@@ -337,7 +337,7 @@ public class CardView : MonoBehaviour {
         }
 
         if (card.attackPrefab) {
-            muzzleTransform.localPosition = new Vector3(fromTheLeft ? muzzleTransformXOffset : -23f, 10f, 0f);
+            muzzleTransform.localPosition = new Vector3(fromTheLeft ? muzzleTransformXOffset : -muzzleTransformXOffset, 10f, 0f);
             if (target) {
                 card.attackPrefab.Attack(muzzleTransform, target.transform);
             } else {

@@ -20,7 +20,7 @@ public class AbilityProjectileEffect : AbilityEffect
     {
 		Card target = targets[0];
 		bool op = source.transform.position.x-target.transform.position.x <= 0;
-		source.view.muzzleTransform.position = source.view.transform.position+new Vector3(op ? 23 : -23,10,0);
+		source.view.muzzleTransform.position = source.view.transform.position+new Vector3(op ? CardView.muzzleTransformXOffset : -CardView.muzzleTransformXOffset,10,0);
 
         attackEffect.Attack(source.view.muzzleTransform,target.transform);
 
