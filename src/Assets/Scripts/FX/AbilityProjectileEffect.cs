@@ -19,8 +19,8 @@ public class AbilityProjectileEffect : AbilityEffect
     public override void Play(List<Card> targets, Card source)
     {
 		Card target = targets[0];
-		bool op = source.transform.position.x-target.transform.position.x <= 0;
-		source.view.muzzleTransform.position = source.view.transform.position+new Vector3(op ? CardView.muzzleTransformXOffset : -CardView.muzzleTransformXOffset,10,0);
+		bool fromTheLeft = source.transform.position.x-target.transform.position.x <= 0;
+		source.view.muzzleTransform.position = source.view.transform.position+new Vector3(fromTheLeft ? CardView.muzzleTransformXOffset : -CardView.muzzleTransformXOffset,10,0);
 
         attackEffect.Attack(source.view.muzzleTransform,target.transform);
 
