@@ -154,7 +154,7 @@ public class CardView : MonoBehaviour {
     protected virtual void CheckGlowStatus() {
         Ability ability;
         // Using targetting ability
-        if (ability = GameController.targetingAbility as Ability) {
+        if (ability = GameController.targetingAbility) {
             // targeting ourselves
             if(ability.CanTarget(card)) {
                 if(ability.targets != null && ability.targets.Contains(card)) {
@@ -890,7 +890,6 @@ public class CardView : MonoBehaviour {
 
     string FormattedText() {
         string text = string.Empty;
-        string defaultTextColor = CardView.defaultTextColor;
 
         string displayColor = nortecTextColor;
         if (card.type == CardType.RESOURCE) {
