@@ -49,10 +49,10 @@ public class GamePanel : XenoButton {
             string expansionString = (_roomInfo.customProperties["expansions"] as string);
 
             string[] allIds = expansionString.Split(',');
-            foreach(string xid in allIds)
+            foreach(string idString in allIds)
             {
-                int xby = int.Parse(xid);
-                ExpansionID id = (ExpansionID)xby;
+                int idNumber = int.Parse(idString);
+                ExpansionID id = (ExpansionID)idNumber;
                 if (id != ExpansionID.DEFAULT)
                 {
                     Image newButton = GameObject.Instantiate(xpIconPrefab);
