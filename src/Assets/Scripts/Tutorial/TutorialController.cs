@@ -520,9 +520,9 @@ public class TutorialController : MonoBehaviour, IEventListener {
 
 	void SetupNewDivision() {
         // Support AI gets a pre-selected deck
-		object[] radarJammer = { 1 };
+		object[] data = { 1 };
 		Division aiDivision = PhotonNetwork.InstantiateSceneObject(
-				"Cards/Divisions/" + CardID.WEAPONS_RESEARCH.ToString(), Vector3.zero, Quaternion.identity, 0, radarJammer).GetComponent<Division>();
+				"Cards/Divisions/" + CardID.WEAPONS_RESEARCH.ToString(), Vector3.zero, Quaternion.identity, 0, data).GetComponent<Division>();
 		weaponsAI = aiDivision;
 		weaponsAI.SetupGame(true);
 		GameController.instance.OrderDivisions();
