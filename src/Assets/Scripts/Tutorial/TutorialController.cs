@@ -211,10 +211,8 @@ public class TutorialController : MonoBehaviour, IEventListener {
 			Troop r = Division.activeDivision.lane.nortecSlots[0][0] as Troop;
 			r.view.enabled = true;
 			r.view.interactable = true;
-			CardView view = r.equipment[0].view;
-			bool b = false;
-			r.equipment[0].view.enabled = b;
-			view.interactable = b;
+			r.equipment[0].view.enabled = false;
+			r.equipment[0].view.interactable = false;
 			foreach(Card c in Division.activeDivision.hand) {
 				if(c.id == CardID.MILITIA) {
 					c.view.interactable = true;
@@ -223,27 +221,19 @@ public class TutorialController : MonoBehaviour, IEventListener {
 			}
 			break;
 		case 20:
-			CardView slotView = Division.activeDivision.lane.nortecSlots[0][0].view;
-			b = false;
-			Division.activeDivision.lane.nortecSlots[0][0].view.interactable = b;
-			slotView.enabled = b;
-			slotView = Division.activeDivision.lane.nortecSlots[1][0].view;
-			b = false;
-			Division.activeDivision.lane.nortecSlots[1][0].view.enabled = b;
-			slotView.interactable = b;
-			slotView = Division.activeDivision.lane.nortecSlots[2][0].view;
-			b = false;
-			Division.activeDivision.lane.nortecSlots[2][0].view.enabled = b;
-			slotView.interactable = b;
+			Division.activeDivision.lane.nortecSlots[0][0].view.interactable = false;
+			Division.activeDivision.lane.nortecSlots[0][0].view.enabled = false;
+			Division.activeDivision.lane.nortecSlots[1][0].view.enabled = false;
+			Division.activeDivision.lane.nortecSlots[1][0].view.interactable = false;
+			Division.activeDivision.lane.nortecSlots[2][0].view.enabled = false;
+			Division.activeDivision.lane.nortecSlots[2][0].view.interactable = false;
 			break;
 		case 21:
 			Player.Ready = true;
 			break;
 		case 22:
-			CardView slotView1 = Division.activeDivision.lane.nortecSlots[0][0].view;
-			b = true;
-			Division.activeDivision.lane.nortecSlots[0][0].view.interactable = b;
-			slotView1.enabled = b;
+			Division.activeDivision.lane.nortecSlots[0][0].view.interactable = true;
+			Division.activeDivision.lane.nortecSlots[0][0].view.enabled = true;
 			break;
 		case 25:
 			foreach(Card c in Division.activeDivision.hand) {
@@ -256,20 +246,14 @@ public class TutorialController : MonoBehaviour, IEventListener {
 		case 31:
 			Troop newTroop = Division.activeDivision.lane.nortecSlots[0][0] as Troop;
 			newTroop.view.enabled = true;
-			CardView equipmentView = newTroop.equipment[0].view;
-			b = true;
-			newTroop.equipment[0].view.enabled = b;
-			equipmentView.interactable = b;
+			newTroop.equipment[0].view.enabled = true;
+			newTroop.equipment[0].view.interactable = true;
 			break;
 		case 38:
-			CardView slotView2 = Division.activeDivision.lane.nortecSlots[0][0].view;
-			b = true;
-			Division.activeDivision.lane.nortecSlots[0][0].view.enabled = b;
-			slotView2.interactable = b;
-			slotView2 = Division.activeDivision.lane.nortecSlots[1][0].view;
-			b = true;
-			Division.activeDivision.lane.nortecSlots[1][0].view.enabled = b;
-			slotView2.interactable = b;
+			Division.activeDivision.lane.nortecSlots[0][0].view.enabled = true;
+			Division.activeDivision.lane.nortecSlots[0][0].view.interactable = true;
+			Division.activeDivision.lane.nortecSlots[1][0].view.enabled = true;
+			Division.activeDivision.lane.nortecSlots[1][0].view.interactable = true;
 			break;
 		case 42:
 			SetupNewDivision();
@@ -335,20 +319,16 @@ public class TutorialController : MonoBehaviour, IEventListener {
 		case 47:
 			foreach(Card c in Division.activeDivision.hand) {
 				if(c.id == CardID.TSP_LIFEGUARD_ARMOR) {
-					CardView view2 = c.view;
-					bool val = true;
-					c.view.Enabled = val;
-            		view2.interactable = val;
+					c.view.Enabled = true;
+					c.view.interactable = true;
 				}
 			}
 			break;
 		case 49:
 			foreach(Card c in Division.activeDivision.hand) {
 				if(c.id == CardID.MED_PACK) {
-					CardView view2 = c.view;
-					bool val = true;
-					c.view.Enabled = val;
-            		view2.interactable = val;
+					c.view.Enabled = true;
+					c.view.interactable = true;
 					break;
 				}
 			}
