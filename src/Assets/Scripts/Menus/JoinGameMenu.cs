@@ -83,14 +83,14 @@ public class JoinGameMenu : Menu
 			}
 			
 			GameObject panel = Instantiate(panelPrefab);
-			GamePanel gamePrefab = panel.GetComponent<GamePanel>();
-			gamePanels.Add(gamePrefab);
-			gamePrefab.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
+			GamePanel gamePanel = panel.GetComponent<GamePanel>();
+			gamePanels.Add(gamePanel);
+			gamePanel.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
              {
-				SelectPanel(gamePrefab);
+				SelectPanel(gamePanel);
              });
 			
-			gamePrefab.roomInfo = r;
+			gamePanel.roomInfo = r;
 			panel.transform.SetParent(contentPanel.transform, false);
 			RectTransform rowRectTransform = panel.GetComponent<RectTransform>();
 			distance = rowRectTransform.sizeDelta.y * 1.2f;
