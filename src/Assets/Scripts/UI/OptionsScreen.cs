@@ -55,7 +55,7 @@ public class OptionsScreen : MonoBehaviour {
         }
 
         callsignLabel.text = Player.LocalPlayerName == string.Empty ? "NONE" : Player.LocalPlayerName;
-        zoomSensitivitySlider.value = ((float)Options.zoomSensitivity);
+        zoomSensitivitySlider.value = Options.zoomSensitivity;
 
         btQuit.gameObject.SetActive(Game.instance != null);
     }
