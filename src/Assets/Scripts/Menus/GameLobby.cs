@@ -103,7 +103,7 @@ public class GameLobby : Menu
 		}
 
 		//Refresh UI
-		for(int i = 0; i < 4; i++)
+		for(int i = 0; i < Game.MAX_PLAYERS; i++)
 		{
 			if (!Game.IsSlotClosed(i))
 			{
