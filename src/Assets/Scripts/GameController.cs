@@ -20,7 +20,7 @@ public class GameController : MonoBehaviour, IEventListener
     const float zoomTime = 0.2f;
     const float doubleClickTime = 0.5f;
     const float dragSqrMag = 30f;
-    const float dragTreshold = 60f;
+    const float dragThreshold = 60f;
 
 
     public GameCamera gameCamera;
@@ -419,7 +419,7 @@ public class GameController : MonoBehaviour, IEventListener
                         var angle = Mathf.Atan2(dirVector.y, dirVector.x) * Mathf.Rad2Deg;
                         var center = clickedCard.containerView.browsingMode == BrowsingMode.HORIZONTAL ? 90 : 0;
                         angle = Mathf.Abs(angle); 
-                        if ( angle > center - dragTreshold && angle < center + dragTreshold )
+                        if ( angle > center - dragThreshold && angle < center + dragThreshold )
                             doDrag = doDrag && !browsingMode && !targetingAbility && !Player.Ready;
                         else
                             doDrag = false;
