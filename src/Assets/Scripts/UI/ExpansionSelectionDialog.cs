@@ -50,15 +50,15 @@ public class ExpansionSelectionDialog : DialogBox
     {
         get
         {
-            List<Expansion> expanded = new List<Expansion>();
+            List<Expansion> selected = new List<Expansion>();
 
             foreach(ExpansionSelectionButton button in expansionButtons)
             {
                 if (button.selected)
-                    expanded.Add(button.Expansion);
+                    selected.Add(button.Expansion);
             }
 
-            return expanded;
+            return selected;
         }
     }
 }
