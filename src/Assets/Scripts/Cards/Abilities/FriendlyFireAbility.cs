@@ -9,15 +9,15 @@ public class FriendlyFireAbility : TriggeredAbility {
       Debug.LogError("HiveContainer not found", this);
       return;
     }
-    Card fatherDragon = hc.lane.NextTroop(null, false);
-    if(!fatherDragon) return;
-    Card target = hc.lane.NextTroop(fatherDragon, false);
+    Card attacker = hc.lane.NextTroop(null, false);
+    if(!attacker) return;
+    Card target = hc.lane.NextTroop(attacker, false);
     if(target) {
-      target.TakeDamage(fatherDragon, fatherDragon.power, true, false);
-      fatherDragon.view.StartCoroutine(fatherDragon.view.AnimateAttack(target.view));
+      target.TakeDamage(attacker, attacker.power, true, false);
+      attacker.view.StartCoroutine(attacker.view.AnimateAttack(target.view));
     } else if(canDamageBase) {
-      Game.DealBaseDamage(fatherDragon.power);
-      fatherDragon.view.StartCoroutine(fatherDragon.view.AnimateAttack(null));
+      Game.DealBaseDamage(attacker.power);
+      attacker.view.StartCoroutine(attacker.view.AnimateAttack(null));
     }
   }
 }
