@@ -4,9 +4,9 @@ public class BurnAndDamageBase : BaseDamageAbility
 {
     public override void Resolve(Card[] targets, int optionalParameter)
     {
-        Card stunnedCard = targets[1];
-        stunnedCard.Burn();
+        Card burnedCard = targets[1];
+        burnedCard.Burn();
 
-        base.Resolve(new Card[] { stunnedCard }, optionalParameter);
+        base.Resolve(new Card[] { burnedCard }, optionalParameter);
     }
 }
