@@ -35,9 +35,9 @@ public class MindControlAbility : TriggeredAbility, IEventListener {
 		}
 		else { //ability completed, deal damage and remove the card
 			if(PhotonNetwork.isMasterClient) {
-				int halfDie = Mathf.CeilToInt(topEnemy.power / 2f);
+				int halfPower = Mathf.CeilToInt(topEnemy.power / 2f);
 				foreach(Card target in targets) {
-					target.TakeDamage(card, halfDie, true, false);
+					target.TakeDamage(card, halfPower, true, false);
 				}
 			}
 			if(alternateFX) {
