@@ -29,7 +29,7 @@ public class BrainMantisAbility : TriggeredAbility
                 buffCard.container.RemoveCard(buffCard);
                 card.container.InsertCardAt(buffCard, 0);
 
-                buff = Instantiate(mantisBuff) as BuffAbility;
+                buff = Instantiate(mantisBuff);
                 buff.card = card;
                 buff.autoDestroy = true;
 
