@@ -11,8 +11,8 @@ public class HyperionAbility : Ability {
     } else {
       this.targets = null;
     }
-    ++ (usesThisRound);
-    ++ (usesThisGame);
+    ++usesThisRound;
+    ++usesThisGame;
   }
 
   private bool OnTakeDamage(ProcCtx ctx) {
