@@ -69,7 +69,7 @@ public class GameCamera : MonoBehaviour
 
         tableLayer = LayerMask.NameToLayer("Table");
 
-        zoomSensitivity = (Options.BaseParam<float>)Options.zoomSensitivity;
+        zoomSensitivity = Options.zoomSensitivity;
     }
 
     void Update()

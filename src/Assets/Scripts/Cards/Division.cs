@@ -288,7 +288,7 @@ public class Division : Card {
         List<Card> targets = new List<Card>();
         foreach (int t in targetIDs)
         {
-            targets.Add(((GameObject)PhotonView.Find(t).gameObject).GetComponent<Card>());
+            targets.Add(PhotonView.Find(t).gameObject.GetComponent<Card>());
         }
         Ability a = activeAbilities[abilityIndex];
 
@@ -359,16 +359,16 @@ public class Division : Card {
     }
 
     [PunRPC] void RPC_SetData(int laneID, int handID, int divisionContainerID) {
-        DivisionLane l = ((GameObject)PhotonView.Find(laneID).gameObject).GetComponent<DivisionLane>();
+        DivisionLane l = PhotonView.Find(laneID).gameObject.GetComponent<DivisionLane>();
         this.lane = l;
         l.Division = this;
         this.deck = l.deck;
         deck.owner = this;
 
-        this.hand = ((GameObject)PhotonView.Find(handID).gameObject).GetComponent<CardContainer>();
+        this.hand = PhotonView.Find(handID).gameObject.GetComponent<CardContainer>();
         hand.owner = this;
 
-        this.divisionContainer = ((GameObject)PhotonView.Find(divisionContainerID).gameObject).GetComponent<CardContainerView>().Container;
+        this.divisionContainer = PhotonView.Find(divisionContainerID).gameObject.GetComponent<CardContainerView>().Container;
     }
 
     public bool IsAvailable {
