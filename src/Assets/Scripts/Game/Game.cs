@@ -484,18 +484,16 @@ public class Game : Photon.MonoBehaviour, IEventListener {
       // initalize debug items
       if (XenoDebugger.instance) {
         foreach (var id in XenoDebugger.instance.debugItemCards) {
-          CardID test = id;
-          itemsBag.Remove (test);
+          itemsBag.Remove (id);
           DashboardDeck testDeck = itemDecks [initialItemDecks];
-          testDeck.card_id = test;
+          testDeck.card_id = id;
           testDeck.cardCount = 5;
           yield return StartCoroutine (testDeck.Initialize ());
           initialItemDecks++;
         }
 
         foreach (var id in XenoDebugger.instance.debugTrashedCards) {
-          CardID test = id;
-          var card = PhotonNetwork.InstantiateSceneObject (Card.PathForID (test), Vector3.zero, Quaternion.identity, 0, null);
+          var card = PhotonNetwork.InstantiateSceneObject (Card.PathForID (id), Vector3.zero, Quaternion.identity, 0, null);
           Card troopCard = card.GetComponent<Card> ();
           GameController.instance.activeDivision.deck.Trash (troopCard);
         }
