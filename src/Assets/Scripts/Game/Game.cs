@@ -1470,8 +1470,8 @@ public class Game : Photon.MonoBehaviour, IEventListener {
     if (!PhotonNetwork.isMasterClient)
       return;
     
-    // the 9999 card ID means to create an empty slot!
-    if (divisionID == 9999) {
+    // the NONE card ID means to create an empty slot!
+    if (divisionID == (int)CardID.NONE) {
       return;
     }
 

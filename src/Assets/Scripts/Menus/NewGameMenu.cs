@@ -145,7 +145,7 @@ public class NewGameMenu : Menu
         RoomOptions options = new RoomOptions();
         options.isOpen = true;
         options.isVisible = true;
-        options.maxPlayers = 4;
+        options.maxPlayers = Game.MAX_PLAYERS;
         options.customRoomPropertiesForLobby = new string[] { "expansions", "difficulty" };
         if (roomName == null) {
             roomName = Player.LocalPlayerName;
