@@ -17,7 +17,7 @@ public class TutorialGame : Game
 		// Load in the game prefab
 		PhotonNetwork.InstantiateSceneObject("Game/TutorialGame", Vector3.zero, Quaternion.identity, 0, null);
 		Chat.Initialize();
-		instance.CreateLocalPlayer((int)CardType.NONE);
+		instance.CreateLocalPlayer(0);
 	}
 
 	protected override IEnumerator LoadGameLevel()
