@@ -98,9 +98,9 @@ public class ContainerBrowserView : CardContainerView
             wrongWay = 0;
         }
             
-        int idex = Mathf.CeilToInt(count * 0.5f);
+        int halfCeil = Mathf.CeilToInt(count * 0.5f);
 
-        float start    = initial - spacing * ((float)idex - wrongWay);
+        float start    = initial - spacing * ((float)halfCeil - wrongWay);
         Vector3 result = new Vector3(start + spacing * slot, 0f, 0f);
 
         // Stack the cards around the selected card

@@ -31,7 +31,7 @@ public static class Options
 			this.defaultValue = defaultValue;
 		}
 		
-		public static implicit operator T(BaseParam<T> isTrue) { return isTrue.Value; }
+		public static implicit operator T(BaseParam<T> param) { return param.Value; }
 		
 		public abstract T Value { get; set; }
 	}
