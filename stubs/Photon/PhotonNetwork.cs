@@ -451,9 +451,9 @@ public static class PhotonNetwork
     {
         while (pending.Count > 0 && pending[0].at <= Time.realtimeSinceStartup + 0.001f)
         {
-            var (_, at, action) = pending[0];
+            var (_, queuedEpoch, action) = pending[0];
             pending.RemoveAt(0);
-            if (at == epoch) action();
+            if (queuedEpoch == epoch) action();
         }
     }
 
