@@ -546,8 +546,8 @@ public static class PhotonNetwork
         internal static void Joined(Room r)
         {
             if (r.master == player) return;
-            if (r.customProperties["expansions"] is string listed && listed.Length > 0)
-                Send(r.master, "RPC_SetExpansions", listed.Split(',').Select(int.Parse).ToArray());
+            if (r.customProperties["expansions"] is string expansions && expansions.Length > 0)
+                Send(r.master, "RPC_SetExpansions", expansions.Split(',').Select(int.Parse).ToArray());
             var taken = r.cache.Where(e => e.prefab == "Game/Player").Select(e => (int)e.data[0]).ToList();
             int slot = 0;
             while (taken.Contains(slot)) slot++;
