@@ -86,7 +86,7 @@ namespace UnityEngine
             string name = node.TryGetProperty("name", out JsonElement nameEl) ? nameEl.GetString() : "GameObject";
             JsonElement comps = node.TryGetProperty("components", out JsonElement c) ? c : default;
             bool rect = comps.ValueKind == JsonValueKind.Array && comps.EnumerateArray().Any(x => TypeName(x) == "RectTransform");
-            var go = new GameObject(name, (SceneManagement.Scene)null, rect ? typeof(RectTransform) : typeof(Transform));
+            var go = new GameObject(name, null, rect ? typeof(RectTransform) : typeof(Transform));
             if (node.TryGetProperty("active", out JsonElement active) && !active.GetBoolean()) go.SetActive(false);
             if (node.TryGetProperty("layer", out JsonElement layer)) go.layer = layer.GetInt32();
             if (node.TryGetProperty("tag", out JsonElement tag)) go.tag = tag.GetString();

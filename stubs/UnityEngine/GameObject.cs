@@ -217,7 +217,7 @@ namespace UnityEngine
         // [] Copies
         internal GameObject CloneHierarchy(Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(name, (SceneManagement.Scene)null, transform.GetType());
+            var copy = new GameObject(name, null, transform.GetType());
             copy.activeSelfFlag = activeSelfFlag;
             copy.tag = tag;
             copy.layer = layer;

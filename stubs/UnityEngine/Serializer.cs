@@ -125,7 +125,7 @@ namespace UnityEngine
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
                 bool rect = owner.transform is RectTransform || typeof(RectTransform).IsAssignableFrom(t) || t.Namespace == "UnityEngine.UI";
-                var go = new GameObject(name, (SceneManagement.Scene)null, rect ? typeof(RectTransform) : typeof(Transform));
+                var go = new GameObject(name, null, rect ? typeof(RectTransform) : typeof(Transform));
                 go.layer = owner.gameObject.layer;
                 go.transform.AttachTo(owner.transform);
                 if (t == typeof(GameObject)) return go;
