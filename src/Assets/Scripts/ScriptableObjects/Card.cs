@@ -426,8 +426,8 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
 
         foreach (int id in targetIDs)
         {
-            Card tempGo = PhotonView.Find(id).GetComponent<Card>();
-            targets.Add(tempGo);
+            Card target = PhotonView.Find(id).GetComponent<Card>();
+            targets.Add(target);
         }
 
         Ability ability = (index == -1) ? activeAbility : triggeredAbilities[index];
@@ -455,8 +455,8 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
 
         foreach (int id in targetIDs)
         {
-            Card tempGo = PhotonView.Find(id).GetComponent<Card>();
-            targets.Add(tempGo);
+            Card target = PhotonView.Find(id).GetComponent<Card>();
+            targets.Add(target);
         }
 
         Ability ability = GetAbility(index, isDivision);
