@@ -194,11 +194,11 @@ public class Ability : MonoBehaviour
                 return false;
             }
 
-            if (Game.currentPhase == GamePhase.COMBAT && Game.combatPhase != CombatPhase.NORTEC_TURN && Game.combatPhase != CombatPhase.REACTION && Game.combatPhase != CombatPhase.COMBAT_START)
+            if (Game.currentPhase == GamePhase.COMBAT && Game.combatPhase != CombatPhase.REVEAL && Game.combatPhase != CombatPhase.REACTION && Game.combatPhase != CombatPhase.COMBAT_START)
             {
                 return false;
             }
-            if(Game.currentPhase == GamePhase.COMBAT && Game.combatPhase == CombatPhase.NORTEC_TURN && !answersReveal)
+            if(Game.currentPhase == GamePhase.COMBAT && Game.combatPhase == CombatPhase.REVEAL && !answersReveal)
             {
                 return false;
             }

@@ -27,7 +27,7 @@ public class AjaxAbility : TriggeredAbility
         {
             foreach (var foundcard in lslot)
             {
-                if (foundcard.type == CardType.NORTEC_TROOP)
+                if (foundcard.type == CardType.TROOP)
                 {
                     newTargets.Add(foundcard);
                 }

@@ -27,7 +27,7 @@ public class BrigadierGeneralAbility : DmgOnTrigger
         {
             foreach(var foundcard in lslot)
             {
-                if(foundcard.type == CardType.NORTEC_TROOP && foundcard != card)
+                if(foundcard.type == CardType.TROOP && foundcard != card)
                 {
                     newTargets.Add(foundcard);
                 }

@@ -19,7 +19,7 @@ public class BuffAbility : TriggeredAbility, IEventListener {
 
     public List<CardType> cardTypesToBuff = new List<CardType>
     {
-        CardType.NORTEC_TROOP, CardType.HIVE, CardType.ITEM
+        CardType.TROOP, CardType.HIVE, CardType.ITEM
     };
 
     protected List<Card> buffedCards = new List<Card>();

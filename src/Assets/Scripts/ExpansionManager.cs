@@ -131,7 +131,7 @@ public class ExpansionManager : MonoBehaviour, IStoreListener {
         builder.Configure<IGooglePlayConfiguration>().SetPublicKey(GooglePlayKey);
 
 		foreach(Expansion e in instance.expansions) {
-			if(e.id == ExpansionID.CORE) { continue; }
+			if(e.id == ExpansionID.CORE_GAME) { continue; }
 			builder.AddProduct(e.unibillID, ProductType.NonConsumable);
 		}
 

@@ -575,7 +575,7 @@ public class GameController : MonoBehaviour, IEventListener
                             draggedCard.StopDragging(ccv);
                         }
                         break;
-                    case CardType.NORTEC_TROOP:
+                    case CardType.TROOP:
                     case CardType.ITEM:
                         if ( ccv && ccv.Container.type == ContainerType.HAND )
                         {
@@ -988,7 +988,7 @@ public class GameController : MonoBehaviour, IEventListener
                 {
                     foreach (var card in division.hand)
                     {
-                        if (card.type == CardType.NORTEC_TROOP)
+                        if (card.type == CardType.TROOP)
                         {
                             divisionsWithXeno.Add(division);
                             break;

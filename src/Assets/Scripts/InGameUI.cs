@@ -290,7 +290,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 			}
 		}else {
 		
-			if (Game.combatPhase == CombatPhase.CLIMAX && Game.revealedEnemy) {
+			if (Game.combatPhase == CombatPhase.REVEAL && Game.revealedEnemy) {
 				if (!Game.revealedEnemy.HasRevealFX || Game.revealedEnemy.revealCanceled) {
 					return;	
 				}
@@ -393,7 +393,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 			Card card = c.Card;
 			
 			if (card.type != CardType.DIVISION && card.type != CardType.HIVE && card.container) {
-				if (card.container.type == ContainerType.PLAYER_CARDS || (card.container.type != ContainerType.DECK && card.container.Count > 1)) {
+				if (card.container.type == ContainerType.MARKET || (card.container.type != ContainerType.DECK && card.container.Count > 1)) {
 					nextButton.SetActive(true);
 					prevButton.SetActive(true);
 				}
@@ -405,7 +405,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 					actionButtonText.text = "PLAY CARD";
 					actionButton.SetActive(true);
 					return;
-				}else if(card.CanPlay && card.container.type == ContainerType.PLAYER_CARDS) {
+				}else if(card.CanPlay && card.container.type == ContainerType.MARKET) {
 					actionButtonText.text = "ACQUIRE CARD";
 					actionButton.SetActive(true);
 					return;
@@ -427,7 +427,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 						actionButton.SetActive(true);
 					}
 					break;
-					case CardType.NORTEC_TROOP:
+					case CardType.TROOP:
 					if (card.activeAbility && card.activeAbility.CanBePlayed) {
 						actionButtonText.text = "USE ABILITY";
 						actionButton.SetActive(true);
@@ -475,7 +475,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 		GameController.FullZoom(null, true);
 		
 		if (Game.currentPhase == GamePhase.ACQUIRE) {
-			if (card.CanPlay && card.container.type == ContainerType.PLAYER_CARDS) {
+			if (card.CanPlay && card.container.type == ContainerType.MARKET) {
 				gameController.AcquireCardRequest(card);
 				return;
 			} else if (card.type == CardType.RESOURCE && card.CanPlay) {
@@ -493,7 +493,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 		CardView c = GameController.fullyZoomedCard;
 		if (c) {
 			Card card = c.Card;
-			if (card.container.type == ContainerType.PLAYER_CARDS) {
+			if (card.container.type == ContainerType.MARKET) {
 				DashboardDeck deck = card.container as DashboardDeck;
 				int index = -1;
 				if (card.type == CardType.ITEM) {
@@ -533,7 +533,7 @@ public class InGameUI : MonoBehaviour, IEventListener {
 		if (c) {
 			Card card = c.Card;
 			
-			if (card.container.type == ContainerType.PLAYER_CARDS) {
+			if (card.container.type == ContainerType.MARKET) {
 				DashboardDeck deck = card.container as DashboardDeck;
 				int index = -1;
 				if (card.type == CardType.ITEM) {

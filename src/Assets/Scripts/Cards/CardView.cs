@@ -175,7 +175,7 @@ public class CardView : MonoBehaviour {
         } // Card can be played
         else if (CanPlay) {
             // In an acquisition container ?
-            if (card.container && card.container.type == ContainerType.ACQUISITION)
+            if (card.container && card.container.type == ContainerType.MARKET)
                 cardGlow.color = acquirableColor;
             else
                 cardGlow.color = playableColor;

@@ -2,7 +2,5 @@ public enum ContainerOperation
 {
 	ADDED,
 	REMOVED,
-	TRASHED,
-	ADD = ADDED,
-	Add = ADDED
+	TRASHED
 }

@@ -8,8 +8,5 @@ public enum ContainerType
 	HEROIC,
 	DIVISION,
 	LIMBO,
-	DRAWER,
-	HQ = MARKET,
-	PLAYER_CARDS = MARKET,
-	ACQUISITION = MARKET
+	DRAWER
 }

@@ -415,7 +415,7 @@ public class Division : Card {
             Debug.Log("Division.OnPhotonPlayerDisconnected: " + otherPlayer);
             this.RemoveFromGame();
             controller.Destroy();
-            if (Game.currentPhase != GamePhase.WAITING && PhotonNetwork.isMasterClient) {
+            if (Game.currentPhase != GamePhase.PRE_GAME && PhotonNetwork.isMasterClient) {
 				NotificationCenter.NetAnnounce(Notification.DIVISION_REMOVED, null);
             }
         }

@@ -12,7 +12,7 @@ public class HiveContainer : CardContainer
 		base.Awake ();
 		
 		this.OnChange += (CardContainer container, Card card, ContainerOperation op) => {
-			if(op == ContainerOperation.ADD) {
+			if(op == ContainerOperation.ADDED) {
 				// Fix advancements
 				int index = cards.IndexOf(card);
 

@@ -37,11 +37,11 @@ public class ItemCard : NortecCard {
                     return false;
                 }
                 
-                if (Game.combatPhase != CombatPhase.COMBAT && Game.combatPhase != CombatPhase.REACTION && Game.combatPhase != CombatPhase.COMBAT_START) {
+                if (Game.combatPhase != CombatPhase.REVEAL && Game.combatPhase != CombatPhase.REACTION && Game.combatPhase != CombatPhase.COMBAT_START) {
                     return false;
                 }
                 
-                if (!answersReveal && Game.combatPhase == CombatPhase.COMBAT) {
+                if (!answersReveal && Game.combatPhase == CombatPhase.REVEAL) {
                     return false;
                 }
                 

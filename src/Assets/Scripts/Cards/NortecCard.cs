@@ -11,12 +11,12 @@ public class NortecCard : Card {
             }
             // can only be played during acquire from headquarters
             if (Game.currentPhase == GamePhase.ACQUIRE) {
-                return (container.type == ContainerType.HQ &&
+                return (container.type == ContainerType.MARKET &&
                     (Division.activeDivision.Xenosathem >= cost || GameController.instance.DEBUG_MODE));
             }
             // can't be played during deploy
             if (Game.currentPhase == GamePhase.DEPLOY) {
-                if (container.type == ContainerType.HQ) {
+                if (container.type == ContainerType.MARKET) {
                     return false;
                 }
             }

@@ -30,7 +30,7 @@ public class Troop : NortecCard {
     public override void Trash(CardContainer target, bool force) {
 
         if (IsDead || force) {
-            base.type = CardType.NORTEC_TROOP;
+            base.type = CardType.TROOP;
             base.Trash(target, false);
         }
     }

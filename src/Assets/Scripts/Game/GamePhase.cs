@@ -8,6 +8,5 @@ public enum GamePhase
 	COMBAT,
 	WRAP_UP,
 	GAME_OVER,
-	OFF,
-	WAITING = PRE_GAME
+	OFF
 }

@@ -180,7 +180,7 @@ public class GameLobby : Menu
 		}
 		foreach(Expansion e in expansions)
 		{
-			if(e.id == ExpansionID.CONTROL)
+			if(e.id == ExpansionID.CORE_GAME)
 			{
 				continue;
 			}

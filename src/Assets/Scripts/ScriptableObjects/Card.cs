@@ -266,7 +266,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
         NotificationCenter.AddListener(this, Notification.ROUND_STARTED);
 
 		// register for turn transitions
-		if (type == CardType.NORTEC_TROOP || type == CardType.HIVE)
+		if (type == CardType.TROOP || type == CardType.HIVE)
 		{
 		    NotificationCenter.AddListener(this, Notification.PHASE_ENDED);
             NotificationCenter.AddListener(this, Notification.COMBAT_PHASE_ENDED);
@@ -684,7 +684,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
         int unProccedDmg = dmg;
         unProccedDmg = unProccedDmg == -99 ? Game.Wave : unProccedDmg;
 
-        if (type == CardType.NORTEC_TROOP || type == CardType.HIVE)
+        if (type == CardType.TROOP || type == CardType.HIVE)
         {
             dmg -= armorValue;
 
@@ -734,7 +734,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
         if (!IsDead)
             lastAttacker = attacker;
 
-        if (type == CardType.NORTEC_TROOP || type == CardType.HIVE)
+        if (type == CardType.TROOP || type == CardType.HIVE)
         {
 
             dmg -= armorValue; // armor is applied EVERY time damage is taken
@@ -780,7 +780,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
         if(OnTakeDamage!=null && shouldProc && dmg > 0)
             OnTakeDamage(ctx);
 
-        if (type == CardType.NORTEC_TROOP || type == CardType.HIVE)
+        if (type == CardType.TROOP || type == CardType.HIVE)
         {
             //We assume here that if isCombatDmg, attacker == hiveCard or nortec card.
             if (isCombatDmg && shouldProc && attacker.OnAttack!=null)
@@ -839,7 +839,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
 	{
 		get
 		{
-            if (type != CardType.HIVE && type != CardType.NORTEC_TROOP )
+            if (type != CardType.HIVE && type != CardType.TROOP )
                 return false;
 
 			return damage >= hp && !invulnerable;
@@ -1257,7 +1257,7 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
 	{
 		//Troops
 		if ((int)id < 1000)
-			return CardType.NORTEC_TROOP;
+			return CardType.TROOP;
 
 
 		//Items
@@ -1302,10 +1302,10 @@ public class Card : Photon.MonoBehaviour, IComparable<Card>, IEventListener
         if (other.type == CardType.ITEM)
             return 1;
 
-        if (type == CardType.NORTEC_TROOP)
+        if (type == CardType.TROOP)
             return -1;
 
-        if (other.type == CardType.NORTEC_TROOP)
+        if (other.type == CardType.TROOP)
             return 1;
 
         if (type == CardType.RESOURCE)

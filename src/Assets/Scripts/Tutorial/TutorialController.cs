@@ -388,7 +388,7 @@ public class TutorialController : MonoBehaviour, IEventListener {
 			}
 			break;
 		case 27:
-			if(Game.currentPhase != GamePhase.COMBAT || Game.combatPhase != CombatPhase.STRIKE) {
+			if(Game.currentPhase != GamePhase.COMBAT || Game.combatPhase != CombatPhase.FIGHT) {
 				conditionMet = false;
 			}
 			break;

@@ -27,7 +27,7 @@ public class ExpansionSelectionDialog : DialogBox
 
         foreach (Expansion exp in ExpansionManager.AvailableExpansions())
         {
-            if (exp.id == ExpansionID.DEFAULT)
+            if (exp.id == ExpansionID.CORE_GAME)
                 continue;
             
             ExpansionSelectionButton button = GameObject.Instantiate(buttonPrefab) as ExpansionSelectionButton;

@@ -53,7 +53,7 @@ public class GamePanel : XenoButton {
             {
                 int idNumber = int.Parse(idString);
                 ExpansionID id = (ExpansionID)idNumber;
-                if (id != ExpansionID.DEFAULT)
+                if (id != ExpansionID.CORE_GAME)
                 {
                     Image newButton = GameObject.Instantiate(xpIconPrefab);
                     newButton.rectTransform.SetParent(expansionsHolder, false);

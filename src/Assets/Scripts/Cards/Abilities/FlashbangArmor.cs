@@ -31,7 +31,7 @@ public class FlashbangArmor : Ability
     {
         get
         {
-            if (Game.combatPhase != CombatPhase.DAMAGE)
+            if (Game.combatPhase != CombatPhase.REVEAL)
                 return false;
 
             return base.CanBePlayed;

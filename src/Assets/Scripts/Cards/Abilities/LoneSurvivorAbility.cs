@@ -5,7 +5,7 @@ public class LoneSurvivorAbility : TriggeredAbility {
 	public int damage = 2;
 	protected override bool ProcHandler(ProcCtx ctx) {
 		if(!ctx.isCombatDmg && ctx.type == ProcType.ON_BEFORE_TAKE_DAMAGE
-			&& Game.combatPhase == CombatPhase.ATTACK
+			&& Game.combatPhase == CombatPhase.REVEAL
 			&& ctx.source.type == CardType.HIVE) {
 				targets = new List<Card>();
 				targets.Add(ctx.source);

@@ -33,7 +33,7 @@ public class PlasmaShotgun : Ability {
 	
 	public override bool CanBePlayed {
 		get {
-			if(Game.combatPhase != CombatPhase.ATTACK) {
+			if(Game.combatPhase != CombatPhase.REVEAL) {
 				return false;
 			}
 			return base.CanBePlayed;

@@ -25,7 +25,7 @@ public class RevealDamagePrevention : Ability , IEventListener
 	}
 	
 	bool OnBeforeTakeDamage(ProcCtx ctx) {
-		if(Game.combatPhase != CombatPhase.ATTACK) {
+		if(Game.combatPhase != CombatPhase.REVEAL) {
 			return false;
 		}
 		if(ctx.source.type != CardType.HIVE) { //only  hives
@@ -64,7 +64,7 @@ public class RevealDamagePrevention : Ability , IEventListener
 			if(Game.currentPhase != GamePhase.COMBAT) {
 				return false;
 			}
-			if(Game.combatPhase != CombatPhase.ATTACK) {
+			if(Game.combatPhase != CombatPhase.REVEAL) {
 				return false;
 			}
 			return base.CanBePlayed;

@@ -19,7 +19,7 @@ public class HandView : CardContainerView {
     base.Awake();
   }
   protected override void ContainerChangeHandler(CardContainer container, Card card, ContainerOperation op) {
-    if(op == ContainerOperation.Add) {
+    if(op == ContainerOperation.ADDED) {
       card.view.Enabled = true;
       card.view.interactable = true;
     }

@@ -219,7 +219,7 @@ public class CardLibraryMenu : Menu
 				});
 			}
 			
-			if(cardsToShow.Find(c => c.type == CardType.ITEM || c.type == CardType.NORTEC_TROOP))
+			if(cardsToShow.Find(c => c.type == CardType.ITEM || c.type == CardType.TROOP))
 			{
 				AddCategory("NORTEC", delegate(){
 					selectedNortecOrEnemy = NortecOrEnemy.NORTEC;
@@ -242,7 +242,7 @@ public class CardLibraryMenu : Menu
 		}
 		else if(selectedItemOrTroop == ItemOrTroop.NONE)
 		{
-			if(cardsToShow.Find(c => c.type == CardType.NORTEC_TROOP))
+			if(cardsToShow.Find(c => c.type == CardType.TROOP))
 			{
 				AddCategory("TROOP", delegate(){
 					selectedItemOrTroop = ItemOrTroop.TROOP;
@@ -303,7 +303,7 @@ public class CardLibraryMenu : Menu
 			}
 			return c.wave == selectedWave;
 		}
-		if(c.type != CardType.ITEM && c.type != CardType.NORTEC_TROOP)
+		if(c.type != CardType.ITEM && c.type != CardType.TROOP)
 		{
 			return false;
 		}
@@ -313,7 +313,7 @@ public class CardLibraryMenu : Menu
 		}
 		else if(selectedItemOrTroop == ItemOrTroop.TROOP)
 		{
-			if(c.type != CardType.NORTEC_TROOP)
+			if(c.type != CardType.TROOP)
 			{
 				return false;
 			}
